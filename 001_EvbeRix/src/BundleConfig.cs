@@ -13,7 +13,7 @@ namespace EvbeRix
                 .Include(
                         "~/Scripts/jquery-1.9.1.js",
                         "~/Scripts/Sharedjs/DisableJQMNavigation.js",
-                        "~/Scripts/jquery.mobile-1.3.2.js",
+                        "~/Scripts/jquery.mobile-1.4.1.js",
                         "~/Scripts/jqm-datebox.core.js",
                         "~/Scripts/jqm-datebox.mode.datebox.js",
                         "~/Scripts/jqm-spinbox.js",
@@ -30,7 +30,7 @@ namespace EvbeRix
             bundles.Add(new StyleBundle("~/content/mobile")
                 .Include(
                         "~/Content/jqmobileCustom.css",
-                        "~/Content/jquery.mobile.structure-1.3.2.css",
+                        "~/Content/jquery.mobile.structure-1.4.1.css",
                         "~/Content/jqm-datebox.css"
                 ));
             bundles.Add(new StyleBundle("~/content/sharedcss/mobile")

@@ -1,0 +1,94 @@
+// Stand-in for System.Web.Optimization (Microsoft.AspNet.Web.Optimization is not served here).
+// Only what the application calls: bundles registered in BundleConfig and rendered by the layout.
+// No minification or concatenation: Render writes one tag per file of the bundle that exists.
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+
+namespace System.Web.Optimization
+{
+    public class Bundle
+    {
+        private readonly List<string> FArchivos = new List<string>();
+
+        public Bundle(string virtualPath) { Path = virtualPath; }
+
+        public string Path { get; private set; }
+
+        public IEnumerable<string> Archivos { get { return FArchivos; } }
+
+        public Bundle Include(params string[] virtualPaths)
+        {
+            FArchivos.AddRange(virtualPaths);
+            return this;
+        }
+
+        internal virtual string Etiqueta(string AUrl) { return AUrl; }
+    }
+
+    public class ScriptBundle : Bundle
+    {
+        public ScriptBundle(string virtualPath) : base(virtualPath) { }
+
+        internal override string Etiqueta(string AUrl)
+        {
+            return "<script src=\"" + AUrl + "\"></script>";
+        }
+    }
+
+    public class StyleBundle : Bundle
+    {
+        public StyleBundle(string virtualPath) : base(virtualPath) { }
+
+        internal override string Etiqueta(string AUrl)
+        {
+            return "<link href=\"" + AUrl + "\" rel=\"stylesheet\"/>";
+        }
+    }
+
+    public class BundleCollection : List<Bundle>
+    {
+        public Bundle GetBundleFor(string virtualPath)
+        {
+            return Find(b => string.Equals(b.Path, virtualPath, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    public static class BundleTable
+    {
+        public static BundleCollection Bundles { get; } = new BundleCollection();
+    }
+
+    internal static class Renderer
+    {
+        internal static IHtmlString Render(string[] paths)
+        {
+            var lHtml = new StringBuilder();
+            foreach (string lPath in paths)
+            {
+                var lBundle = BundleTable.Bundles.GetBundleFor(lPath);
+                if (lBundle == null)
+                    continue;
+                foreach (string lArchivo in lBundle.Archivos)
+                {
+                    if (!File.Exists(HostingEnvironment.MapPath(lArchivo)))
+                        continue;
+                    lHtml.AppendLine(lBundle.Etiqueta(VirtualPathUtility.ToAbsolute(lArchivo)));
+                }
+            }
+            return new HtmlString(lHtml.ToString());
+        }
+    }
+
+    public static class Scripts
+    {
+        public static IHtmlString Render(params string[] paths) { return Renderer.Render(paths); }
+    }
+
+    public static class Styles
+    {
+        public static IHtmlString Render(params string[] paths) { return Renderer.Render(paths); }
+    }
+}
