@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using MspComun;
-using MspVentas;
+using BrilalinComun;
+using BrilalinVentas;
 
 namespace AllaVo
 {

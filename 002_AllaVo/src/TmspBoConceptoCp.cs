@@ -1,5 +1,5 @@
 using System;
-using MspComun;
+using BrilalinComun;
 
 namespace AllaVo
 {

@@ -1,5 +1,5 @@
 using System;
-using MspComun;
+using BrilalinComun;
 using System.Data;
 
 namespace AllaVo

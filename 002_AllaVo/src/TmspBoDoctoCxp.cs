@@ -1,5 +1,5 @@
 using System;
-using MspComun;
+using BrilalinComun;
 
 namespace AllaVo
 {
@@ -17,7 +17,7 @@ namespace AllaVo
             mspContabilidad,
             mspCuentasPorPagar,
             dorreRel,
-            mspMicrosipEnRuta,
+            mspZennerexEnRuta,
             mspNomina,
             mspPuntoDeVenta,
             mspVentas,

@@ -1,4 +1,4 @@
-using MspComun;
+using BrilalinComun;
 
 namespace AllaVo
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MspComun;
+using BrilalinComun;
 
 namespace AllaVo
 {

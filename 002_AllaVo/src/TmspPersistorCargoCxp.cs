@@ -1,4 +1,4 @@
-using MspComun;
+using BrilalinComun;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -213,7 +213,7 @@ namespace AllaVo
           case TmspBoDoctoCxp.TmspSistemaOrigen.dorreRel:
             FSesionBD.SetQueryParam("SISTEMA_ORIGEN", "IN");
             break;
-          case TmspBoDoctoCxp.TmspSistemaOrigen.mspMicrosipEnRuta:
+          case TmspBoDoctoCxp.TmspSistemaOrigen.mspZennerexEnRuta:
             FSesionBD.SetQueryParam("SISTEMA_ORIGEN", "MR");
             break;
           case TmspBoDoctoCxp.TmspSistemaOrigen.mspNomina:

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using MspComun;
+using BrilalinComun;
 using System.Data;
-using MspVentas;
+using BrilalinVentas;
 
 namespace AllaVo
 {
@@ -101,7 +101,7 @@ namespace AllaVo
 
                 // The branch id is read through a different session from FSesionBD and always
                 // comes from the head-office branch, whatever branch the user is in.
-                TmspPersistorSucursal persistorSucursal = new TmspPersistorSucursal(TmspStrgyVarGlobales.GetInstancia().SesionBDAppcoRentas);
+                TmspPersistorSucursal persistorSucursal = new TmspPersistorSucursal(TmspStrgyVarGlobales.GetInstancia().SesionBDTorreniaRentas);
                 int sucursalId = persistorSucursal.RecuperarIdDeMatriz();
 
                 base.FSesionBD.SetQuery(VSql.ToString());

@@ -15,7 +15,8 @@ namespace AllaVo
             /// Any value other than tpcmprBruta is sent to the purchases query as "N".
             /// </summary>
             tpcmprNeta,
-            tpcmprBruta
+            tpcmprBruta,
+            tcComprasFac
         };
     }
 }

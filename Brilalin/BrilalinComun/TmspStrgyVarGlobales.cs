@@ -48,6 +48,12 @@ namespace BrilalinComun
       get { return ConfigurationManager.AppSettings["Sistema"] ?? "EvbeRix"; }
     }
 
+    /// <summary>Sesión de la base de datos de la empresa con la que trabajan los documentos de cuentas por pagar.</summary>
+    public TmspSesionBD SesionBDTorreniaRentas
+    {
+      get { return GetSesion("EmpresaMspRentas"); }
+    }
+
     public TmspSesionBD GetSesion(string ANombre)
     {
       return ListaSesiones.GetSesion(ANombre);

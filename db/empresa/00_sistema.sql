@@ -24,3 +24,21 @@ CREATE TABLE CUENTAS_CORREO (
 );
 
 CREATE GENERATOR ID_USUARIOS;
+
+/* Stored options: preferences of the company (\PreferenciasEmpresa) and of each user
+   (\<Sistema>\<Usuario>\...), and saved queries as XML. */
+CREATE TABLE OPCIONES (
+  LLAVE   VARCHAR(250) NOT NULL,
+  NOMBRE  VARCHAR(100) NOT NULL,
+  VALOR   BLOB SUB_TYPE TEXT CHARACTER SET UTF8,
+  PRIMARY KEY (LLAVE, NOMBRE)
+);
+
+/* Custom fields of an object (supplier, payables document, ...). */
+CREATE TABLE CAMPOS_PARTICULARES (
+  CLAVE_OBJETO  VARCHAR(40) NOT NULL,
+  OBJETO_ID     INTEGER NOT NULL,
+  NOMBRE_CAMPO  VARCHAR(31) NOT NULL,
+  VALOR         VARCHAR(250),
+  PRIMARY KEY (CLAVE_OBJETO, OBJETO_ID, NOMBRE_CAMPO)
+);

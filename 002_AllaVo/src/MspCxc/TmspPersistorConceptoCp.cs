@@ -1,6 +1,6 @@
 using System;
 using System.Data.Common;
-using MspComun;
+using BrilalinComun;
 using System.Text;
 
 namespace MspCxc
