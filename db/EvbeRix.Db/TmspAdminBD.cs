@@ -31,8 +31,8 @@ namespace EvbeRix.Db
     {
       var lSettings = XDocument.Load(AWebConfig).Descendants("appSettings").Elements("add")
         .ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
-      var lValores = lSettings["Conexion." + AConexion].Split(';', StringSplitOptions.RemoveEmptyEntries)
-        .Select(p => p.Split('=', 2)).ToDictionary(p => p[0].Trim(), p => p[1].Trim(), StringComparer.OrdinalIgnoreCase);
+      var lValores = lSettings["Conexion." + AConexion].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+        .Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0].Trim(), p => p[1].Trim(), StringComparer.OrdinalIgnoreCase);
       return new TmspAdminBD
       {
         Servidor = lValores["Servidor"],
