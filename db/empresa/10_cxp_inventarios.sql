@@ -8,8 +8,9 @@
    lines of TIPO_IMPTE 'R' whose DOCTO_CP_ACR_ID is the charge they settle. A line is worth
    IMPORTE + IMPUESTO - IVA_RETENIDO - ISR_RETENIDO; a credit line also settles its DSCTO_PPAG.
    A charge's balance is its lines minus the credit lines applied to it; cancelled documents and
-   lines (CANCELADO 'S') count for nothing. A credit line that settles no live charge (no
-   DOCTO_CP_ACR_ID, or a cancelled charge, or one dated after the cut-off) is an advance. */
+   lines (CANCELADO 'S') count for nothing. A credit line that settles no live charge (it points
+   at its own credit, or at a charge deleted, cancelled or dated after the cut-off) is an
+   advance. */
 
 /* Identifiers: ID_CATALOGOS for catalogs (suppliers, beneficiaries), ID_DOCTOS for documents
    and their lines. */
@@ -144,15 +145,16 @@ CREATE TABLE DOCTOS_CP (
   TIENE_CFD            CHAR(1) DEFAULT 'N' NOT NULL CHECK (TIENE_CFD IN ('S', 'N'))
 );
 
-/* Amount lines of a document. A credit line whose charge is deleted keeps its amount and
-   becomes an advance (DOCTO_CP_ACR_ID set to NULL). */
+/* Amount lines of a document. DOCTO_CP_ACR_ID carries no FK: a charge saved again is deleted
+   and inserted under a new id, and the credit lines that pointed at it keep their amount and
+   count as an advance. It is never NULL, because the given SQL reads it with NOT IN. */
 CREATE TABLE IMPORTES_DOCTOS_CP (
   IMPTE_DOCTO_CP_ID  INTEGER NOT NULL PRIMARY KEY,
   DOCTO_CP_ID        INTEGER NOT NULL REFERENCES DOCTOS_CP (DOCTO_CP_ID) ON DELETE CASCADE,
   CANCELADO          CHAR(1) DEFAULT 'N' NOT NULL CHECK (CANCELADO IN ('S', 'N')),
   APLICADO           CHAR(1) DEFAULT 'S' NOT NULL CHECK (APLICADO IN ('S', 'N')),
   TIPO_IMPTE         CHAR(1) NOT NULL CHECK (TIPO_IMPTE IN ('C', 'R')),
-  DOCTO_CP_ACR_ID    INTEGER REFERENCES DOCTOS_CP (DOCTO_CP_ID) ON DELETE SET NULL,
+  DOCTO_CP_ACR_ID    INTEGER NOT NULL,
   IMPORTE            NUMERIC(15,2) DEFAULT 0 NOT NULL,
   IMPUESTO           NUMERIC(15,2) DEFAULT 0 NOT NULL,
   IVA_RETENIDO       NUMERIC(15,2) DEFAULT 0 NOT NULL,
