@@ -30,17 +30,36 @@ namespace BrilalinComun
   /// Sesión de base de datos: una conexión, una transacción que se anida y la consulta en curso con
   /// sus parámetros. Los parámetros se escriben @NOMBRE en el SQL y se asignan sin la arroba.
   /// Las transacciones se anidan: sólo el Commit más externo confirma; un Rollback deshace la
-  /// transacción completa; Commit o Rollback sin transacción abierta no hacen nada.
+  /// transacción completa; Commit o Rollback sin transacción abierta no hacen nada. Cada nivel
+  /// tiene su propia consulta en curso.
   /// </summary>
   public abstract class TmspSesionBD
   {
+    /// <summary>Consulta en curso y sus parámetros.</summary>
+    private class TmspContextoQuery
+    {
+      public string Query;
+      public Dictionary<string, object> Parametros = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+      public TmspContextoQuery Copia()
+      {
+        return new TmspContextoQuery { Query = Query, Parametros = new Dictionary<string, object>(Parametros, StringComparer.OrdinalIgnoreCase) };
+      }
+    }
+
     private DbConnection FConexion;
     private DbTransaction FTransaccion;
-    private int FNivelTransaccion;
     private TmspCommon.TmspTransactionType FTipoTransaccion = TmspCommon.TmspTransactionType.None;
     private bool FSinEspera;
-    private string FQuery;
-    private readonly Dictionary<string, object> FParametros = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+    // Cada StartTransaction abre un nivel con una copia de la consulta en curso; el Commit de ese
+    // nivel la descarta, así una llamada anidada no cambia la consulta de quien la llamó.
+    private readonly Stack<TmspContextoQuery> FNiveles = new Stack<TmspContextoQuery>();
+    private TmspContextoQuery FContextoBase = new TmspContextoQuery();
+
+    private TmspContextoQuery Contexto
+    {
+      get { return FNiveles.Count > 0 ? FNiveles.Peek() : FContextoBase; }
+    }
 
     protected TmspSesionBD()
     {
@@ -100,7 +119,7 @@ namespace BrilalinComun
       {
       }
       FTransaccion = null;
-      FNivelTransaccion = 0;
+      FNiveles.Clear();
       FConexion.Dispose();
       FConexion = null;
     }
@@ -133,6 +152,7 @@ namespace BrilalinComun
 
     public void StartTransaction(object AOwner)
     {
+      var lContexto = Contexto.Copia();
       if (FTransaccion == null)
       {
         try
@@ -143,21 +163,20 @@ namespace BrilalinComun
         {
           throw TraducirError(ex, "TmspSesionBD.StartTransaction");
         }
-        FNivelTransaccion = 0;
+        FNiveles.Clear();
       }
-      FNivelTransaccion++;
+      FNiveles.Push(lContexto);
     }
 
     public void CommitTransaction(object AOwner)
     {
       if (FTransaccion == null)
         return;
-      FNivelTransaccion--;
-      if (FNivelTransaccion > 0)
+      FNiveles.Pop();
+      if (FNiveles.Count > 0)
         return;
       var lTransaccion = FTransaccion;
       FTransaccion = null;
-      FNivelTransaccion = 0;
       FTipoTransaccion = TmspCommon.TmspTransactionType.None;
       try
       {
@@ -175,7 +194,7 @@ namespace BrilalinComun
         return;
       var lTransaccion = FTransaccion;
       FTransaccion = null;
-      FNivelTransaccion = 0;
+      FNiveles.Clear();
       FTipoTransaccion = TmspCommon.TmspTransactionType.None;
       try
       {
@@ -192,13 +211,13 @@ namespace BrilalinComun
     /// <summary>Fija el SQL de la consulta en curso y borra sus parámetros.</summary>
     public void SetQuery(string ASql)
     {
-      FQuery = ASql;
-      FParametros.Clear();
+      Contexto.Query = ASql;
+      Contexto.Parametros.Clear();
     }
 
     public void SetQueryParam(string AName, object AValue)
     {
-      FParametros[AName.TrimStart('@')] = AValue ?? DBNull.Value;
+      Contexto.Parametros[AName.TrimStart('@')] = AValue ?? DBNull.Value;
     }
 
     public void SetQueryParam(string AName, string AValue) { SetQueryParam(AName, (object)AValue); }
@@ -219,12 +238,12 @@ namespace BrilalinComun
 
     private DbCommand CrearComando()
     {
-      if (string.IsNullOrEmpty(FQuery))
+      if (string.IsNullOrEmpty(Contexto.Query))
         throw new TmspException("No se ha indicado la consulta a ejecutar.", 0, "TmspSesionBD.EjecutarQuery");
       var lComando = Conexion.CreateCommand();
-      lComando.CommandText = FQuery;
+      lComando.CommandText = Contexto.Query;
       lComando.Transaction = FTransaccion;
-      foreach (var lParametro in FParametros)
+      foreach (var lParametro in Contexto.Parametros)
         lComando.Parameters.Add(CrearParametro("@" + lParametro.Key, lParametro.Value));
       return lComando;
     }

@@ -32,7 +32,7 @@ namespace BrilalinComun
           Database = lParametros.DatabasePath,
           UserID = lParametros.Usuario,
           Password = lParametros.Password,
-          Charset = "UTF8",
+          Charset = "ISO8859_1",
           Dialect = 3,
           Pooling = true
         };
