@@ -116,6 +116,7 @@ namespace AllaVo
                     BOProveedor.Nombre = lData["NOMBRE"].ToString();
                     BOProveedor.Contacto1 = lData["CONTACTO1"].ToString();
                     BOProveedor.Contacto2 = lData["CONTACTO2"].ToString();
+                    BOProveedor.Calle = lData["CALLE"].ToString();
                     BOProveedor.NombreCalle = lData["NOMBRE_CALLE"].ToString();
                     BOProveedor.NumeroExterior = lData["NUM_EXTERIOR"].ToString();
                     BOProveedor.NumeroInterior = lData["NUM_INTERIOR"].ToString();

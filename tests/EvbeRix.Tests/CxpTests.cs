@@ -23,7 +23,7 @@ namespace EvbeRix.Tests
 
     private static TmspBoProveedor NuevoProveedor(string ANombre, decimal ALimiteCredito = 0)
     {
-      var lProveedor = new TmspBoProveedor { Nombre = ANombre, RFCCURP = "XAXX010101000", Telefono1 = "555-0101", MonedaId = 1 };
+      var lProveedor = new TmspBoProveedor { Nombre = ANombre, Calle = "Av. Juárez 10", RFCCURP = "XAXX010101000", Telefono1 = "555-0101", MonedaId = 1 };
       lProveedor.EMail.Add("compras@proveedor.mx");
       lProveedor.EMail.Add("pagos@proveedor.mx");
       new TmspPersProveedor(lProveedor).Guardar();
@@ -64,6 +64,7 @@ namespace EvbeRix.Tests
       new TmspPersProveedor(lLeido).Recuperar();
       Assert.Equal("Papelera del Norte", lLeido.Nombre);
       Assert.Equal("XAXX010101000", lLeido.RFCCURP);
+      Assert.Equal("Av. Juárez 10", lLeido.Calle);
       Assert.Equal("compras@proveedor.mx; pagos@proveedor.mx", lLeido.EMailImp);
 
       lLeido.Telefono1 = "555-0202";
@@ -71,6 +72,7 @@ namespace EvbeRix.Tests
       var lOtraVez = new TmspBoProveedor { Id = lGuardado.Id };
       new TmspPersProveedor(lOtraVez).Recuperar();
       Assert.Equal("555-0202", lOtraVez.Telefono1);
+      Assert.Equal("Av. Juárez 10", lOtraVez.Calle);
     }
 
     [Fact]
