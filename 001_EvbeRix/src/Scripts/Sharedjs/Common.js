@@ -13,3 +13,11 @@ function EvbeRixFocoYScroll() {
 }
 
 $(document).ready(EvbeRixFocoYScroll);
+
+// Query menu: the server remembers the section opened and the last link followed.
+$(document).on("collapsibleexpand", "#menuConsultas [data-role='collapsible']", function () {
+    $.get($("#menuConsultas").attr("data-url-acordeon"), { AId: this.id });
+});
+$(document).on("click", "#menuConsultas a.LigaMenuCons", function () {
+    $.ajax({ url: $("#menuConsultas").attr("data-url-liga"), data: { AId: this.id }, async: false });
+});

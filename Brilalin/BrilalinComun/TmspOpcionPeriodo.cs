@@ -1,0 +1,48 @@
+using System;
+using System.Globalization;
+
+namespace BrilalinComun
+{
+  /// <summary>
+  /// Opción con un período de fechas elegido y su texto para mostrarlo ("1 de enero de 2024 al 31
+  /// de marzo de 2024").
+  /// </summary>
+  public class TmspOpcionPeriodo : TmspOpcion
+  {
+    /// <summary>Tipo de período: un rango de fechas entre FechaIni y FechaFin.</summary>
+    public const int cTipoRango = 2;
+
+    private static readonly CultureInfo cCultura = new CultureInfo("es-MX");
+
+    public TmspOpcionPeriodo(string ALlave, string ANombreValor)
+      : base(ALlave, ANombreValor)
+    {
+      TipoPeriodo = cTipoRango;
+    }
+
+    public int TipoPeriodo { get; set; }
+    public DateTime FechaIni { get; set; }
+    public DateTime FechaFin { get; set; }
+
+    /// <summary>Texto del período: una sola fecha si empieza y termina el mismo día, si no "fecha al fecha".</summary>
+    public string TextoPeriodoSel()
+    {
+      string lInicial = FechaIni.ToString("d 'de' MMMM 'de' yyyy", cCultura);
+      if (FechaIni.Date == FechaFin.Date)
+        return lInicial;
+      return lInicial + " al " + FechaFin.ToString("d 'de' MMMM 'de' yyyy", cCultura);
+    }
+  }
+
+  /// <summary>
+  /// Cálculo de fechas de períodos.
+  /// </summary>
+  public static class TmspPeriodoDeFechas
+  {
+    /// <summary>Último día del mes de la fecha.</summary>
+    public static DateTime FinMes(DateTime AFecha)
+    {
+      return new DateTime(AFecha.Year, AFecha.Month, DateTime.DaysInMonth(AFecha.Year, AFecha.Month));
+    }
+  }
+}
