@@ -36,7 +36,7 @@ namespace BrilalinComun
       using (var lMensaje = new MailMessage { From = Remitente, Subject = AsuntoCorreo ?? string.Empty, Body = Cuerpo ?? string.Empty })
       using (var lCliente = new SmtpClient())
       {
-        lMensaje.SubjectEncoding = lMensaje.BodyEncoding = Encoding.UTF8;
+        lMensaje.SubjectEncoding = lMensaje.BodyEncoding = new UTF8Encoding(false);
         foreach (MailAddress lDestinatario in Destinatarios)
           lMensaje.To.Add(lDestinatario);
         foreach (string lArchivo in ArchivosAnexos)

@@ -120,6 +120,8 @@ namespace BrilalinConsultas
       FSesionBD.SetQuery("SELECT LLAVE, NOMBRE, VALOR FROM OPCIONES WHERE LLAVE STARTING WITH @LLAVE");
       FSesionBD.SetQueryParam("LLAVE", lLlave);
       FFavoritas.Clear();
+      var lConsultas = new TmspMenuConsultas();
+      lConsultas.CargarTodasConsultas();
       var lLector = FSesionBD.EjecutarQuery();
       try
       {
@@ -128,11 +130,15 @@ namespace BrilalinConsultas
           Guid lId;
           if (!Guid.TryParse(lLector["NOMBRE"].ToString(), out lId))
             continue;
+          // La llave lleva el controlador ("CxPAnalisis"); la liga lleva su nombre exacto, porque MVC
+          // busca las vistas con el nombre de la dirección y el sistema de archivos distingue mayúsculas.
           string lLlaveConsulta = lLector["LLAVE"].ToString();
+          string lControlador = lLlaveConsulta.Substring(lLlaveConsulta.LastIndexOf('\\') + 1);
+          TmspMenuConsultasItem lItem = lConsultas.ListaMenuConsultas.Find(i => string.Equals(i.Controlador, lControlador, StringComparison.OrdinalIgnoreCase));
           FFavoritas.Add(new TmspConsultaFavorita
           {
             Id = lId,
-            Controlador = lLlaveConsulta.Substring(lLlaveConsulta.LastIndexOf('\\') + 1),
+            Controlador = lItem == null ? lControlador : lItem.Controlador,
             Nombre = TmspPersConsulta.NombreFavorita(lLector["VALOR"].ToString())
           });
         }
