@@ -33,7 +33,7 @@ namespace EvbeRix.Web.Tests
       return lUsuario;
     }
 
-    private static string BuscarWebConfig()
+    internal static string BuscarWebConfig()
     {
       for (var lDir = new DirectoryInfo(AppContext.BaseDirectory); lDir != null; lDir = lDir.Parent)
       {
