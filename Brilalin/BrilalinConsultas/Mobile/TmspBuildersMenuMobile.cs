@@ -14,7 +14,7 @@ namespace BrilalinConsultas.Mobile
     public string GetMenu(TmspMenuConsultas AMenu)
     {
       return TmspHtmlMenuMobile.Lista(AMenu.ListaMenuConsultas.Where(i => i.Visible).Select(i => new[] {
-        "PRED" + i.Controlador, "../" + i.Controlador + "/ActionParametros?consulta=default&tipoconsulta=todos", i.Descripcion }));
+        "PRED" + i.Controlador, i.Controlador + "/ActionParametros?consulta=default&tipoconsulta=todos", i.Descripcion }));
     }
   }
 
@@ -24,7 +24,7 @@ namespace BrilalinConsultas.Mobile
     public string GetMenuReportesPers(List<string> ANombresReportes)
     {
       return TmspHtmlMenuMobile.Lista(ANombresReportes.Select((n, i) => new[] {
-        "PERS" + i, "../ReportesPers/ActionParametros?consulta=" + HttpUtility.UrlEncode(n), n }));
+        "PERS" + i, "ReportesPers/ActionParametros?consulta=" + HttpUtility.UrlEncode(n), n }));
     }
   }
 
@@ -34,12 +34,13 @@ namespace BrilalinConsultas.Mobile
     public string GetMenu(TmspConsultasFavoritas AFavoritas)
     {
       return TmspHtmlMenuMobile.Lista(AFavoritas.Select(f => new[] {
-        "FAV" + f.Id.ToString("N"), "../" + f.Controlador + "/ActionMostrarConsultaFavorita?consulta=" + f.Id, f.Nombre }));
+        "FAV" + f.Id.ToString("N"), f.Controlador + "/ActionMostrarConsultaFavorita?consulta=" + f.Id, f.Nombre }));
     }
   }
 
   /// <summary>
-  /// Lista de ligas del menú (id, dirección, texto) para jQuery Mobile; sin ligas, texto vacío.
+  /// Lista de ligas del menú (id, dirección bajo la raíz de la aplicación, texto) para jQuery
+  /// Mobile; sin ligas, texto vacío.
   /// </summary>
   internal static class TmspHtmlMenuMobile
   {
@@ -48,7 +49,7 @@ namespace BrilalinConsultas.Mobile
       var lHtml = new StringBuilder();
       foreach (string[] lLiga in ALigas)
         lHtml.Append("<li><a id=\"").Append(lLiga[0]).Append("\" class=\"LigaMenuCons\" data-ajax=\"false\" href=\"")
-          .Append(HttpUtility.HtmlAttributeEncode(lLiga[1])).Append("\">").Append(HttpUtility.HtmlEncode(lLiga[2])).Append("</a></li>");
+          .Append(HttpUtility.HtmlAttributeEncode(VirtualPathUtility.AppendTrailingSlash(HttpRuntime.AppDomainAppVirtualPath) + lLiga[1])).Append("\">").Append(HttpUtility.HtmlEncode(lLiga[2])).Append("</a></li>");
       return lHtml.Length == 0 ? string.Empty : "<ul data-role=\"listview\" data-inset=\"true\">" + lHtml + "</ul>";
     }
   }
