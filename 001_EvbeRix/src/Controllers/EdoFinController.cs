@@ -455,6 +455,10 @@ namespace EvbeRix.Controllers
 				throw new TmspException("Error en el formato de las fechas", 
 					0, "EdoFinController.VerReporteSelected");
 			}
+			catch(Exception e) when (e is FormatException || e is ArgumentNullException)
+			{
+				throw new TmspException(e is ArgumentNullException ? EdoFinController.cMensajeTextoControlVacio : "Error en el formato de las fechas", 0, "EdoFinController.VerReporteSelected");
+			}
 		}
 
 		private DateTime ValidarFechaFinal(DateTime AFechaInicial, DateTime AFechaFinal)
@@ -548,7 +552,7 @@ namespace EvbeRix.Controllers
 								+ "</style>";
 			strStyle = strStyle + "<style>" + this.Modelo.EstiloEdoFin + "</style>";
 
-			string strCssC = File.ReadAllText(System.IO.Path.Combine(Request.PhysicalApplicationPath + @"\Content\Sharedcss", @"Common.css"));
+			string strCssC = System.IO.File.ReadAllText(System.IO.Path.Combine(Request.PhysicalApplicationPath + @"\Content\Sharedcss", @"Common.css"));
 
 			strResult = "<html><head><!--LINKCSS1--><!--LINKCSS2--><!--LINKCSS3--><title>" +  
 				this.EspecEdoFin.Nombre + "</title></head><body style=\"overflow:scroll\">" + 
@@ -562,7 +566,7 @@ namespace EvbeRix.Controllers
 			strResult = strResult.Replace("<!--LINKCSS1-->", "<style type=\"text/css\">" + strCssC + "</style>");
 
 			strCssC = 
-				File.ReadAllText(System.IO.Path.Combine(Request.PhysicalApplicationPath + @"\Content\Sharedcss", @"Site.mobile.css"));
+				System.IO.File.ReadAllText(System.IO.Path.Combine(Request.PhysicalApplicationPath + @"\Content\Sharedcss", @"Site.mobile.css"));
 			strResult = 
 				strResult.Replace("<!--LINKCSS2-->", "<style type=\"text/css\">" + strCssC + "</style>");
 			strResult = 
@@ -571,7 +575,7 @@ namespace EvbeRix.Controllers
 			strResult = strResult.Replace("<img class=\"AnchoImagen\"", "<div");
 			strResult = strResult.Replace("alt=\"image\"/>", "></div>");
 
-			File.WriteAllText(Path.Combine(tempPath, ANombreArchivo), strResult, System.Text.Encoding.UTF8);
+			System.IO.File.WriteAllText(Path.Combine(tempPath, ANombreArchivo), strResult, System.Text.Encoding.UTF8);
 		}
 		#endregion
 	}

@@ -21,3 +21,16 @@ $(document).on("collapsibleexpand", "#menuConsultas [data-role='collapsible']", 
 $(document).on("click", "#menuConsultas a.LigaMenuCons", function () {
     $.ajax({ url: $("#menuConsultas").attr("data-url-liga"), data: { AId: this.id }, async: false });
 });
+
+// Statements menu: the server remembers the statement opened, and the menu scrolls back to it.
+$(document).on("click", "#menuEdoFin a[data-url-consulta]", function (e) {
+    e.preventDefault();
+    $.ajax({ url: $("#menuEdoFin").attr("data-url-liga"), data: { AId: $(this).attr("data-anchor-retorno") }, async: false });
+    window.location.href = $(this).attr("data-url-consulta");
+});
+$(document).ready(function () {
+    var lUltima = $("#menuEdoFin a[name='" + $("#menuEdoFin").attr("data-liga-actual") + "']");
+    if (lUltima.length > 0) {
+        $("html, body").scrollTop(lUltima.offset().top);
+    }
+});
