@@ -10,11 +10,17 @@ namespace BrilalinConsultas
   /// </summary>
   public class TmspGraficaConsCxPAnalisis
   {
+    /// <summary>Título de la gráfica de totales.</summary>
+    protected virtual string TituloTotales
+    {
+      get { return "Saldo de cuentas por pagar"; }
+    }
+
     /// <summary>Saldo vencido (Series1) y por vencer (Series2) del renglón de totales.</summary>
     public void ConfigurarGraficaTotales(Chart AGrafica, object[] AParametros)
     {
       DataRow lTotales = ((DataTable)AParametros[0]).Rows[0];
-      AGrafica.Titles.Add("Saldo de cuentas por pagar");
+      AGrafica.Titles.Add(TituloTotales);
       Serie(AGrafica.Series["Series1"], "Vencido").Points.AddXY("Saldo", lTotales["SALDO_VENCIDO"]);
       Serie(AGrafica.Series["Series2"], "Por vencer").Points.AddXY("Saldo", lTotales["SALDO_X_VENCER"]);
     }

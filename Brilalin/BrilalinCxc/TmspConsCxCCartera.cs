@@ -15,8 +15,8 @@ namespace BrilalinCxc
     /// <summary>Por qué catálogo se filtran los clientes.</summary>
     public enum TmspFiltroConsulta
     {
-      zonaDeClientes,
-      tipoDeClientes
+      tipoDeClientes,
+      zonaDeClientes
     }
 
     public TmspConsCxCCartera()

@@ -89,6 +89,10 @@ namespace EvbeRix.Controllers
             // Carga valores del objeto consulta en la vista modelo
             var lCons = Consulta;
 
+            // The filter list must be the one of the saved filter type before its id is looked up.
+            Modelo.AnalizarPorSeleccionado = lCons.TipoFiltro == TmspConsCxCCartera.TmspFiltroConsulta.zonaDeClientes ? "Zona de clientes" : "Tipo de clientes";
+            ConfigurarListas(false);
+
             // The "analyse by" box is only checked when there are filter options to choose from
             // and the saved query was filtered.
             Modelo.AnalizarPorChecked = Modelo.Filtro.Count > 0 && lCons.FiltrarConsulta;
