@@ -49,7 +49,16 @@ namespace BrilalinComun
           lCliente.PickupDirectoryLocation = Path.Combine(HttpRuntime.AppDomainAppPath, lCarpeta);
           Directory.CreateDirectory(lCliente.PickupDirectoryLocation);
         }
-        lCliente.Send(lMensaje);
+        try
+        {
+          lCliente.Send(lMensaje);
+        }
+        finally
+        {
+          // Mono no cierra los archivos anexos al desechar el mensaje; la página no podría volver a escribirse.
+          foreach (Attachment lAnexo in lMensaje.Attachments)
+            lAnexo.ContentStream.Dispose();
+        }
       }
     }
   }

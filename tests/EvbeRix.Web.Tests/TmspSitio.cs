@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using EvbeRix.Db;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace EvbeRix.Web.Tests
 {
@@ -24,6 +25,17 @@ namespace EvbeRix.Web.Tests
 
     public string NombreCorto { get; }
     public int Id { get; }
+
+    /// <summary>Runs a statement with named parameters ("NAME", value) on a connection to the company.</summary>
+    protected static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
+    {
+      using (var lComando = new FbCommand(ASql, AConexion))
+      {
+        foreach (var (lNombre, lValor) in AParametros)
+          lComando.Parameters.AddWithValue("@" + lNombre, lValor ?? DBNull.Value);
+        lComando.ExecuteNonQuery();
+      }
+    }
 
     /// <summary>Creates a server user registered in this company with the privileges given; returns his name.</summary>
     public string CrearUsuario(string APassword, params string[] APrivilegios)
