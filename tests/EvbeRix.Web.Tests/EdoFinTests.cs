@@ -45,16 +45,6 @@ namespace EvbeRix.Web.Tests
             ("ESTADO", lEstado), ("RENGLON", lRenglon), ("TIPO", lTipo), ("TEXTO", lTexto), ("CUENTA", lCuenta));
       }
     }
-
-    private static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
-    {
-      using (var lComando = new FbCommand(ASql, AConexion))
-      {
-        foreach (var (lNombre, lValor) in AParametros)
-          lComando.Parameters.AddWithValue("@" + lNombre, lValor ?? DBNull.Value);
-        lComando.ExecuteNonQuery();
-      }
-    }
   }
 
   public class EdoFinTests : IClassFixture<TmspEmpresaContabilidad>
