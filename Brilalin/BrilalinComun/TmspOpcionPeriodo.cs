@@ -44,5 +44,11 @@ namespace BrilalinComun
     {
       return new DateTime(AFecha.Year, AFecha.Month, DateTime.DaysInMonth(AFecha.Year, AFecha.Month));
     }
+
+    /// <summary>Primer día del año en curso.</summary>
+    public static DateTime GetFechaInicialAnio()
+    {
+      return new DateTime(DateTime.Today.Year, 1, 1);
+    }
   }
 }

@@ -34,3 +34,40 @@ $(document).ready(function () {
         $("html, body").scrollTop(lUltima.offset().top);
     }
 });
+
+// Cards' search box: offers the matches of what is typed (the server gives at most 10); picking
+// one posts its id and shows its card in #contenido. The radios save the search by name or key.
+$(document).on("input", "input[data-url-busqueda]", function () {
+    var lCaja = $(this), lTermino = lCaja.val(), lLista = $("#" + lCaja.attr("data-lista"));
+    if ($.trim(lTermino) === "") {
+        lLista.empty();
+        return;
+    }
+    $.getJSON(lCaja.attr("data-url-busqueda"), { term: lTermino }, function (AItems) {
+        if (lCaja.val() !== lTermino) {
+            return;
+        }
+        lLista.empty();
+        $.each(AItems, function (i, AItem) {
+            lLista.append($("<li/>").append($("<a href='#'/>").attr("data-id", AItem.value).text(AItem.label)));
+        });
+        if (lLista.hasClass("ui-listview")) {
+            lLista.listview("refresh");
+        }
+    });
+});
+$(document).on("click", "ul[data-url-item] a[data-id]", function (e) {
+    e.preventDefault();
+    var lLista = $(this).closest("ul"), lDatos = {};
+    lDatos[lLista.attr("data-campo-id")] = $(this).attr("data-id");
+    $("#" + lLista.attr("data-caja")).val($(this).text());
+    lLista.empty();
+    $.post(lLista.attr("data-url-item"), lDatos, function (AHtml) {
+        $("#contenido").html(AHtml);
+    });
+});
+$(document).on("change", "input[data-url-pref]", function () {
+    $.get($(this).attr("data-url-pref"), { APref: this.value }, function () {
+        $("input[data-url-busqueda]").trigger("input");
+    });
+});
