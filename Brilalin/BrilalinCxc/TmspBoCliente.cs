@@ -8,7 +8,7 @@ namespace BrilalinCxc
 {
   /// <summary>
   /// Cliente (tabla CLIENTES), con lo que su cartera lee de él: moneda, crédito, cargos con sus
-  /// plazos y dirección principal.
+  /// plazos y dirección principal; y lo que muestra su ficha: contacto, correos y suspensión.
   /// </summary>
   public class TmspBoCliente : TmspObjetoDeNegocio
   {
@@ -24,6 +24,32 @@ namespace BrilalinCxc
     public string Nombre { get; set; }
 
     public int MonedaId { get; set; }
+
+    public string Contacto { get; set; }
+
+    /// <summary>Los correos de la dirección principal, como se guardan.</summary>
+    public string EmailImp { get; set; }
+
+    /// <summary>"A" activo, "S" suspendido.</summary>
+    public string Estatus { get; set; }
+
+    public string CausaSusp { get; set; }
+
+    public bool SuspendidoVentas
+    {
+      get { return Estatus == "S"; }
+    }
+
+    /// <summary>Su cartera calculada a hoy: saldo, vencido, por vencer, anticipos...</summary>
+    public TmspCarteraCliente ResumenDeActividades
+    {
+      get
+      {
+        TmspCarteraCliente lCartera = new TmspCarteraCliente { Cliente = this };
+        lCartera.CalcularCartera();
+        return lCartera;
+      }
+    }
 
     /// <summary>La moneda del cliente, leída la primera vez que se pide.</summary>
     public TmspBoMoneda Moneda
@@ -54,6 +80,10 @@ namespace BrilalinCxc
       Nombre = string.Empty;
       MonedaId = 0;
       LimiteCredito = 0;
+      Contacto = string.Empty;
+      EmailImp = string.Empty;
+      Estatus = string.Empty;
+      CausaSusp = string.Empty;
     }
 
     /// <summary>Carga los cargos con saldo y sus plazos a la fecha de corte (null: la fecha del servidor).</summary>
@@ -91,13 +121,24 @@ namespace BrilalinCxc
 
     public override void Recuperar()
     {
-      FSesionBD.SetQuery("SELECT NOMBRE, MONEDA_ID, LIMITE_CREDITO FROM CLIENTES WHERE CLIENTE_ID = @CLIENTE_ID");
+      FSesionBD.SetQuery("SELECT C.NOMBRE, C.MONEDA_ID, C.LIMITE_CREDITO, C.CONTACTO1, C.ESTATUS, C.CAUSA_SUSP, (SELECT FIRST 1 D.EMAIL FROM DIRS_CLIENTES D " +
+        "WHERE D.CLIENTE_ID = C.CLIENTE_ID AND D.ES_DIR_PPAL = 'S' ORDER BY D.DIR_CLI_ID) AS EMAIL FROM CLIENTES C WHERE C.CLIENTE_ID = @CLIENTE_ID");
       FSesionBD.SetQueryParamAsId("CLIENTE_ID", FCliente.Id);
       DataTable lDatos = FSesionBD.EjecutarQueryVista();
-      FCliente.EsNuevo = lDatos.Rows.Count == 0;
-      FCliente.Nombre = FCliente.EsNuevo ? string.Empty : lDatos.Rows[0]["NOMBRE"].ToString();
-      FCliente.MonedaId = FCliente.EsNuevo ? 0 : TmspOpcion.OpcStrToInt(lDatos.Rows[0]["MONEDA_ID"].ToString());
-      FCliente.LimiteCredito = FCliente.EsNuevo ? 0 : (decimal)lDatos.Rows[0]["LIMITE_CREDITO"];
+      int lId = FCliente.Id;
+      FCliente.Inicializar();
+      FCliente.Id = lId;
+      if (lDatos.Rows.Count == 0)
+        return;
+      DataRow lRenglon = lDatos.Rows[0];
+      FCliente.EsNuevo = false;
+      FCliente.Nombre = lRenglon["NOMBRE"].ToString();
+      FCliente.MonedaId = TmspOpcion.OpcStrToInt(lRenglon["MONEDA_ID"].ToString());
+      FCliente.LimiteCredito = (decimal)lRenglon["LIMITE_CREDITO"];
+      FCliente.Contacto = lRenglon["CONTACTO1"].ToString();
+      FCliente.EmailImp = lRenglon["EMAIL"].ToString();
+      FCliente.Estatus = lRenglon["ESTATUS"].ToString();
+      FCliente.CausaSusp = lRenglon["CAUSA_SUSP"].ToString();
     }
   }
 
