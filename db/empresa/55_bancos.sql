@@ -6,9 +6,9 @@
    total less the deposits in transit (a withdrawal already counts when it is issued). Cancelled
    movements (CANCELADO 'S') count for nothing. */
 ALTER TABLE CUENTAS_BANCARIAS
-  ADD BANCO_ID        INTEGER,
-  ADD TIPO_CTABAN_ID  INTEGER,
-  ADD MONEDA_ID       INTEGER;
+  ADD BANCO_ID        INTEGER REFERENCES BANCOS (BANCO_ID),
+  ADD TIPO_CTABAN_ID  INTEGER REFERENCES TIPOS_CTAS_BAN (TIPO_CTABAN_ID),
+  ADD MONEDA_ID       INTEGER REFERENCES MONEDAS (MONEDA_ID);
 
 CREATE GENERATOR ID_MOVTOS_BAN;
 

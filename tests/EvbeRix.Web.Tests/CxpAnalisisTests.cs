@@ -39,7 +39,7 @@ namespace EvbeRix.Web.Tests
       }
     }
 
-    private static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
+    protected static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
     {
       using (var lComando = new FbCommand(ASql, AConexion))
       {
