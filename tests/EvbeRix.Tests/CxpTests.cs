@@ -186,7 +186,7 @@ namespace EvbeRix.Tests
       FEmpresa.Ejecutar("UPDATE PROVEEDORES SET TIPO_PROV_ID = 2 WHERE PROVEEDOR_ID = @ID", "@ID", lProveedor.Id);
       NuevoCargo(lProveedor.Id, "A1", 100m, cHoy.AddDays(-50), cHoy.AddDays(-45));
       NuevoCargo(lProveedor.Id, "A2", 200m, cHoy.AddDays(-5), cHoy.AddDays(-2));
-      NuevoCargo(lProveedor.Id, "A3", 300m, cHoy, cHoy.AddDays(10));
+      NuevoCargo(lProveedor.Id, "A3", 300m, cHoy, cHoy.AddDays(30));
 
       var lConsulta = new TmspConsCxPAnalisis { FechaFinal = cHoy, DiasPeriodoVencido = 30, DiasPeriodoPorVencer = 30, MonedaId = 1, FiltrarConsulta = true, IdFiltro = 2 };
       new TmspPersConsCxPAnalisis().ObtenerDatos(lConsulta);
