@@ -79,7 +79,7 @@ namespace EvbeRix.Web.Tests
         string lHtml = lSitio.Post("/CRUDProveedor/ActionRefrescarDatosProveedor", ("IdProveedor", "1"));
         Assert.Equal(new[] { "Aceros del Norte", "Juan Pérez", "ventas@aceros.example", "$1,660.00", "$1,000.00" },
           Textos(lHtml, "nombreProveedor", "nombreContacto", "correoContacto", "saldoActual", "comprasAnio"));
-        Assert.Equal("/CxpProveedor/ActionInicial?idproveedor=1", Liga(lHtml, "ligaCuentasPorPagar"));
+        Assert.Equal("Aceros del Norte", TmspSitio.Texto(lSitio.Get(Liga(lHtml, "ligaCuentasPorPagar")), "nombreProveedor"));
         Assert.Equal("/ComprasAnio/ActionParametros?consulta=default&tipoconsulta=proveedor&id=1", Liga(lHtml, "ligaComprasAnio"));
         Assert.DoesNotContain("razonesSusp", lHtml);
 
