@@ -26,6 +26,24 @@ namespace BrilalinComun
         throw new TmspException("La fecha " + AFecha + " no es válida; escríbala como dd/mm/aaaa.", 0, "TmspStrings.StrToDateTimeddMMyyyy");
       return lFecha;
     }
+
+    /// <summary>Convierte una fecha y hora dd/MM/yyyy HH:mm:ss; un texto que no lo es lanza TmspException.</summary>
+    public static DateTime StrToDateTimeddMMyyyyHHmmss(string AFechaHora)
+    {
+      DateTime lFechaHora;
+      if (!DateTime.TryParseExact((AFechaHora ?? string.Empty).Trim(), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out lFechaHora))
+        throw new TmspException("La fecha y hora " + AFechaHora + " no es válida; escríbala como dd/mm/aaaa hh:mm:ss.", 0, "TmspStrings.StrToDateTimeddMMyyyyHHmmss");
+      return lFechaHora;
+    }
+
+    /// <summary>Convierte una hora HH:mm:ss; un texto que no lo es lanza TmspException.</summary>
+    public static TimeSpan StrToTimeHHmmss(string AHora)
+    {
+      DateTime lHora;
+      if (!DateTime.TryParseExact((AHora ?? string.Empty).Trim(), "HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out lHora))
+        throw new TmspException("La hora " + AHora + " no es válida; escríbala como hh:mm:ss.", 0, "TmspStrings.StrToTimeHHmmss");
+      return lHora.TimeOfDay;
+    }
   }
 
   /// <summary>

@@ -90,6 +90,8 @@ namespace BrilalinConsultas
     public Guid Id { get; set; }
     public string Nombre { get; set; }
     public string Controlador { get; set; }
+    /// <summary>El reporte de una favorita de un reporte personalizado; vacío en las demás.</summary>
+    public string NombreReporte { get; set; }
   }
 
   /// <summary>
@@ -147,8 +149,7 @@ namespace BrilalinConsultas
       {
         lLector.Close();
       }
-      // Las favoritas de los reportes personalizados (controlador ReportesPers) se agregan aquí
-      // cuando TmspReporteNG guarde sus preferencias.
+      FFavoritas.AddRange(TmspPersPreferenciasReporteNG.RecuperarFavoritas());
       FFavoritas.Sort((a, b) => string.Compare(a.Nombre, b.Nombre, StringComparison.CurrentCultureIgnoreCase));
     }
   }

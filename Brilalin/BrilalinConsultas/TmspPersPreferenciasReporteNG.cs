@@ -53,9 +53,8 @@ namespace BrilalinConsultas
         string lFavorita = (FReporte.NombreReporteFavorito ?? string.Empty).Trim();
         foreach (var lValor in FPersValor.RecuperarValores())
         {
-          var lRaiz = XDocument.Parse(lValor.Value).Root;
-          if (lValor.Key != lNombreValor && (string)lRaiz.Element("NombreReporte") == FReporte.NombreReporte
-              && ((string)lRaiz.Element("NombreReporteFavorito") ?? string.Empty).Trim() == lFavorita)
+          if (lValor.Key != lNombreValor && Elemento(lValor.Value, "NombreReporte") == FReporte.NombreReporte
+              && Elemento(lValor.Value, "NombreReporteFavorito").Trim() == lFavorita)
             throw new TmspException("Ya existe una consulta favorita con el nombre " + lFavorita + ".", 1, "TmspPersPreferenciasReporteNG.Guardar");
         }
       }
@@ -104,6 +103,26 @@ namespace BrilalinConsultas
       FReporte.ParametrosRecuperadosDeRegistry = true;
     }
 
+    /// <summary>Las favoritas de los reportes personalizados del usuario, para el menú de las favoritas.</summary>
+    public static List<TmspConsultaFavorita> RecuperarFavoritas()
+    {
+      var lFavoritas = new List<TmspConsultaFavorita>();
+      var lPersValor = new TmspPersValorSerializado(TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa")) { LlaveRegistry = GetLlaveRegistry() };
+      foreach (var lValor in lPersValor.RecuperarValores())
+      {
+        Guid lId;
+        if (Guid.TryParse(lValor.Key, out lId))
+          lFavoritas.Add(new TmspConsultaFavorita
+          {
+            Id = lId,
+            Controlador = "ReportesPers",
+            Nombre = Elemento(lValor.Value, "NombreReporteFavorito"),
+            NombreReporte = Elemento(lValor.Value, "NombreReporte")
+          });
+      }
+      return lFavoritas;
+    }
+
     public void RecuperarNombreFavorita()
     {
       TmspPreferenciasReporteNG lGuardadas = Leer();
@@ -121,6 +140,11 @@ namespace BrilalinConsultas
     {
       FPersValor.NombreValor = NombreValor();
       return FPersValor.Recuperar<TmspPreferenciasReporteNG>();
+    }
+
+    private static string Elemento(string AXml, string ANombre)
+    {
+      return (string)XDocument.Parse(AXml).Root.Element(ANombre) ?? string.Empty;
     }
 
     private string NombreValor()

@@ -50,7 +50,7 @@ namespace EvbeRix.Controllers
                 }
                 try
                 {
-                    return Session["idfav"].ToString();
+                    return Session["ConsultaFavoritaId"].ToString();
                 }
                 catch
                 {
@@ -464,7 +464,7 @@ namespace EvbeRix.Controllers
             TmspPersPreferenciasReporteNG lTmspPersPreferenciasReporteNG = new TmspPersPreferenciasReporteNG(Reporte);
             if (AEsFavorita)
             {
-                Reporte.Id = new Guid();
+                Reporte.Id = Guid.NewGuid();
                 Reporte.NombreReporteFavorito = ANombreFav;
             }
             else
@@ -713,7 +713,7 @@ namespace EvbeRix.Controllers
 
         private void GenerarYCargarReporte(Boolean AGenerarReporte)
         {
-            String path = Path.Combine(Request.PhysicalApplicationPath, @"temporal\");
+            String path = Path.Combine(Request.PhysicalApplicationPath, ConfigurationManager.AppSettings["Temporal"]);
             if (AGenerarReporte)
             {
 
@@ -773,6 +773,7 @@ namespace EvbeRix.Controllers
             Reporte.NombreSis = ConfigurationManager.AppSettings["NombreApp"];
             Reporte.NombreReporte = HttpUtility.UrlDecode(Request.QueryString["consulta"]);
             Reporte.Id = new Guid("11111111111111111111111111111111");
+            ConsultaFavoritaId = String.Empty;
 
 
         }

@@ -34,7 +34,8 @@ namespace BrilalinConsultas.Mobile
     public string GetMenu(TmspConsultasFavoritas AFavoritas)
     {
       return TmspHtmlMenuMobile.Lista(AFavoritas.Select(f => new[] {
-        "FAV" + f.Id.ToString("N"), f.Controlador + "/ActionMostrarConsultaFavorita?consulta=" + f.Id, f.Nombre }));
+        "FAV" + f.Id.ToString("N"), f.Controlador + "/ActionMostrarConsultaFavorita?consulta="
+          + (string.IsNullOrEmpty(f.NombreReporte) ? f.Id.ToString() : HttpUtility.UrlEncode(f.NombreReporte) + "&idfav=" + f.Id), f.Nombre }));
     }
   }
 
