@@ -36,15 +36,11 @@ namespace EvbeRix.Web.Tests
         ("IMAGEN", Convert.FromBase64String(cPng)));
     }
 
+    /// <summary>Runs a statement on the company, on a connection of its own.</summary>
     public void Ejecutar(string ASql, params (string, object)[] AParametros)
     {
       using (FbConnection lConexion = Admin.ConectarEmpresa(NombreCorto))
-      using (var lComando = new FbCommand(ASql, lConexion))
-      {
-        foreach (var (lNombre, lValor) in AParametros)
-          lComando.Parameters.AddWithValue("@" + lNombre, lValor);
-        lComando.ExecuteNonQuery();
-      }
+        Ejecutar(lConexion, ASql, AParametros);
     }
   }
 
