@@ -13,7 +13,8 @@ namespace EvbeRix.Web.Tests
   /// <summary>
   /// A company with inventory movements (10/01/2024 Tornillo 100, 15/01/2024 Tuerca 50, 01/02/2024 Tornillo
   /// 30, 20/02/2024 Arandela 500; one more, cancelled) and two custom reports: "Movimientos de inventario"
-  /// (a date range, default January 2024, and a list of articles) and "Artículos" (no parameters, an image).
+  /// (a date range, default January 2024, and a list of articles) and "Artículos A+Z" (no parameters, an image; its
+  /// name goes in the menu's link as it is).
   /// </summary>
   public class TmspEmpresaReportes : TmspEmpresaPrueba
   {
@@ -32,7 +33,7 @@ namespace EvbeRix.Web.Tests
         ("CONSULTA", "SELECT M.FECHA, A.NOMBRE AS ARTICULO, M.UNIDADES FROM MOVTOS_IN M JOIN ARTICULOS A ON A.ARTICULO_ID = M.ARTICULO_ID WHERE M.CANCELADO = 'N' ORDER BY M.FECHA"));
       Ejecutar("INSERT INTO REPORTES_PERS_PARAMS (REPORTE_ID, POSICION, NOMBRE, NOMBRE_IMP, TIPO, OPERADOR, CAMPO, VALOR, VALOR2) VALUES (1, 1, 'FECHAS', 'Fecha', 'FECHA', 'ENTRE', 'FECHA', '01/01/2024', '31/01/2024')");
       Ejecutar("INSERT INTO REPORTES_PERS_PARAMS (REPORTE_ID, POSICION, NOMBRE, NOMBRE_IMP, TIPO, OPERADOR, CAMPO) VALUES (1, 2, 'ARTICULOS', 'Artículo', 'TEXTO', 'EN', 'ARTICULO')");
-      Ejecutar("INSERT INTO REPORTES_PERS (REPORTE_ID, NOMBRE, CONSULTA, IMAGEN) VALUES (2, 'Artículos', 'SELECT NOMBRE FROM ARTICULOS ORDER BY NOMBRE', @IMAGEN)",
+      Ejecutar("INSERT INTO REPORTES_PERS (REPORTE_ID, NOMBRE, CONSULTA, IMAGEN) VALUES (2, 'Artículos A+Z', 'SELECT NOMBRE FROM ARTICULOS ORDER BY NOMBRE', @IMAGEN)",
         ("IMAGEN", Convert.FromBase64String(cPng)));
     }
 
@@ -127,7 +128,7 @@ namespace EvbeRix.Web.Tests
       string lUsuario;
       using (TmspSitio lSitio = Entrar(out lUsuario))
       {
-        string lHtml = lSitio.Get(Liga(lSitio, "Artículos"));
+        string lHtml = lSitio.Get(Liga(lSitio, "Artículos A+Z"));
         Assert.Equal(new[] { "Arandela", "Tornillo", "Tuerca" }, Renglones(lHtml));
         Assert.Contains("<img src=\"data:image/png;base64," + TmspEmpresaReportes.cPng + "\"", lHtml);
         Assert.Null(TmspSitio.Texto(lHtml, "ligaParametros"));
