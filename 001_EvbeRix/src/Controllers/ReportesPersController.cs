@@ -771,7 +771,7 @@ namespace EvbeRix.Controllers
             Reporte.RolBD = TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa").ParametrosDeSesion.RoleName;
             Reporte.EmpresaId = TmspStrgyVarGlobales.GetInstancia().EmpresaId;
             Reporte.NombreSis = ConfigurationManager.AppSettings["NombreApp"];
-            Reporte.NombreReporte = Request.QueryString["consulta"];
+            Reporte.NombreReporte = HttpUtility.UrlDecode(Request.QueryString["consulta"]);
             Reporte.Id = new Guid("11111111111111111111111111111111");
             ConsultaFavoritaId = String.Empty;
 

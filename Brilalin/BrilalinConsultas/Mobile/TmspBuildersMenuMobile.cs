@@ -24,7 +24,7 @@ namespace BrilalinConsultas.Mobile
     public string GetMenuReportesPers(List<string> ANombresReportes)
     {
       return TmspHtmlMenuMobile.Lista(ANombresReportes.Select((n, i) => new[] {
-        "PERS" + i, "ReportesPers/ActionParametros?consulta=" + HttpUtility.UrlEncode(n), n }));
+        "PERS" + i, "ReportesPers/ActionParametros?consulta=" + TmspHtmlMenuMobile.NombreEnLiga(n), n }));
     }
   }
 
@@ -35,7 +35,7 @@ namespace BrilalinConsultas.Mobile
     {
       return TmspHtmlMenuMobile.Lista(AFavoritas.Select(f => new[] {
         "FAV" + f.Id.ToString("N"), f.Controlador + "/ActionMostrarConsultaFavorita?consulta="
-          + (string.IsNullOrEmpty(f.NombreReporte) ? f.Id.ToString() : HttpUtility.UrlEncode(f.NombreReporte) + "&idfav=" + f.Id), f.Nombre }));
+          + (string.IsNullOrEmpty(f.NombreReporte) ? f.Id.ToString() : TmspHtmlMenuMobile.NombreEnLiga(f.NombreReporte) + "&idfav=" + f.Id), f.Nombre }));
     }
   }
 
@@ -52,6 +52,15 @@ namespace BrilalinConsultas.Mobile
         lHtml.Append("<li><a id=\"").Append(lLiga[0]).Append("\" class=\"LigaMenuCons\" data-ajax=\"false\" href=\"")
           .Append(HttpUtility.HtmlAttributeEncode(VirtualPathUtility.AppendTrailingSlash(HttpRuntime.AppDomainAppVirtualPath) + lLiga[1])).Append("\">").Append(HttpUtility.HtmlEncode(lLiga[2])).Append("</a></li>");
       return lHtml.Length == 0 ? string.Empty : "<ul data-role=\"listview\" data-inset=\"true\">" + lHtml + "</ul>";
+    }
+
+    /// <summary>
+    /// Nombre de reporte para la liga: ReportesPers lo decodifica una vez más después de leerlo de
+    /// la dirección, así que va codificado dos veces.
+    /// </summary>
+    public static string NombreEnLiga(string ANombre)
+    {
+      return HttpUtility.UrlEncode(HttpUtility.UrlEncode(ANombre));
     }
   }
 }
