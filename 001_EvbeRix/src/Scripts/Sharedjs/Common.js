@@ -21,3 +21,12 @@ $(document).on("collapsibleexpand", "#menuConsultas [data-role='collapsible']", 
 $(document).on("click", "#menuConsultas a.LigaMenuCons", function () {
     $.ajax({ url: $("#menuConsultas").attr("data-url-liga"), data: { AId: this.id }, async: false });
 });
+// A request that fails on the server brings the error page: its message goes above the part the
+// form updates, which stays as it was.
+$(document).ajaxError(function (AEvento, AXhr) {
+    var lError = $("<div>").html(AXhr.responseText).find("#error");
+    if (lError.length > 0) {
+        $("#contenido .Error").remove();
+        $("#contenido").prepend(lError);
+    }
+});

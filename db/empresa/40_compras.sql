@@ -1,0 +1,45 @@
+/* Company database: purchase documents and what the purchase queries (Compras de un período,
+   Compras del año, Mayores compras) read. A purchase (DOCTOS_CM) is bought from a supplier into a
+   warehouse, in a currency at an exchange rate to the local one; its lines (DOCTOS_CM_DET) say
+   how many units of an article at what unit price, and the line's amount before taxes in the
+   document's currency. A cancelled purchase (CANCELADO 'S') counts for nothing. Identifiers come
+   from ID_DOCTOS. ALMACEN_ID and MONEDA_ID carry no FK: their catalogs belong to another file. */
+
+CREATE TABLE DOCTOS_CM (
+  DOCTO_CM_ID   INTEGER NOT NULL PRIMARY KEY,
+  FECHA         DATE NOT NULL,
+  PROVEEDOR_ID  INTEGER NOT NULL REFERENCES PROVEEDORES (PROVEEDOR_ID),
+  ALMACEN_ID    INTEGER NOT NULL,
+  MONEDA_ID     INTEGER,
+  TIPO_CAMBIO   NUMERIC(18,6) DEFAULT 1 NOT NULL,
+  CANCELADO     CHAR(1) DEFAULT 'N' NOT NULL CHECK (CANCELADO IN ('S', 'N'))
+);
+CREATE INDEX DOCTOS_CM_FECHA ON DOCTOS_CM (FECHA);
+
+CREATE TABLE DOCTOS_CM_DET (
+  DOCTO_CM_DET_ID  INTEGER NOT NULL PRIMARY KEY,
+  DOCTO_CM_ID      INTEGER NOT NULL REFERENCES DOCTOS_CM (DOCTO_CM_ID) ON DELETE CASCADE,
+  ARTICULO_ID      INTEGER NOT NULL REFERENCES ARTICULOS (ARTICULO_ID),
+  UNIDADES         NUMERIC(18,5) NOT NULL,
+  PRECIO_UNITARIO  NUMERIC(18,6) DEFAULT 0 NOT NULL,
+  IMPORTE          NUMERIC(15,2) DEFAULT 0 NOT NULL
+);
+
+/* One row per line of a purchase that is not cancelled, with the dimensions the queries break
+   down and filter by (id and name; an article without a line, a supplier without a type, ...
+   get a name in parentheses) and the amount in local currency. */
+CREATE VIEW VISTA_COMPRAS (FECHA, PROVEEDOR_ID, PROVEEDOR, TIPO_PROV_ID, TIPO_PROV, ALMACEN_ID, ALMACEN,
+  ARTICULO_ID, ARTICULO, LINEA_ARTICULO_ID, LINEA, GRUPO_LINEA_ID, GRUPO, UNIDADES, IMPORTE) AS
+SELECT D.FECHA, D.PROVEEDOR_ID, P.NOMBRE, P.TIPO_PROV_ID, COALESCE(T.NOMBRE, '(Sin tipo)'),
+  D.ALMACEN_ID, COALESCE(AL.NOMBRE, '(Sin almacén)'), DD.ARTICULO_ID, A.NOMBRE,
+  A.LINEA_ARTICULO_ID, COALESCE(L.NOMBRE, '(Sin línea)'), L.GRUPO_LINEA_ID, COALESCE(G.NOMBRE, '(Sin grupo)'),
+  DD.UNIDADES, CAST(DD.IMPORTE * D.TIPO_CAMBIO AS NUMERIC(18,2))
+FROM DOCTOS_CM D
+JOIN DOCTOS_CM_DET DD ON DD.DOCTO_CM_ID = D.DOCTO_CM_ID
+JOIN ARTICULOS A ON A.ARTICULO_ID = DD.ARTICULO_ID
+JOIN PROVEEDORES P ON P.PROVEEDOR_ID = D.PROVEEDOR_ID
+LEFT JOIN TIPOS_PROV T ON T.TIPO_PROV_ID = P.TIPO_PROV_ID
+LEFT JOIN ALMACENES AL ON AL.ALMACEN_ID = D.ALMACEN_ID
+LEFT JOIN LINEAS_ARTICULOS L ON L.LINEA_ARTICULO_ID = A.LINEA_ARTICULO_ID
+LEFT JOIN GRUPOS_LINEAS G ON G.GRUPO_LINEA_ID = L.GRUPO_LINEA_ID
+WHERE D.CANCELADO = 'N';
