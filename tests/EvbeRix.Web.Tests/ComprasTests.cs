@@ -24,37 +24,26 @@ namespace EvbeRix.Web.Tests
     {
       using (FbConnection lConexion = Admin.ConectarEmpresa(NombreCorto))
       {
-        void Ejecutar(string ASql, params object[] AValores)
-        {
-          using (var lComando = new FbCommand(ASql, lConexion))
-          {
-            for (int i = 0; i < AValores.Length; i++)
-              lComando.Parameters.AddWithValue("@P" + i, AValores[i] ?? DBNull.Value);
-            lComando.ExecuteNonQuery();
-          }
-        }
-        Ejecutar("INSERT INTO TIPOS_PROV (TIPO_PROV_ID, NOMBRE) VALUES (1, 'Nacionales')");
-        Ejecutar("INSERT INTO PROVEEDORES (PROVEEDOR_ID, NOMBRE, TIPO_PROV_ID) VALUES (1, 'Proveedor A', 1)");
-        Ejecutar("INSERT INTO PROVEEDORES (PROVEEDOR_ID, NOMBRE) VALUES (2, 'Proveedor B')");
-        Ejecutar("INSERT INTO GRUPOS_LINEAS (GRUPO_LINEA_ID, NOMBRE) VALUES (1, 'Ferretería')");
-        Ejecutar("INSERT INTO ALMACENES (ALMACEN_ID, NOMBRE) VALUES (1, 'General')");
-        Ejecutar("INSERT INTO CUENTAS_CORREO (CUENTA_CORREO_ID, CORREO) VALUES (1, 'compras@empresa.example')");
+        Ejecutar(lConexion, "INSERT INTO TIPOS_PROV (TIPO_PROV_ID, NOMBRE) VALUES (1, 'Nacionales')");
+        Ejecutar(lConexion, "INSERT INTO PROVEEDORES (PROVEEDOR_ID, NOMBRE, TIPO_PROV_ID) VALUES (1, 'Proveedor A', 1)");
+        Ejecutar(lConexion, "INSERT INTO PROVEEDORES (PROVEEDOR_ID, NOMBRE) VALUES (2, 'Proveedor B')");
+        Ejecutar(lConexion, "INSERT INTO GRUPOS_LINEAS (GRUPO_LINEA_ID, NOMBRE) VALUES (1, 'Ferretería')");
+        Ejecutar(lConexion, "INSERT INTO ALMACENES (ALMACEN_ID, NOMBRE) VALUES (1, 'General')");
+        Ejecutar(lConexion, "INSERT INTO CUENTAS_CORREO (CUENTA_CORREO_ID, CORREO) VALUES (1, 'compras@empresa.example')");
         foreach (var (lLinea, lGrupo, lNombre) in new[] { (1, (int?)1, "Tornillos"), (2, 1, "Pinturas"), (3, null, "Varios") })
-          Ejecutar("INSERT INTO LINEAS_ARTICULOS (LINEA_ARTICULO_ID, GRUPO_LINEA_ID, NOMBRE) VALUES (@P0, @P1, @P2)", lLinea, lGrupo, lNombre);
-        // (purchase, days from today, supplier, exchange rate, cancelled)
-        foreach (var (lCompra, lDias, lProveedor, lCambio, lCancelado) in new[] { (1, 0, 1, 1, "N"), (2, 0, 2, 20, "N"), (3, 0, 1, 1, "S"), (4, -1, 1, 1, "N"), (5, 0, 2, 1, "N") })
-          Ejecutar("INSERT INTO DOCTOS_CM (DOCTO_CM_ID, FECHA, PROVEEDOR_ID, ALMACEN_ID, TIPO_CAMBIO, CANCELADO) VALUES (@P0, DATEADD(@P1 YEAR TO CURRENT_DATE), @P2, 1, @P3, @P4)",
-            lCompra, lDias, lProveedor, lCambio, lCancelado);
+          Ejecutar(lConexion, "INSERT INTO LINEAS_ARTICULOS (LINEA_ARTICULO_ID, GRUPO_LINEA_ID, NOMBRE) VALUES (@ID, @GRUPO, @NOMBRE)",
+            ("ID", lLinea), ("GRUPO", lGrupo), ("NOMBRE", lNombre));
+        foreach (var (lArticulo, lNombre, lLinea) in new[] { (1, "Tornillo", 1), (2, "Pintura", 2) }.Concat(Enumerable.Range(11, 12).Select(a => (a, "Art " + a, 3))))
+          Ejecutar(lConexion, "INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, LINEA_ARTICULO_ID) VALUES (@ID, @NOMBRE, @LINEA)", ("ID", lArticulo), ("NOMBRE", lNombre), ("LINEA", lLinea));
+        // (purchase, years from today, supplier, exchange rate, cancelled)
+        foreach (var (lCompra, lAnios, lProveedor, lCambio, lCancelado) in new[] { (1, 0, 1, 1, "N"), (2, 0, 2, 20, "N"), (3, 0, 1, 1, "S"), (4, -1, 1, 1, "N"), (5, 0, 2, 1, "N") })
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_CM (DOCTO_CM_ID, FECHA, PROVEEDOR_ID, ALMACEN_ID, TIPO_CAMBIO, CANCELADO) VALUES (@ID, DATEADD(@ANIOS YEAR TO CURRENT_DATE), @PROV, 1, @CAMBIO, @CANCELADO)",
+            ("ID", lCompra), ("ANIOS", lAnios), ("PROV", lProveedor), ("CAMBIO", lCambio), ("CANCELADO", lCancelado));
         // (line, purchase, article, units, amount)
-        var lLineas = new[] { (1, 1, 1, 100, 1000), (2, 1, 2, 10, 500), (3, 2, 1, 5, 10), (4, 3, 1, 1000, 9999), (5, 4, 1, 50, 400) }
-          .Concat(Enumerable.Range(11, 12).Select(a => (a, 5, a, 1, 1)));
-        Ejecutar("INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, LINEA_ARTICULO_ID) VALUES (1, 'Tornillo', 1)");
-        Ejecutar("INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, LINEA_ARTICULO_ID) VALUES (2, 'Pintura', 2)");
-        foreach (int lArticulo in Enumerable.Range(11, 12))
-          Ejecutar("INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, LINEA_ARTICULO_ID) VALUES (@P0, @P1, 3)", lArticulo, "Art " + lArticulo);
-        foreach (var (lLinea, lCompra, lArticulo, lUnidades, lImporte) in lLineas)
-          Ejecutar("INSERT INTO DOCTOS_CM_DET (DOCTO_CM_DET_ID, DOCTO_CM_ID, ARTICULO_ID, UNIDADES, IMPORTE) VALUES (@P0, @P1, @P2, @P3, @P4)",
-            lLinea, lCompra, lArticulo, lUnidades, lImporte);
+        foreach (var (lLinea, lCompra, lArticulo, lUnidades, lImporte) in new[] { (1, 1, 1, 100, 1000), (2, 1, 2, 10, 500), (3, 2, 1, 5, 10), (4, 3, 1, 1000, 9999), (5, 4, 1, 50, 400) }
+          .Concat(Enumerable.Range(11, 12).Select(a => (a, 5, a, 1, 1))))
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_CM_DET (DOCTO_CM_DET_ID, DOCTO_CM_ID, ARTICULO_ID, UNIDADES, IMPORTE) VALUES (@ID, @COMPRA, @ART, @UNIDADES, @IMPORTE)",
+            ("ID", lLinea), ("COMPRA", lCompra), ("ART", lArticulo), ("UNIDADES", lUnidades), ("IMPORTE", lImporte));
       }
     }
   }
