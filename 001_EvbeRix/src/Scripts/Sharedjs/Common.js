@@ -34,3 +34,13 @@ $(document).ready(function () {
         $("html, body").scrollTop(lUltima.offset().top);
     }
 });
+
+// A request that fails on the server brings the error page: its message goes above the part the
+// form updates, which stays as it was.
+$(document).ajaxError(function (AEvento, AXhr) {
+    var lError = $("<div>").html(AXhr.responseText).find("#error");
+    if (lError.length > 0) {
+        $("#contenido .Error").remove();
+        $("#contenido").prepend(lError);
+    }
+});
