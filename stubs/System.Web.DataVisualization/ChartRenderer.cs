@@ -139,7 +139,8 @@ namespace System.Web.UI.DataVisualization.Charting
             bool lHoriz = ASeries[0].ChartType == SeriesChartType.Bar;
             ChartArea lZona = AChart.ChartAreas.Items.FirstOrDefault();
             string lFormato = lZona?.AxisY.LabelStyle.Format ?? "", lTituloCat = lZona?.AxisX.Title ?? "", lTituloVal = lZona?.AxisY.Title ?? "";
-            DibujarLeyenda(ASeries.Select((s, i) => (string.IsNullOrEmpty(s.LegendText) ? s.Name : s.LegendText, ColorSerie(s, i))).ToList(), ref AArea);
+            DibujarLeyenda(ASeries.Select((s, i) => (s, i)).Where(t => t.s.IsVisibleInLegend)
+                .Select(t => (string.IsNullOrEmpty(t.s.LegendText) ? t.s.Name : t.s.LegendText, ColorSerie(t.s, t.i))).ToList(), ref AArea);
 
             // Value axis from 0 (or the negative minimum) to the maximum, rounded out to ~5 steps.
             int n = ASeries.Max(s => s.Points.Count);

@@ -47,6 +47,7 @@ namespace System.Web.UI.DataVisualization.Charting
         public SeriesChartType ChartType { get; set; } = SeriesChartType.Column;
         public DataPointCollection Points { get; } = new DataPointCollection();
         public string LegendText { get; set; }
+        public bool IsVisibleInLegend { get; set; } = true;
         public Color Color { get; set; } = Color.Empty; // Empty: the renderer takes one from its palette.
     }
 

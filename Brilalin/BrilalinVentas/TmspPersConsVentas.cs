@@ -1,0 +1,148 @@
+using System;
+using BrilalinComun;
+
+namespace BrilalinVentas
+{
+  /// <summary>
+  /// Base de los persistores de las consultas de ventas: guarda y lee sus parámetros bajo la llave
+  /// de la estrategia y ejecuta la consulta en una transacción de sólo lectura.
+  /// </summary>
+  public abstract class TmspPersConsVentas<TConsulta> : TmspPersConsulta where TConsulta : class, ImspConsulta
+  {
+    private readonly string FLlaveRegistry;
+
+    protected TmspPersConsVentas(string ALlaveRegistry)
+    {
+      FLlaveRegistry = ALlaveRegistry;
+      FPersValorSerializado.LlaveRegistry = ALlaveRegistry;
+    }
+
+    /// <summary>Lee las ventas de la consulta con la estrategia y deja sus tablas en la consulta.</summary>
+    protected abstract void Ejecutar(TConsulta AConsulta);
+
+    protected override ImspConsulta Recuperar()
+    {
+      return FPersValorSerializado.Recuperar<TConsulta>();
+    }
+
+    protected override void GuardarSerializado(ImspConsulta AConsulta)
+    {
+      FPersValorSerializado.Guardar(AConsulta as TConsulta);
+    }
+
+    public override void ObtenerDatos(ImspConsulta AConsulta)
+    {
+      try
+      {
+        FSesionBD.SetTransactionType(TmspCommon.TmspTransactionType.tstReadOnly, false);
+        FSesionBD.StartTransaction(this);
+        Ejecutar((TConsulta)AConsulta);
+        FSesionBD.CommitTransaction(this);
+      }
+      catch (TmspException e)
+      {
+        FSesionBD.RollbackTransaction(this);
+        RedactarError(e, "generar");
+        throw;
+      }
+    }
+
+    /// <summary>La llave de la estrategia (vacía mientras el constructor base aún no la recibe).</summary>
+    public override string GetLlaveRegistry()
+    {
+      return FLlaveRegistry ?? string.Empty;
+    }
+
+    protected override string GetNombreValorRegistry()
+    {
+      return "default";
+    }
+
+    /// <summary>
+    /// Fechas de los períodos que terminan hoy (del servidor): 0 el día, 1 la semana desde el
+    /// lunes, 2 el mes, 3 el año. Otro período (4) conserva las fechas que trae.
+    /// </summary>
+    protected static void CalcularPeriodo(int APeriodo, ref DateTime AFechaInicial, ref DateTime AFechaFinal)
+    {
+      if (APeriodo > 3)
+        return;
+      DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
+      AFechaFinal = lHoy;
+      switch (APeriodo)
+      {
+        case 0: AFechaInicial = lHoy; break;
+        case 1: AFechaInicial = lHoy.AddDays(-(((int)lHoy.DayOfWeek + 6) % 7)); break;
+        case 2: AFechaInicial = new DateTime(lHoy.Year, lHoy.Month, 1); break;
+        default: AFechaInicial = new DateTime(lHoy.Year, 1, 1); break;
+      }
+    }
+  }
+
+  /// <summary>Persistor de la consulta de ventas del año.</summary>
+  public class TmspPersConsVentasAnio : TmspPersConsVentas<TmspConsVentasAnio>
+  {
+    private readonly ImspStrtgyConsVentasAnio FStrategy;
+
+    public TmspPersConsVentasAnio(ImspStrtgyConsVentasAnio AStrategy) : base(AStrategy.LlaveRegistry)
+    {
+      FStrategy = AStrategy;
+    }
+
+    protected override void Ejecutar(TmspConsVentasAnio AConsulta)
+    {
+      AConsulta.TblTotales = null;
+      AConsulta.TblDesglose = null;
+      FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
+      AConsulta.TblTotales = FStrategy.TblTotales;
+      AConsulta.TblDesglose = FStrategy.TblDesglose;
+    }
+  }
+
+  /// <summary>Persistor de la consulta de ventas de un período; fija antes las fechas del período.</summary>
+  public class TmspPersConsVentasPorPeriodo : TmspPersConsVentas<TmspConsVentasPorPeriodo>
+  {
+    private readonly ImspStrtgyConsVentasPorPeriodo FStrategy;
+
+    public TmspPersConsVentasPorPeriodo(ImspStrtgyConsVentasPorPeriodo AStrategy) : base(AStrategy.LlaveRegistry)
+    {
+      FStrategy = AStrategy;
+    }
+
+    protected override void Ejecutar(TmspConsVentasPorPeriodo AConsulta)
+    {
+      AConsulta.TblTotales = null;
+      AConsulta.TblDesglose = null;
+      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
+      CalcularPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      AConsulta.FechaInicial = lInicial;
+      AConsulta.FechaFinal = lFinal;
+      FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
+      AConsulta.TblTotales = FStrategy.TblTotales;
+      AConsulta.TblDesglose = FStrategy.TblDesglose;
+    }
+  }
+
+  /// <summary>Persistor de la consulta de mayores ventas; fija antes las fechas del período.</summary>
+  public class TmspPersConsVentasMayores : TmspPersConsVentas<TmspConsVentasMayores>
+  {
+    private readonly ImspStrtgyConsVentasMayores FStrategy;
+
+    public TmspPersConsVentasMayores(ImspStrtgyConsVentasMayores AStrategy) : base(AStrategy.LlaveRegistry)
+    {
+      FStrategy = AStrategy;
+    }
+
+    protected override void Ejecutar(TmspConsVentasMayores AConsulta)
+    {
+      AConsulta.TblTotales = null;
+      AConsulta.TblDesglose = null;
+      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
+      CalcularPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      AConsulta.FechaInicial = lInicial;
+      AConsulta.FechaFinal = lFinal;
+      FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
+      AConsulta.TblTotales = FStrategy.TblTotales;
+      AConsulta.TblDesglose = FStrategy.TblDesglose;
+    }
+  }
+}
