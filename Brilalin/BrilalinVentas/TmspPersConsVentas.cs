@@ -5,15 +5,18 @@ namespace BrilalinVentas
 {
   /// <summary>
   /// Base de los persistores de las consultas de ventas: guarda y lee sus parámetros bajo la llave
-  /// de la estrategia y ejecuta la consulta en una transacción de sólo lectura.
+  /// de la estrategia (la última consulta usada con su nombre de valor) y ejecuta la consulta en
+  /// una transacción de sólo lectura.
   /// </summary>
   public abstract class TmspPersConsVentas<TConsulta> : TmspPersConsulta where TConsulta : class, ImspConsulta
   {
     private readonly string FLlaveRegistry;
+    private readonly string FNombreValorRegistry;
 
-    protected TmspPersConsVentas(string ALlaveRegistry)
+    protected TmspPersConsVentas(string ALlaveRegistry, string ANombreValorRegistry)
     {
       FLlaveRegistry = ALlaveRegistry;
+      FNombreValorRegistry = ANombreValorRegistry;
       FPersValorSerializado.LlaveRegistry = ALlaveRegistry;
     }
 
@@ -39,10 +42,12 @@ namespace BrilalinVentas
         Ejecutar((TConsulta)AConsulta);
         FSesionBD.CommitTransaction(this);
       }
-      catch (TmspException e)
+      catch (Exception e)
       {
+        // Cualquier error deshace la transacción: la sesión de la empresa sigue en uso en la sesión web.
         FSesionBD.RollbackTransaction(this);
-        RedactarError(e, "generar");
+        if (e is TmspException)
+          RedactarError((TmspException)e, "generar");
         throw;
       }
     }
@@ -55,7 +60,7 @@ namespace BrilalinVentas
 
     protected override string GetNombreValorRegistry()
     {
-      return "default";
+      return FNombreValorRegistry ?? "default";
     }
 
     /// <summary>
@@ -78,12 +83,12 @@ namespace BrilalinVentas
     }
   }
 
-  /// <summary>Persistor de la consulta de ventas del año.</summary>
+  /// <summary>Persistor de la consulta de ventas del año; un año 0 (nunca indicado) es el año en curso del servidor.</summary>
   public class TmspPersConsVentasAnio : TmspPersConsVentas<TmspConsVentasAnio>
   {
     private readonly ImspStrtgyConsVentasAnio FStrategy;
 
-    public TmspPersConsVentasAnio(ImspStrtgyConsVentasAnio AStrategy) : base(AStrategy.LlaveRegistry)
+    public TmspPersConsVentasAnio(ImspStrtgyConsVentasAnio AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
     {
       FStrategy = AStrategy;
     }
@@ -92,6 +97,8 @@ namespace BrilalinVentas
     {
       AConsulta.TblTotales = null;
       AConsulta.TblDesglose = null;
+      if (AConsulta.Anio == 0)
+        AConsulta.Anio = TmspInfoServerBd.GetFechaHoraServer().Year;
       FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
       AConsulta.TblTotales = FStrategy.TblTotales;
       AConsulta.TblDesglose = FStrategy.TblDesglose;
@@ -103,7 +110,7 @@ namespace BrilalinVentas
   {
     private readonly ImspStrtgyConsVentasPorPeriodo FStrategy;
 
-    public TmspPersConsVentasPorPeriodo(ImspStrtgyConsVentasPorPeriodo AStrategy) : base(AStrategy.LlaveRegistry)
+    public TmspPersConsVentasPorPeriodo(ImspStrtgyConsVentasPorPeriodo AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
     {
       FStrategy = AStrategy;
     }
@@ -127,7 +134,7 @@ namespace BrilalinVentas
   {
     private readonly ImspStrtgyConsVentasMayores FStrategy;
 
-    public TmspPersConsVentasMayores(ImspStrtgyConsVentasMayores AStrategy) : base(AStrategy.LlaveRegistry)
+    public TmspPersConsVentasMayores(ImspStrtgyConsVentasMayores AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
     {
       FStrategy = AStrategy;
     }

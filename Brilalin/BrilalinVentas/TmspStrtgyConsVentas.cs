@@ -7,8 +7,7 @@ namespace BrilalinVentas
 {
   /// <summary>
   /// Base de las estrategias de las consultas de ventas. La estrategia fija el alcance (todas las
-  /// ventas, las de un cliente o las de un artículo) y la llave bajo la que se guardan las
-  /// consultas de ese alcance; las ventas se leen de la vista VENTAS_DET (renglones en moneda de la
+  /// ventas, las de un cliente o las de un artículo) y dónde se guardan sus consultas; las ventas se leen de la vista VENTAS_DET (renglones en moneda de la
   /// empresa, negativos en las devoluciones).
   /// </summary>
   public abstract class TmspStrtgyConsVentas
@@ -39,18 +38,28 @@ namespace BrilalinVentas
     }
 
     /// <summary>
-    /// \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;Consulta&gt; para todas las ventas; las de
-    /// un cliente o un artículo se guardan aparte (...\Consultas\Clientes\&lt;Consulta&gt;,
-    /// ...\Consultas\Articulos\&lt;Consulta&gt;).
+    /// \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;Consulta&gt;, la misma para los tres alcances, así
+    /// una favorita se abre desde el menú con cualquiera de ellos.
     /// </summary>
     public string LlaveRegistry
     {
       get
       {
         var lGlobales = TmspStrgyVarGlobales.GetInstancia();
-        string lAlcance = FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorCliente ? @"Clientes\"
-          : FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorArticulo ? @"Articulos\" : string.Empty;
-        return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + lAlcance + FConsulta;
+        return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + FConsulta;
+      }
+    }
+
+    /// <summary>
+    /// Nombre de la última consulta usada: "default" para todas las ventas, "defaultClientes" y
+    /// "defaultArticulos" para las de un cliente y un artículo, que no heredan los filtros de aquélla.
+    /// </summary>
+    public string NombreValorRegistry
+    {
+      get
+      {
+        return FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorCliente ? "defaultClientes"
+          : FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorArticulo ? "defaultArticulos" : "default";
       }
     }
 

@@ -375,7 +375,7 @@ namespace EvbeRix.Controllers
         /// </summary>
         public ActionResult ActionProcesarFavorita(TmspVentasAnioModel AModel)
         {
-            AModel.TituloPagina = this.cTituloAddFav;
+            AModel.TituloPagina = cTituloAddFav;
 
             try
             {
@@ -480,7 +480,7 @@ namespace EvbeRix.Controllers
                 return this.PartialView("Consulta", this.Modelo);
             }
 
-            this.Modelo.Error.Add(this.cErrorNoHayDatos);
+            this.Modelo.Error.Add(cErrorNoHayDatos);
 
             this.ConfigurarListas();
 
@@ -655,14 +655,14 @@ namespace EvbeRix.Controllers
             {
                 Modelo.Error.Add(lEx.MessageBrilalin);
                 Modelo.ErrorRecuperarPrefsCorreo = lEx.Referencia == "ExistenPreferencias";
-                Modelo.TituloPagina = this.cTituloEnviarCorreo;
+                Modelo.TituloPagina = cTituloEnviarCorreo;
                 this.ModelState.Remove("TituloPagina");
 
                 return this.PartialView("EnviarCorreo", Modelo);
             }
 
             this.ObjEnviarCorreo = lControladorEnviarCorreo;
-            Modelo.TituloPagina = this.cTituloEnviarCorreo;
+            Modelo.TituloPagina = cTituloEnviarCorreo;
             this.ModelState.Remove("TituloPagina");
 
             return this.PartialView("EnviarCorreo", Modelo);
