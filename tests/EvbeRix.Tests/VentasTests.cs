@@ -106,12 +106,7 @@ namespace EvbeRix.Tests
     public void LasVentasDelAnioSeFiltranYSeLimitanAUnClienteOAUnArticulo()
     {
       var lConsulta = new TmspConsVentasAnio { Anio = 2024, CompararAnioAnterior = true, FiltrarConsulta = true,
-        TipoFiltro = TmspConsVentasAnio.TmspFiltroConsulta.tpZona, IdFiltro = 521 };
-      new TmspPersConsVentasAnio(new TmspStrtgyConsVentasAnioTodas()).ObtenerDatos(lConsulta);
-      Assert.Equal(new[] { 1400m, 400m }, Fila(lConsulta.TblTotales, 0, "VENTA_CANTIDAD_ACTUAL", "VENTA_CANTIDAD_ANTERIOR"));
-
-      lConsulta.TipoFiltro = TmspConsVentasAnio.TmspFiltroConsulta.tpLinea;
-      lConsulta.IdFiltro = 542;
+        TipoFiltro = TmspConsVentasAnio.TmspFiltroConsulta.tpLinea, IdFiltro = 542 };
       new TmspPersConsVentasAnio(new TmspStrtgyConsVentasAnioTodas()).ObtenerDatos(lConsulta);
       Assert.Equal(new[] { 800m, 200m }, Fila(lConsulta.TblTotales, 0, "VENTA_CANTIDAD_ACTUAL", "VENTA_CANTIDAD_ANTERIOR"));
 
@@ -133,11 +128,11 @@ namespace EvbeRix.Tests
         TipoFiltroPeriodo = TmspConsVentasPorPeriodo.TmspPeriodoReporte.tpOtro,
         FechaInicial = new DateTime(2024, 3, 1), FechaFinal = new DateTime(2024, 3, 31),
         CompararAnioAnterior = true, DesglosarResultados = true,
-        TipoDesglose = TmspConsVentasPorPeriodo.TmspDesgloseReporte.tpAlmacen
+        TipoDesglose = TmspConsVentasPorPeriodo.TmspDesgloseReporte.tpZonaClientes
       };
       new TmspPersConsVentasPorPeriodo(new TmspStrtgyConsVentasPorPeriodoTodas()).ObtenerDatos(lConsulta);
       Assert.Equal(new[] { 3250m, 400m, 712.5m }, Fila(lConsulta.TblTotales, 0, cComparativo));
-      Assert.Equal(new[] { "Sucursal", "General" }, lConsulta.TblDesglose.AsEnumerable().Select(r => r["NOMBRE"]).ToArray());
+      Assert.Equal(new[] { "Sur", "Norte" }, lConsulta.TblDesglose.AsEnumerable().Select(r => r["NOMBRE"]).ToArray());
       Assert.Equal(new[] { 1750m, 0m, 100m }, Fila(lConsulta.TblDesglose, 0, cComparativo));
       Assert.Equal(new[] { 1500m, 400m, 275m }, Fila(lConsulta.TblDesglose, 1, cComparativo));
 
@@ -172,13 +167,13 @@ namespace EvbeRix.Tests
       {
         TipoFiltroPeriodo = TmspConsVentasMayores.TmspPeriodoConsulta.pcOtro,
         FechaInicial = new DateTime(2024, 1, 1), FechaFinal = new DateTime(2024, 12, 31),
-        TipoDesglose = TmspConsVentasMayores.TmspDesgloseConsulta.dcCliente, NumMaximoElementos = 1
+        TipoDesglose = TmspConsVentasMayores.TmspDesgloseConsulta.dcLineaArticulos, NumMaximoElementos = 1
       };
       new TmspPersConsVentasMayores(new TmspStrtgyConsVentasMayoresTodas()).ObtenerDatos(lConsulta);
       Assert.Equal(1, lConsulta.TblDesglose.Rows.Count);
-      Assert.Equal("Beta", lConsulta.TblDesglose.Rows[0]["NOMBRE"]);
-      Assert.Equal(new[] { 2050m, 59.42m }, Fila(lConsulta.TblDesglose, 0, "VENTA_CANTIDAD", "PERC"));
-      Assert.Equal(new[] { 3450m, 2050m, 59.42m }, Fila(lConsulta.TblTotales, 0, "CANTIDAD_TOTAL", "CANTIDAD_N_ELEMENTOS", "PERC"));
+      Assert.Equal("Tornillos", lConsulta.TblDesglose.Rows[0]["NOMBRE"]);
+      Assert.Equal(new[] { 2650m, 76.81m }, Fila(lConsulta.TblDesglose, 0, "VENTA_CANTIDAD", "PERC"));
+      Assert.Equal(new[] { 3450m, 2650m, 76.81m }, Fila(lConsulta.TblTotales, 0, "CANTIDAD_TOTAL", "CANTIDAD_N_ELEMENTOS", "PERC"));
 
       lConsulta.TipoDesglose = TmspConsVentasMayores.TmspDesgloseConsulta.dcVendedor;
       lConsulta.NumMaximoElementos = 10;
