@@ -7,8 +7,9 @@ namespace BrilalinVentas
 {
   /// <summary>
   /// Base de las estrategias de las consultas de ventas. La estrategia fija el alcance (todas las
-  /// ventas, las de un cliente o las de un artículo) y dónde se guardan sus consultas; las ventas se leen de la vista VENTAS_DET (renglones en moneda de la
-  /// empresa, negativos en las devoluciones).
+  /// ventas, las de un cliente o las de un artículo) y dónde se guardan sus consultas; las ventas
+  /// se leen de la vista VENTAS_DET (renglones en moneda de la empresa, negativos en las
+  /// devoluciones).
   /// </summary>
   public abstract class TmspStrtgyConsVentas
   {
