@@ -71,3 +71,13 @@ $(document).on("change", "input[data-url-pref]", function () {
         $("input[data-url-busqueda]").trigger("input");
     });
 });
+
+// A request that fails on the server brings the error page: its message goes above the part the
+// form updates, which stays as it was.
+$(document).ajaxError(function (AEvento, AXhr) {
+    var lError = $("<div>").html(AXhr.responseText).find("#error");
+    if (lError.length > 0) {
+        $("#contenido .Error").remove();
+        $("#contenido").prepend(lError);
+    }
+});
