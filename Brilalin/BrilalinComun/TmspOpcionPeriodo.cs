@@ -50,5 +50,11 @@ namespace BrilalinComun
     {
       return new DateTime(DateTime.Today.Year, 1, 1);
     }
+
+    /// <summary>El día de hoy.</summary>
+    public static DateTime GetFechaDiaActual()
+    {
+      return DateTime.Today;
+    }
   }
 }

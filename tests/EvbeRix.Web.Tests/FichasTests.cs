@@ -6,10 +6,12 @@ using Xunit;
 namespace EvbeRix.Web.Tests
 {
   /// <summary>
-  /// A company for the cards. Suppliers: 1 "Aceros del Norte" (key ACE01, contact Juan Pérez), owes
-  /// 1000 + 160 tax bought today and 500 bought a year ago; 2 "Papelería Central" in US$, suspended
-  /// ("Entregas tardías"). Clients: 1 "Comercial Norte" (key CN-1, contact Ana Ruiz), owes 1160;
-  /// 2 "Distribuidora Sur" in US$, suspended ("Cheques devueltos"); 3 "Comercial Norteña".
+  /// A company for the cards. Suppliers: 1 "Aceros del Norte" (key ACE01, contact Juan Pérez) owes
+  /// 1000 + 160 tax and 500 charged a year ago; purchases from it: 600 today, 300 a year ago.
+  /// 2 "Papelería Central" in US$, suspended ("Entregas tardías"). Clients: 1 "Comercial Norte" (key
+  /// CN-1, contact Ana Ruiz) owes 1160; sold 30 US$ at 20 today, returned 100, sold 999 a year ago;
+  /// 2 "Distribuidora Sur" in US$, suspended ("Cheques devueltos"); "Comercial Norteña" and eleven
+  /// "Tienda NN".
   /// </summary>
   public class TmspEmpresaFichas : TmspEmpresaPrueba
   {
@@ -27,14 +29,29 @@ namespace EvbeRix.Web.Tests
           Ejecutar(lConexion, "INSERT INTO IMPORTES_DOCTOS_CP (IMPTE_DOCTO_CP_ID, DOCTO_CP_ID, TIPO_IMPTE, DOCTO_CP_ACR_ID, IMPORTE, IMPUESTO) VALUES (@ID, @ID, 'C', @ID, @IMPORTE, @IMPUESTO)",
             ("ID", lId), ("IMPORTE", lImporte), ("IMPUESTO", lImpuesto));
         }
+        Ejecutar(lConexion, "INSERT INTO ALMACENES (ALMACEN_ID, NOMBRE) VALUES (1, 'General')");
+        Ejecutar(lConexion, "INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, UNIDAD_VENTA) VALUES (1, 'Tornillo', 'Pieza')");
+        foreach (var (lId, lFecha, lImporte) in new[] { (1, "CURRENT_DATE", 600), (2, "DATEADD(-1 YEAR TO CURRENT_DATE)", 300) })
+        {
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_CM (DOCTO_CM_ID, FECHA, PROVEEDOR_ID, ALMACEN_ID) VALUES (@ID, " + lFecha + ", 1, 1)", ("ID", lId));
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_CM_DET (DOCTO_CM_DET_ID, DOCTO_CM_ID, ARTICULO_ID, UNIDADES, IMPORTE) VALUES (@ID, @ID, 1, 10, @IMPORTE)", ("ID", lId), ("IMPORTE", lImporte));
+        }
 
         Ejecutar(lConexion, "INSERT INTO CLIENTES (CLIENTE_ID, NOMBRE, MONEDA_ID, CONTACTO1) VALUES (1, 'Comercial Norte', 1, 'Ana Ruiz')");
         Ejecutar(lConexion, "INSERT INTO CLIENTES (CLIENTE_ID, NOMBRE, MONEDA_ID, ESTATUS, CAUSA_SUSP) VALUES (2, 'Distribuidora Sur', 2, 'S', 'Cheques devueltos')");
         Ejecutar(lConexion, "INSERT INTO CLIENTES (CLIENTE_ID, NOMBRE, MONEDA_ID) VALUES (3, 'Comercial Norteña', 1)");
+        for (int i = 1; i <= 11; i++)
+          Ejecutar(lConexion, "INSERT INTO CLIENTES (CLIENTE_ID, NOMBRE, MONEDA_ID) VALUES (@ID, @NOMBRE, 1)", ("ID", 100 + i), ("NOMBRE", "Tienda " + i.ToString("00")));
         Ejecutar(lConexion, "INSERT INTO CLAVES_CLIENTES (CLAVE_CLIENTE, CLIENTE_ID) VALUES ('CN-1', 1)");
         Ejecutar(lConexion, "INSERT INTO DIRS_CLIENTES (DIR_CLI_ID, CLIENTE_ID, CALLE, TELEFONO1, EMAIL, ES_DIR_PPAL) VALUES (1, 1, 'Juárez 5', '555-9876', 'compras@norte.example', 'S')");
         Ejecutar(lConexion, "INSERT INTO DOCTOS_CC (DOCTO_CC_ID, CONCEPTO_CC_ID, FOLIO, NATURALEZA_CONCEPTO, FECHA, CLIENTE_ID) VALUES (1, 1, 'V1', 'C', CURRENT_DATE, 1)");
         Ejecutar(lConexion, "INSERT INTO IMPORTES_DOCTOS_CC (IMPTE_DOCTO_CC_ID, DOCTO_CC_ID, TIPO_IMPTE, DOCTO_CC_ACR_ID, IMPORTE, IMPUESTO) VALUES (1, 1, 'C', 1, 1000, 160)");
+        foreach (var (lId, lTipo, lFecha, lMoneda, lCambio, lImporte) in new[] { (1, "F", "CURRENT_DATE", 2, 20, 30), (2, "D", "CURRENT_DATE", 1, 1, 100), (3, "F", "DATEADD(-1 YEAR TO CURRENT_DATE)", 1, 1, 999) })
+        {
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_VE (DOCTO_VE_ID, TIPO_DOCTO, FOLIO, FECHA, CLIENTE_ID, ALMACEN_ID, MONEDA_ID, TIPO_CAMBIO) VALUES (@ID, @TIPO, @ID, " + lFecha + ", 1, 1, @MONEDA, @CAMBIO)",
+            ("ID", lId), ("TIPO", lTipo), ("MONEDA", lMoneda), ("CAMBIO", lCambio));
+          Ejecutar(lConexion, "INSERT INTO DOCTOS_VE_DET (DOCTO_VE_DET_ID, DOCTO_VE_ID, ARTICULO_ID, UNIDADES, PRECIO_TOTAL_NETO) VALUES (@ID, @ID, 1, 1, @IMPORTE)", ("ID", lId), ("IMPORTE", lImporte));
+        }
       }
     }
   }
@@ -77,15 +94,53 @@ namespace EvbeRix.Web.Tests
         Assert.Contains("id=\"rbBusquedaClave\" value=\"clave\" data-url-pref=\"/CRUDProveedor/ActualizarPrefBusqueda\" checked=\"checked\"", lSitio.Get("/CRUDProveedor/ActionBusquedaInicial"));
 
         string lHtml = lSitio.Post("/CRUDProveedor/ActionRefrescarDatosProveedor", ("IdProveedor", "1"));
-        Assert.Equal(new[] { "Aceros del Norte", "Juan Pérez", "ventas@aceros.example", "$1,660.00", "$1,000.00" },
+        Assert.Equal(new[] { "Aceros del Norte", "Juan Pérez", "ventas@aceros.example", "$1,660.00", "$600.00" },
           Textos(lHtml, "nombreProveedor", "nombreContacto", "correoContacto", "saldoActual", "comprasAnio"));
         Assert.Equal("Aceros del Norte", TmspSitio.Texto(lSitio.Get(Liga(lHtml, "ligaCuentasPorPagar")), "nombreProveedor"));
         Assert.Equal("/ComprasAnio/ActionParametros?consulta=default&tipoconsulta=proveedor&id=1", Liga(lHtml, "ligaComprasAnio"));
+        Assert.Equal("Aceros del Norte", TmspSitio.Texto(lSitio.Get(Liga(lHtml, "ligaComprasAnio")), "nombreElemento"));
         Assert.DoesNotContain("razonesSusp", lHtml);
 
         lHtml = lSitio.Get("/CRUDProveedor/ActionCargarItem?AId=2");
         Assert.Contains("$0.00 </span> US$", lHtml);
         Assert.Contains("<div id=\"razonesSusp\" class=\"Error\"><ul><li>Proveedor suspendido de compras.</li><li>Entregas tardías</li></ul></div>", lHtml);
+      }
+    }
+
+    [Fact]
+    public void LaFichaDeUnClienteLoEncuentraYMuestraSusCifras()
+    {
+      using (TmspSitio lSitio = Entrar("C30", "C31", "C32"))
+      {
+        Assert.Contains("id=\"autocompleteBusquedaCli\"", lSitio.Get("/CRUDCliente/ActionBusquedaInicial"));
+        Assert.Equal("[{\"value\":\"1\",\"label\":\"Comercial Norte\"},{\"value\":\"3\",\"label\":\"Comercial Norteña\"}]", lSitio.Get("/CRUDCliente/GetClientes?term=NORTE"));
+        Assert.Equal("[{\"value\":\"1\",\"label\":\"Comercial Norte\"}]", lSitio.Get("/CRUDCliente/GetClientes?term=comercial%20norte"));
+        string lTiendas = lSitio.Get("/CRUDCliente/GetClientes?term=tienda");
+        Assert.Equal(10, Regex.Matches(lTiendas, "\"value\"").Count);
+        Assert.StartsWith("[{\"value\":\"101\",\"label\":\"Tienda 01\"}", lTiendas);
+        lSitio.Get("/CRUDCliente/ActualizarPrefBusqueda?APref=clave");
+        Assert.Equal("[{\"value\":\"1\",\"label\":\"CN-1\"}]", lSitio.Get("/CRUDCliente/GetClientes?term=cn"));
+
+        string lHtml = lSitio.Post("/CRUDCliente/ActionRefrescarDatosCliente", ("IdCliente", "1"));
+        Assert.Equal(new[] { "Comercial Norte", "Ana Ruiz", "Juárez 5", "compras@norte.example", "555-9876", "$1,160.00", "$500.00" },
+          Textos(lHtml, "nombreCliente", "nombreContacto", "direccionContacto", "correoContacto", "telefonoContacto", "saldoActual", "ventasAnio"));
+        Assert.Equal("Comercial Norte", TmspSitio.Texto(lSitio.Get(Liga(lHtml, "ligaCartera")), "nombreCliente"));
+
+        lHtml = lSitio.Get("/CRUDCliente/ActionCargarItem?AId=2");
+        Assert.Contains("$0.00</span> US$", lHtml);
+        Assert.Contains("$0.00</span> $", lHtml);
+        Assert.Contains("<div id=\"razonesSusp\" class=\"Error\"><ul><li>Cliente suspendido de ventas.</li><li>Cheques devueltos</li></ul></div>", lHtml);
+      }
+    }
+
+    [Fact]
+    public void LaVentasDeUnPeriodoAbiertaDesdeLaFichaSonLasDelCliente()
+    {
+      using (TmspSitio lSitio = Entrar("C30", "C31"))
+      {
+        string lLiga = Liga(lSitio.Get("/CRUDCliente/ActionCargarItem?AId=1"), "ligaVentasPeriodo");
+        Assert.Equal("/VentasPeriodo/ActionParametros?consulta=default&tipoconsulta=cliente&id=1", lLiga);
+        Assert.Equal(new[] { "Comercial Norte", "500" }, Textos(lSitio.Get(lLiga), "nombreElemento", "ventaActual"));
       }
     }
 
@@ -102,6 +157,11 @@ namespace EvbeRix.Web.Tests
       }
       using (TmspSitio lSitio = Entrar("C30"))
       {
+        string lHtml = lSitio.Get("/CRUDCliente/ActionCargarItem?AId=1");
+        Assert.Equal("Comercial Norte", TmspSitio.Texto(lHtml, "nombreCliente"));
+        Assert.DoesNotContain("saldoActual", lHtml);
+        Assert.DoesNotContain("ventasAnio", lHtml);
+        Assert.Matches("id=\"ligas\">\\s*</ul>", lHtml);
         lSitio.Get("/CRUDProveedor/ActionBusquedaInicial");
         Assert.Equal("/", lSitio.UltimaRuta);
       }
