@@ -72,6 +72,19 @@ $(document).on("change", "input[data-url-pref]", function () {
     });
 });
 
+// Article card: the valuation panel's state is saved; a method chosen is saved and values the card again.
+$(document).on("collapsibleexpand collapsiblecollapse", "#valuacion", function (e) {
+    var lExpandido = e.type === "collapsibleexpand";
+    $("#DatosValuacionExpandidos").val(lExpandido);
+    $.get($(this).attr("data-url-visibilidad"), { AValor: lExpandido });
+});
+$(document).on("change", "#cmbValuacion", function () {
+    var lForma = $(this.form);
+    $.get($(this).attr("data-url-preferencia"), { AValuacion: $(this).val() }, function () {
+        lForma.submit();
+    });
+});
+
 // A request that fails on the server brings the error page: its message goes above the part the
 // form updates, which stays as it was.
 $(document).ajaxError(function (AEvento, AXhr) {
