@@ -17,6 +17,13 @@ namespace BrilalinComun
     public string Simbolo { get; set; }
     public bool EsMonedaLocal { get; set; }
 
+    /// <summary>Lee la moneda AId.</summary>
+    public void Recuperar(int AId, bool ALazyMode)
+    {
+      Id = AId;
+      Recuperar(ALazyMode);
+    }
+
     public override void Inicializar()
     {
       base.Inicializar();

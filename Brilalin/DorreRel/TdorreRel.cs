@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Data;
+using BrilalinComun;
+
+namespace DorreRel
+{
+  /// <summary>
+  /// Existencias de los artículos.
+  /// </summary>
+  public class TdorreRel : TmspPersistor
+  {
+    public TdorreRel()
+    {
+      FSesionBD = TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa");
+    }
+
+    /// <summary>
+    /// Un renglón por almacén, por nombre: NOMBRE, EXISTENCIA (la disponible; de un juego, los que
+    /// se pueden armar con sus componentes), UNIDADES_POR_RECIBIR (pedidos de compra pendientes) y
+    /// UNIDADES_POR_SURTIR (pedidos de venta pendientes). ASoloConExistencia deja sólo los almacenes
+    /// con existencia.
+    /// </summary>
+    public DataTable GetExistenciaDisp(TmspBoArticulo AArticulo, bool ASoloConExistencia)
+    {
+      string lExistencia = AArticulo.EsJuego
+        ? "SELECT IIF(MAX_ENSAMBLES = 9999999999, 0, MAX_ENSAMBLES) FROM CALC_ENSAMMAX_ARTALM_S(@ARTICULO_ID, AL.ALMACEN_ID)"
+        : "SELECT EXIS_DISP FROM CALC_DISP_ARTALM_S(@ARTICULO_ID, AL.ALMACEN_ID)";
+      FSesionBD.SetQuery("SELECT * FROM (SELECT AL.NOMBRE, (" + lExistencia + ") AS EXISTENCIA,"
+        + " (SELECT COALESCE(SUM(UNID_POR_RECIBIR), 0) FROM PENDIENTES_REC(0, @ARTICULO_ID, AL.ALMACEN_ID, CURRENT_DATE)) AS UNIDADES_POR_RECIBIR,"
+        + " (SELECT COALESCE(SUM(UNID_POR_SURTIR), 0) FROM PENDIENTES_SURT(0, @ARTICULO_ID, AL.ALMACEN_ID, CURRENT_DATE)) AS UNIDADES_POR_SURTIR"
+        + " FROM ALMACENES AL) WHERE @SOLO_CON_EXISTENCIA = 'N' OR EXISTENCIA <> 0 ORDER BY NOMBRE");
+      FSesionBD.SetQueryParamAsId("ARTICULO_ID", AArticulo.Id);
+      FSesionBD.SetQueryParam("SOLO_CON_EXISTENCIA", TmspOpcion.OpcBoolToStr(ASoloConExistencia));
+      return FSesionBD.EjecutarQueryVista();
+    }
+  }
+
+  /// <summary>Lista de precios de la empresa; ID_INTERNO "L" es la de precio de lista.</summary>
+  public class TmspBoPrecioEmpresa : TmspObjetoDeNegocio
+  {
+    public string Nombre { get; set; }
+    public string IdInterno { get; set; }
+  }
+
+  /// <summary>Precio de un artículo en una lista de precios, en una moneda.</summary>
+  public class TmspBoPrecio : TmspObjetoDeNegocio
+  {
+    public TmspBoPrecioEmpresa PrecioEmpresa { get; set; }
+    public decimal Importe { get; set; }
+    public TmspBoMoneda Moneda { get; set; }
+
+    public string PrecioEmpresaStr
+    {
+      get { return PrecioEmpresa.Nombre; }
+    }
+
+    public string SimboloMonedaStr
+    {
+      get { return Moneda.Simbolo; }
+    }
+  }
+
+  /// <summary>Los precios de un artículo.</summary>
+  public class TmspPrecioArticulo : TmspPersistor
+  {
+    private readonly TmspBoArticulo FArticulo;
+
+    public TmspPrecioArticulo(TmspBoArticulo AArticulo)
+    {
+      FArticulo = AArticulo;
+      FSesionBD = TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa");
+    }
+
+    /// <summary>Un precio por cada lista de precios que tiene el artículo, en el orden de las listas.</summary>
+    public List<TmspBoPrecio> ObtenerPrecios()
+    {
+      FSesionBD.SetQuery("SELECT P.PRECIO_EMPRESA_ID, P.NOMBRE, P.ID_INTERNO, A.PRECIO, M.MONEDA_ID, M.NOMBRE AS MONEDA, M.SIMBOLO"
+        + " FROM PRECIOS_ARTICULOS A JOIN PRECIOS_EMPRESA P ON P.PRECIO_EMPRESA_ID = A.PRECIO_EMPRESA_ID"
+        + " JOIN MONEDAS M ON M.MONEDA_ID = A.MONEDA_ID WHERE A.ARTICULO_ID = @ARTICULO_ID ORDER BY P.PRECIO_EMPRESA_ID");
+      FSesionBD.SetQueryParamAsId("ARTICULO_ID", FArticulo.Id);
+      var lPrecios = new List<TmspBoPrecio>();
+      foreach (DataRow lRenglon in FSesionBD.EjecutarQueryVista().Rows)
+        lPrecios.Add(new TmspBoPrecio
+        {
+          PrecioEmpresa = new TmspBoPrecioEmpresa
+          {
+            Id = (int)lRenglon["PRECIO_EMPRESA_ID"], Nombre = lRenglon["NOMBRE"].ToString(), IdInterno = lRenglon["ID_INTERNO"].ToString()
+          },
+          Importe = (decimal)lRenglon["PRECIO"],
+          Moneda = new TmspBoMoneda { Id = (int)lRenglon["MONEDA_ID"], Nombre = lRenglon["MONEDA"].ToString(), Simbolo = lRenglon["SIMBOLO"].ToString() }
+        });
+      return lPrecios;
+    }
+  }
+}
