@@ -43,16 +43,6 @@ namespace EvbeRix.Web.Tests
             ("ID", lId), ("ART", lArticulo), ("ALM", lAlmacen), ("FECHA", lFecha), ("NAT", lNaturaleza), ("UNID", lUnidades), ("COSTO", lCosto));
       }
     }
-
-    public static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
-    {
-      using (var lComando = new FbCommand(ASql, AConexion))
-      {
-        foreach (var (lNombre, lValor) in AParametros)
-          lComando.Parameters.AddWithValue("@" + lNombre, lValor ?? DBNull.Value);
-        lComando.ExecuteNonQuery();
-      }
-    }
   }
 
   /// <summary>Mail the site left in its pickup folder (appSetting CorreoCarpetaRecogida).</summary>
