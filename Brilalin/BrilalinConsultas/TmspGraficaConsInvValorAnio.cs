@@ -18,8 +18,8 @@ namespace BrilalinConsultas
       Series lActual = AGrafica.Series["Series1"];
       Series lAnterior = AGrafica.Series["Series2"];
       lActual.LegendText = AParametros[1].ToString();
-      if (lAnioAnterior != 0)
-        lAnterior.LegendText = lAnioAnterior.ToString();
+      lAnterior.LegendText = lAnioAnterior.ToString();
+      lAnterior.IsVisibleInLegend = lAnioAnterior != 0;
       foreach (DataRow lMes in lDesglose.Rows)
       {
         string lEtiqueta = lMes["MES"].ToString().Substring(0, 3);

@@ -146,6 +146,7 @@ namespace DorreRel
       return AConsulta.TipoDatosConsulta == TmspTiposComunesInventarios.TmspTipoDatosConsulta.tdUnidades ? 0 : 1;
     }
 
+    /// <summary>Tabla vacía con esas columnas: de texto las de nombre (…NOMBRE, MES), decimales las demás.</summary>
     protected static DataTable Tabla(params string[] AColumnas)
     {
       var lTabla = new DataTable();
