@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using BrilalinComun;
@@ -32,6 +33,15 @@ namespace DorreRel
       FSesionBD.SetQueryParamAsId("ARTICULO_ID", AArticulo.Id);
       FSesionBD.SetQueryParam("SOLO_CON_EXISTENCIA", TmspOpcion.OpcBoolToStr(ASoloConExistencia));
       return FSesionBD.EjecutarQueryVista();
+    }
+
+    /// <summary>La existencia disponible del artículo en todos los almacenes: la suma de GetExistenciaDisp.</summary>
+    public decimal GetExistenciaDispTodoAlmacen(TmspBoArticulo AArticulo)
+    {
+      decimal lExistencia = 0;
+      foreach (DataRow lRenglon in GetExistenciaDisp(AArticulo, false).Rows)
+        lExistencia += Convert.ToDecimal(lRenglon["EXISTENCIA"]);
+      return lExistencia;
     }
   }
 

@@ -28,6 +28,27 @@ namespace DorreRel
       tdValor,
       tdUnidades
     }
+
+    /// <summary>Ventas de un artículo que se suman; sólo hay un tipo: todas (facturas menos devoluciones).</summary>
+    public enum TmspTipoVenta
+    {
+      Facturas
+    }
+
+    /// <summary>Compras de un artículo que se suman; sólo hay un tipo: todas.</summary>
+    public enum TmspTipoCompra
+    {
+      Compra
+    }
+
+    /// <summary>Método de valuación del inventario, en el orden de TmspConsInvValor.TmspValuacionConsulta.</summary>
+    public enum TmspTipoValuacion
+    {
+      PEPS,
+      CostoProm,
+      UEPS,
+      UltCosto
+    }
   }
 
   /// <summary>

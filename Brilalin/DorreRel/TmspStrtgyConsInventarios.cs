@@ -169,6 +169,8 @@ namespace DorreRel
 
     public void EjecutarConsulta(TmspConsInvValor AConsulta, TmspSesionBD ASesionBD)
     {
+      // El inventario actual es el de hoy, también el de una consulta guardada que se abre directamente.
+      AConsulta.FechaFinal = TmspInfoServerBd.GetFechaHoraServer();
       var lValores = Valuar(ASesionBD, AConsulta, (int)AConsulta.TipoValuacion, AConsulta.DesglosarResultados ? (int)AConsulta.TipoDesglose : -1,
         -1, 0, new[] { AConsulta.FechaFinal.Date });
       int lDato = Dato(AConsulta);
@@ -220,6 +222,9 @@ namespace DorreRel
     public void EjecutarConsulta(TmspConsInvValorAnio AConsulta, TmspSesionBD ASesionBD)
     {
       DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
+      // Una consulta nueva abierta directamente (la de un artículo) aún no tiene año: el actual.
+      if (AConsulta.Anio == 0)
+        AConsulta.Anio = lHoy.Year;
       DateTime lFin = AConsulta.Anio >= lHoy.Year ? lHoy : new DateTime(AConsulta.Anio, 12, 31);
       AConsulta.FechaFinalPeriodoActual = lFin;
       // Los cierres del año anterior (si se compara) van primero, para que las fechas vayan de menor a mayor.

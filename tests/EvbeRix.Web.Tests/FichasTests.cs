@@ -11,7 +11,10 @@ namespace EvbeRix.Web.Tests
   /// 2 "Papelería Central" in US$, suspended ("Entregas tardías"). Clients: 1 "Comercial Norte" (key
   /// CN-1, contact Ana Ruiz) owes 1160; sold 30 US$ at 20 today, returned 100, sold 999 a year ago;
   /// 2 "Distribuidora Sur" in US$, suspended ("Cheques devueltos"); "Comercial Norteña" and eleven
-  /// "Tienda NN".
+  /// "Tienda NN". Articles (company costing method: average cost): 1 "Tornillo" (key T-14), bought in
+  /// two entries of 10 at 2 and 4, 5 out, 3 in at 5 in another warehouse (18 pieces, worth 60 at
+  /// average cost, 75 at last cost), sold and bought in the sales and purchases above; 2 "Tuerca",
+  /// suspended ("Descontinuada").
   /// </summary>
   public class TmspEmpresaFichas : TmspEmpresaPrueba
   {
@@ -29,8 +32,16 @@ namespace EvbeRix.Web.Tests
           Ejecutar(lConexion, "INSERT INTO IMPORTES_DOCTOS_CP (IMPTE_DOCTO_CP_ID, DOCTO_CP_ID, TIPO_IMPTE, DOCTO_CP_ACR_ID, IMPORTE, IMPUESTO) VALUES (@ID, @ID, 'C', @ID, @IMPORTE, @IMPUESTO)",
             ("ID", lId), ("IMPORTE", lImporte), ("IMPUESTO", lImpuesto));
         }
+        Ejecutar(lConexion, "UPDATE OR INSERT INTO OPCIONES (LLAVE, NOMBRE, VALOR) VALUES ('\\PreferenciasEmpresa', 'METODO_COSTEO', 'C')");
         Ejecutar(lConexion, "INSERT INTO ALMACENES (ALMACEN_ID, NOMBRE) VALUES (1, 'General')");
+        Ejecutar(lConexion, "INSERT INTO ALMACENES (ALMACEN_ID, NOMBRE) VALUES (2, 'Norte')");
         Ejecutar(lConexion, "INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, UNIDAD_VENTA) VALUES (1, 'Tornillo', 'Pieza')");
+        Ejecutar(lConexion, "INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, UNIDAD_VENTA, ESTATUS, CAUSA_SUSP) VALUES (2, 'Tuerca', 'Pieza', 'S', 'Descontinuada')");
+        Ejecutar(lConexion, "INSERT INTO ROLES_CLAVES_ARTICULOS (ROL_CLAVE_ART_ID, ES_PPAL) VALUES (1, 'S')");
+        Ejecutar(lConexion, "INSERT INTO CLAVES_ARTICULOS (ARTICULO_ID, ROL_CLAVE_ART_ID, CLAVE_ARTICULO) VALUES (1, 1, 'T-14')");
+        foreach (var (lId, lAlmacen, lDias, lNaturaleza, lUnidades, lCosto) in new[] { (1, 1, -60, "E", 10, 2), (2, 1, -30, "E", 10, 4), (3, 1, -10, "S", 5, 0), (4, 2, 0, "E", 3, 5) })
+          Ejecutar(lConexion, "INSERT INTO MOVTOS_IN (MOVTO_IN_ID, ARTICULO_ID, ALMACEN_ID, FECHA, NATURALEZA, UNIDADES, COSTO_UNITARIO) VALUES (@ID, 1, @ALMACEN, DATEADD(@DIAS DAY TO CURRENT_DATE), @NATURALEZA, @UNIDADES, @COSTO)",
+            ("ID", lId), ("ALMACEN", lAlmacen), ("DIAS", lDias), ("NATURALEZA", lNaturaleza), ("UNIDADES", lUnidades), ("COSTO", lCosto));
         foreach (var (lId, lFecha, lImporte) in new[] { (1, "CURRENT_DATE", 600), (2, "DATEADD(-1 YEAR TO CURRENT_DATE)", 300) })
         {
           Ejecutar(lConexion, "INSERT INTO DOCTOS_CM (DOCTO_CM_ID, FECHA, PROVEEDOR_ID, ALMACEN_ID) VALUES (@ID, " + lFecha + ", 1, 1)", ("ID", lId));
@@ -145,6 +156,35 @@ namespace EvbeRix.Web.Tests
     }
 
     [Fact]
+    public void LaFichaDeUnArticuloMuestraExistenciaVentasComprasYSuValorEnElMetodoElegido()
+    {
+      string lUsuario = FEmpresa.CrearUsuario("clave", "C20", "C24", "C25", "C26", "C27");
+      using (var lSitio = new TmspSitio())
+      {
+        lSitio.Entrar(lUsuario, "clave", FEmpresa.Id);
+        Assert.Contains("id=\"autocompleteBusquedaArt\"", lSitio.Get("/CRUDArticulo/ActionBusquedaInicial"));
+        Assert.Equal("[{\"value\":\"1\",\"label\":\"Tornillo\"}]", lSitio.Get("/CRUDArticulo/GetArticulos?term=TORN"));
+        string lHtml = lSitio.Post("/CRUDArticulo/ActionRefrescarDatosArticulo", ("IdArticulo", "1"));
+        Assert.Equal(new[] { "Tornillo", "18", "$500.00", "$600.00", "$60.00" }, Textos(lHtml, "nombreArticulo", "existenciaArticulo", "ventasAnio", "comprasAnio", "valorTotal"));
+        Assert.Equal(new[] { "Costo promedio", "Último costo" }, Regex.Matches(lHtml, "<option[^>]*>([^<]*)<").Select(m => m.Groups[1].Value));
+
+        lSitio.Get("/CRUDArticulo/ActualizarPreferenciaValuacion?AValuacion=" + System.Uri.EscapeDataString("Último costo"));
+        Assert.Equal("$75.00", TmspSitio.Texto(lSitio.Post("/CRUDArticulo/ActionRefrescarDatosArticulo", ("IdArticulo", "1"), ("ValuacionSeleccionada", "Último costo")), "valorTotal"));
+        foreach (string lLiga in new[] { "ligaInvActual", "ligaInvAnio", "ligaVentasAnio", "ligaComprasPeriodo" })
+          Assert.Equal("Tornillo", TmspSitio.Texto(lSitio.Get(Liga(lHtml, lLiga)), "nombreElemento"));
+        Assert.Equal("Tornillo", TmspSitio.Texto(lSitio.Get(Liga(lHtml, "ligaExistenciasPrecios")), "nombreArticulo"));
+        Assert.Contains("<div id=\"razonesSusp\" class=\"Error\"><ul><li>Artículo suspendido.</li><li>Descontinuada</li></ul></div>", lSitio.Get("/CRUDArticulo/ActionCargarItem?AId=2"));
+      }
+      using (var lOtraSesion = new TmspSitio())
+      {
+        lOtraSesion.Entrar(lUsuario, "clave", FEmpresa.Id);
+        string lHtml = lOtraSesion.Get("/CRUDArticulo/ActionCargarItem?AId=1");
+        Assert.Equal("$75.00", TmspSitio.Texto(lHtml, "valorTotal"));
+        Assert.Contains("<option selected=\"selected\">Último costo</option>", lHtml);
+      }
+    }
+
+    [Fact]
     public void SinLosPrivilegiosDeCadaPanelLaFichaLoOcultaYSinElDeLaFichaVuelveAlInicio()
     {
       using (TmspSitio lSitio = Entrar("C40"))
@@ -153,6 +193,14 @@ namespace EvbeRix.Web.Tests
         Assert.Equal("Aceros del Norte", TmspSitio.Texto(lHtml, "nombreProveedor"));
         Assert.DoesNotContain("saldoActual", lHtml);
         Assert.DoesNotContain("comprasAnio", lHtml);
+        Assert.Matches("id=\"ligas\">\\s*</ul>", lHtml);
+      }
+      using (TmspSitio lSitio = Entrar("C20"))
+      {
+        string lHtml = lSitio.Get("/CRUDArticulo/ActionCargarItem?AId=1");
+        Assert.Equal("Tornillo", TmspSitio.Texto(lHtml, "nombreArticulo"));
+        Assert.Matches("id=\"tblCifras\">\\s*</table>", lHtml);
+        Assert.DoesNotContain("valorTotal", lHtml);
         Assert.Matches("id=\"ligas\">\\s*</ul>", lHtml);
       }
       using (TmspSitio lSitio = Entrar("C30"))
