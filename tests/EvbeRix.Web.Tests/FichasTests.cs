@@ -145,7 +145,7 @@ namespace EvbeRix.Web.Tests
     }
 
     [Fact]
-    public void LaVentasDeUnPeriodoAbiertaDesdeLaFichaSonLasDelCliente()
+    public void LasVentasDeUnPeriodoAbiertasDesdeLaFichaSonLasDelCliente()
     {
       using (TmspSitio lSitio = Entrar("C30", "C31"))
       {
