@@ -11,23 +11,7 @@ namespace DorreRel
     public TmspArticuloValorInv(int AArticuloId)
     {
       ArticuloId = AArticuloId;
-      TmspBoPreferenciasEmpresaInventarios lPreferencias = new TmspBoPreferenciasEmpresaInventarios();
-      lPreferencias.Recuperar(false);
-      switch (lPreferencias.MetodoCosteo)
-      {
-        case "C":
-          TipoValuacion = TmspTiposComunesInventarios.TmspTipoValuacion.CostoProm;
-          break;
-        case "P":
-          TipoValuacion = TmspTiposComunesInventarios.TmspTipoValuacion.PEPS;
-          break;
-        case "U":
-          TipoValuacion = TmspTiposComunesInventarios.TmspTipoValuacion.UEPS;
-          break;
-        default:
-          TipoValuacion = TmspTiposComunesInventarios.TmspTipoValuacion.UltCosto;
-          break;
-      }
+      TipoValuacion = TmspTiposComunesInventarios.ValuacionDeLaEmpresa();
     }
 
     public int ArticuloId { get; set; }

@@ -49,6 +49,24 @@ namespace DorreRel
       UEPS,
       UltCosto
     }
+
+    /// <summary>El método de costeo de la empresa (el último costo si no tiene uno).</summary>
+    public static TmspTipoValuacion ValuacionDeLaEmpresa()
+    {
+      TmspBoPreferenciasEmpresaInventarios lPreferencias = new TmspBoPreferenciasEmpresaInventarios();
+      lPreferencias.Recuperar(false);
+      switch (lPreferencias.MetodoCosteo)
+      {
+        case "C":
+          return TmspTipoValuacion.CostoProm;
+        case "P":
+          return TmspTipoValuacion.PEPS;
+        case "U":
+          return TmspTipoValuacion.UEPS;
+        default:
+          return TmspTipoValuacion.UltCosto;
+      }
+    }
   }
 
   /// <summary>
@@ -82,6 +100,12 @@ namespace DorreRel
       vcPromedio,
       vcUEPS,
       vcUltimoCosto
+    }
+
+    /// <summary>Una consulta nueva se valúa con el método de costeo de la empresa.</summary>
+    public TmspConsInvValor()
+    {
+      TipoValuacion = (TmspValuacionConsulta)TmspTiposComunesInventarios.ValuacionDeLaEmpresa();
     }
 
     public Guid Id { get; set; }
@@ -127,6 +151,12 @@ namespace DorreRel
       valCostoPromedio,
       valUEPS,
       valUltimoCosto
+    }
+
+    /// <summary>Una consulta nueva se valúa con el método de costeo de la empresa.</summary>
+    public TmspConsInvValorAnio()
+    {
+      TipoValuacion = (TmspValuacionConsulta)TmspTiposComunesInventarios.ValuacionDeLaEmpresa();
     }
 
     public Guid Id { get; set; }

@@ -118,6 +118,7 @@ namespace EvbeRix.Web.Tests
         lHtml = lSitio.Get(Regex.Match(lHtml, "href=\"([^\"]*)\">Inventario actual<").Groups[1].Value);
         string lValuaciones = Regex.Match(lHtml, "id=\"drpdnValuacion\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
         Assert.Equal(new[] { "Costo promedio", "Último costo" }, Regex.Matches(lValuaciones, "<option[^>]*>([^<]+)<").Select(m => m.Groups[1].Value));
+        Assert.Contains("<option selected=\"selected\">Costo promedio</option>", lValuaciones);
         lHtml = lSitio.Post("/InventarioActual/ActionProcesarParametros", ("TipoValuacionSeleccionado", AValuacion), ("InventarioEnSeleccionado", "Valor"),
           ("DetallarPorChecked", "true"), ("DetallarPorSeleccionado", "Almacén"));
         Assert.Equal(new[] { "Valuación: " + AValuacion, ATotal, "General", AGeneral, "Sucursal", "307" },
