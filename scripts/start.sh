@@ -10,7 +10,8 @@ FCGI_PORT="${FCGI_PORT:-9091}"
 bash "$root/scripts/install.sh" >/dev/null
 # The folder of the "Local" connection (Web.config) holds CONFIG.FDB and the company databases.
 datos=$(sed -n 's/.*Conexion.Local" value=".*Carpeta=\([^;"]*\).*/\1/p' "$web/Web.config")
-mkdir -p "$datos" && chown firebird:firebird "$datos" 2>/dev/null || true
+SUDO=""; [ "$(id -u)" = 0 ] || SUDO="sudo"
+$SUDO mkdir -p "$datos" && $SUDO chown firebird:firebird "$datos" 2>/dev/null || true
 [ -f "$web/bin/EvbeRix.dll" ] || bash "$root/scripts/build.sh"
 bash "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 mkdir -p "$run/nginx-tmp" "$web/Temporal"
