@@ -105,25 +105,6 @@ namespace BrilalinCompras
       return "GROUP BY " + cDimensiones[ADimension, 0];
     }
 
-    /// <summary>
-    /// Inicio de un período fijo que termina hoy: 0 el día, 1 la semana (desde el lunes), 2 el
-    /// mes, 3 el año.
-    /// </summary>
-    protected static DateTime InicioPeriodo(int APeriodo, DateTime AHoy)
-    {
-      switch (APeriodo)
-      {
-        case 1:
-          return AHoy.AddDays(-(((int)AHoy.DayOfWeek + 6) % 7));
-        case 2:
-          return new DateTime(AHoy.Year, AHoy.Month, 1);
-        case 3:
-          return new DateTime(AHoy.Year, 1, 1);
-        default:
-          return AHoy;
-      }
-    }
-
     /// <summary>Tabla de resultados: NOMBRE es texto, las demás columnas son decimales.</summary>
     protected static DataTable CrearTabla(params string[] AColumnas)
     {

@@ -28,7 +28,7 @@ namespace BrilalinCompras
       if (AConsulta.TipoFiltroPeriodo != TmspConsComprasMayores.TmspPeriodoConsulta.tpOtro)
       {
         DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-        AConsulta.FechaInicial = InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
+        AConsulta.FechaInicial = TmspPeriodoDeFechas.InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
         AConsulta.FechaFinal = lHoy;
       }
       int lDesglose = (int)AConsulta.TipoDesglose;

@@ -27,7 +27,7 @@ namespace BrilalinCompras
       if (AConsulta.TipoFiltroPeriodo != TmspConsComprasPeriodo.TmspPeriodoReporte.prOtroPeriodo)
       {
         DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-        AConsulta.FechaInicial = InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
+        AConsulta.FechaInicial = TmspPeriodoDeFechas.InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
         AConsulta.FechaFinal = lHoy;
       }
       bool lComparar = AConsulta.CompararAnioAnterior;

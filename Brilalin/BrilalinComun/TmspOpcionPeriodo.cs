@@ -45,6 +45,25 @@ namespace BrilalinComun
       return new DateTime(AFecha.Year, AFecha.Month, DateTime.DaysInMonth(AFecha.Year, AFecha.Month));
     }
 
+    /// <summary>
+    /// Inicio de un período fijo que termina en AHoy: 0 el día, 1 la semana (desde el lunes), 2 el
+    /// mes, 3 el año.
+    /// </summary>
+    public static DateTime InicioPeriodo(int APeriodo, DateTime AHoy)
+    {
+      switch (APeriodo)
+      {
+        case 1:
+          return AHoy.AddDays(-(((int)AHoy.DayOfWeek + 6) % 7));
+        case 2:
+          return new DateTime(AHoy.Year, AHoy.Month, 1);
+        case 3:
+          return new DateTime(AHoy.Year, 1, 1);
+        default:
+          return AHoy;
+      }
+    }
+
     /// <summary>Primer día del año en curso.</summary>
     public static DateTime GetFechaInicialAnio()
     {

@@ -71,15 +71,8 @@ namespace BrilalinVentas
     {
       if (APeriodo > 3)
         return;
-      DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-      AFechaFinal = lHoy;
-      switch (APeriodo)
-      {
-        case 0: AFechaInicial = lHoy; break;
-        case 1: AFechaInicial = lHoy.AddDays(-(((int)lHoy.DayOfWeek + 6) % 7)); break;
-        case 2: AFechaInicial = new DateTime(lHoy.Year, lHoy.Month, 1); break;
-        default: AFechaInicial = new DateTime(lHoy.Year, 1, 1); break;
-      }
+      AFechaFinal = TmspInfoServerBd.GetFechaHoraServer().Date;
+      AFechaInicial = TmspPeriodoDeFechas.InicioPeriodo(APeriodo, AFechaFinal);
     }
   }
 
