@@ -252,12 +252,12 @@ namespace AllaVo
                     GuardaDatosBancariosBeneficiario();
                 }
 
-                // Each charge credited gets its own amount row, all with the same amounts from the
-                // credit. The folio is written from the same ConsecutivoJustificado each time, so
+                // Each charge credited gets its own amount row, carrying the amount allocated to that
+                // charge (IMPORTE_ACREDITADO). The folio is written from the same ConsecutivoJustificado each time, so
                 // with 3 charges the same next value is stored 3 times, not advanced by 3.
                 foreach (DataRow VRegCargo in CreditoCxp.CargosPorAcreditar.Rows)
                 {
-                    GuardarImportes(Convert.ToInt32(VRegCargo["CARGO_ID"]));
+                    GuardarImportes(Convert.ToInt32(VRegCargo["CARGO_ID"]), Convert.ToDecimal(VRegCargo["IMPORTE_ACREDITADO"]));
                     GuardarFolioConcepto(TmspFormatos.IncrementarFolio(CreditoCxp.ConsecutivoJustificado));
                 }
             }
@@ -335,9 +335,9 @@ namespace AllaVo
         }
 
         /// <summary>
-        /// Inserts one amount line linking this credit to the charge ADoctoCpAcrId.
+        /// Inserts one amount line linking this credit to the charge ADoctoCpAcrId for AImporte.
         /// </summary>
-        public void GuardarImportes(int ADoctoCpAcrId)
+        public void GuardarImportes(int ADoctoCpAcrId, decimal AImporte)
         {
             try
             {
@@ -372,7 +372,7 @@ namespace AllaVo
 
                 base.FSesionBD.SetQueryParam("TIPO_IMPTE", CreditoCxp.TipoImpte);
                 base.FSesionBD.SetQueryParam("DOCTO_CP_ACR_ID", ADoctoCpAcrId);
-                base.FSesionBD.SetQueryParam("IMPORTE", CreditoCxp.Importe);
+                base.FSesionBD.SetQueryParam("IMPORTE", AImporte);
                 base.FSesionBD.SetQueryParam("IMPUESTO", CreditoCxp.ImporteImpuesto);
                 base.FSesionBD.SetQueryParam("IVA_RETENIDO", CreditoCxp.IVARetenido);
                 base.FSesionBD.SetQueryParam("ISR_RETENIDO", CreditoCxp.ISRRetenido);

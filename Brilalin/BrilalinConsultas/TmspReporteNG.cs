@@ -215,7 +215,9 @@ namespace BrilalinConsultas
 
     private TmspSesionBDFirebird CrearSesion()
     {
-      return new TmspSesionBDFirebird(new TmspParametrosSesionBD { Servidor = Server, DatabasePath = DBPath, Usuario = Usuario, Password = Password, RoleName = RolBD });
+      // El puerto es el de la conexión de la sesión de la empresa, de la que vienen Server y DBPath.
+      int lPuerto = TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa").ParametrosDeSesion.Puerto;
+      return new TmspSesionBDFirebird(new TmspParametrosSesionBD { Servidor = Server, Puerto = lPuerto, DatabasePath = DBPath, Usuario = Usuario, Password = Password, RoleName = RolBD });
     }
   }
 }

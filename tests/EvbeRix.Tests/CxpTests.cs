@@ -43,15 +43,41 @@ namespace EvbeRix.Tests
       return lCargo;
     }
 
-    private static void Acreditar(TmspBoCargoCxp ACargo, string AFolio, decimal AImporte, DateTime AFecha)
+    /// <summary>A credit allocated over the supplier's pending charges the way the credit form does.</summary>
+    private static void Acreditar(int AProveedorId, string AFolio, DateTime AFecha, Dictionary<int, decimal> AImportes)
     {
-      var lCredito = new TmspBoCreditoCxp { ConceptoCpId = 2, Folio = AFolio, Fecha = AFecha, ProveedorId = ACargo.ProveedorId, TipoCambio = 1, Descripcion = "Pago", Importe = AImporte };
-      lCredito.CargosPorAcreditar = new DataTable();
-      lCredito.CargosPorAcreditar.Columns.Add("CARGO_ID", typeof(int));
-      lCredito.CargosPorAcreditar.Columns.Add("SALDO_CARGO", typeof(decimal));
-      lCredito.CargosPorAcreditar.Columns.Add("IMPORTE_ACREDITADO", typeof(decimal));
-      lCredito.CargosPorAcreditar.Rows.Add(ACargo.Id, ACargo.Total, AImporte);
+      var lCargos = new TmspProveedorCargos(AProveedorId);
+      new TmspPersProveedorCargos(lCargos).RecuperarCargosPendientesDeAcreditar();
+      lCargos.FiltrarCargosPendientes(AImportes);
+      var lCredito = new TmspBoCreditoCxp { ConceptoCpId = 2, Folio = AFolio, Fecha = AFecha, ProveedorId = AProveedorId, TipoCambio = 1, Descripcion = "Pago", Importe = AImportes.Values.Sum() };
+      lCredito.CargosPorAcreditar = lCargos.Cargos;
       new TmspPersistorCreditoCxp(lCredito).Guardar();
+    }
+
+    private static Dictionary<int, decimal> SaldosDeCargos(int AProveedorId)
+    {
+      var lCargos = new TmspProveedorCargos(AProveedorId);
+      new TmspPersProveedorCargos(lCargos).Recuperar();
+      return lCargos.Cargos.AsEnumerable().ToDictionary(r => Convert.ToInt32(r["CARGO_ID"]), r => Convert.ToDecimal(r["SALDO_CARGO"]));
+    }
+
+    [Fact]
+    public void UnCreditoRepartidoEntreCargosAbonaACadaUnoLoQueSeLeAsigno()
+    {
+      var lProveedor = NuevoProveedor("Herrajes del Golfo");
+      var lPrimero = NuevoCargo(lProveedor.Id, "H1", 100m, cHoy, cHoy.AddDays(30));
+      var lSegundo = NuevoCargo(lProveedor.Id, "H2", 500m, cHoy, cHoy.AddDays(30));
+
+      Acreditar(lProveedor.Id, "R1", cHoy, new Dictionary<int, decimal> { { lPrimero.Id, 116m }, { lSegundo.Id, 84m } });
+      var lSaldos = SaldosDeCargos(lProveedor.Id);
+      Assert.False(lSaldos.ContainsKey(lPrimero.Id));
+      Assert.Equal(580m - 84m, lSaldos[lSegundo.Id]);
+      var lSaldo = new TmspProveedorSaldo(lProveedor.Id);
+      new TmspPersProveedorSaldo(lSaldo).Recuperar();
+      Assert.Equal(116m + 580m - 200m, lSaldo.Monto);
+
+      Acreditar(lProveedor.Id, "R2", cHoy, new Dictionary<int, decimal> { { lSegundo.Id, 96m } });
+      Assert.Equal(580m - 84m - 96m, SaldosDeCargos(lProveedor.Id)[lSegundo.Id]);
     }
 
     [Fact]
@@ -110,7 +136,7 @@ namespace EvbeRix.Tests
       FEmpresa.Ejecutar("UPDATE PROVEEDORES SET LIMITE_CREDITO = 5000 WHERE PROVEEDOR_ID = @ID", "@ID", lProveedor.Id);
       var lVencido = NuevoCargo(lProveedor.Id, "V1", 1000m, cHoy.AddDays(-40), cHoy.AddDays(-10));
       var lPorVencer = NuevoCargo(lProveedor.Id, "P1", 500m, cHoy, cHoy.AddDays(20));
-      Acreditar(lVencido, "C1", 160m, cHoy.AddDays(-5));
+      Acreditar(lProveedor.Id, "C1", cHoy.AddDays(-5), new Dictionary<int, decimal> { { lVencido.Id, 160m } });
 
       var lCartera = new TmspCarteraProveedor(new TmspBoProveedor { Id = lProveedor.Id });
       new TmspPersProveedor(lCartera.Proveedor).Recuperar();
