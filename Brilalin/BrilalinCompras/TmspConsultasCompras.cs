@@ -109,7 +109,8 @@ namespace BrilalinCompras
 
     public TmspPeriodoConsulta TipoFiltroPeriodo { get; set; }
 
-    public TmspDesgloseConsulta TipoDesglose { get; set; }
+    /// <summary>Por almacén en una consulta nueva: la forma lo ofrece en los tres alcances.</summary>
+    public TmspDesgloseConsulta TipoDesglose { get; set; } = TmspDesgloseConsulta.tdAlmacen;
 
     public int NumMaximoElementos { get; set; } = 10;
   }

@@ -47,13 +47,13 @@ namespace BrilalinCompras
       FNombreConsulta = ANombreConsulta;
     }
 
-    /// <summary>\&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;controlador&gt;, la misma para los tres alcances.</summary>
+    /// <summary>La llave de la consulta en su alcance (TmspPersConsulta.LlaveConsulta).</summary>
     public string LlaveRegistry
     {
       get
       {
-        var lGlobales = TmspStrgyVarGlobales.GetInstancia();
-        return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + FNombreConsulta;
+        return TmspPersConsulta.LlaveConsulta(FNombreConsulta, FAlcance == TmspTiposComunesCompras.TmspTipoConsultaCompras.tcProveedor ? "Proveedor"
+          : FAlcance == TmspTiposComunesCompras.TmspTipoConsultaCompras.tcArticulo ? "Articulo" : null);
       }
     }
 

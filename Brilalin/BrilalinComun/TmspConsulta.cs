@@ -36,6 +36,17 @@ namespace BrilalinComun
   /// </summary>
   public abstract class TmspPersConsulta : ImspPersConsulta
   {
+    /// <summary>
+    /// Llave de una consulta: \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;AConsulta&gt; la de todos los
+    /// elementos y, tras ella, \&lt;AAlcance&gt; (Cliente, Articulo o Proveedor) la de uno, así cada
+    /// alcance guarda su última consulta y sus favoritas.
+    /// </summary>
+    public static string LlaveConsulta(string AConsulta, string AAlcance)
+    {
+      var lGlobales = TmspStrgyVarGlobales.GetInstancia();
+      return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + AConsulta + (string.IsNullOrEmpty(AAlcance) ? string.Empty : @"\" + AAlcance);
+    }
+
     /// <summary>Id con el que se guarda la última consulta predefinida usada.</summary>
     public static readonly Guid cIdConsultaPredefinida = new Guid("11111111111111111111111111111111");
 

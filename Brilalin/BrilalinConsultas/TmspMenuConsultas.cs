@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using BrilalinComun;
 
 namespace BrilalinConsultas
@@ -92,6 +93,10 @@ namespace BrilalinConsultas
     public string Controlador { get; set; }
     /// <summary>El reporte de una favorita de un reporte personalizado; vacío en las demás.</summary>
     public string NombreReporte { get; set; }
+    /// <summary>Alcance con que se guardó, como lo lee la consulta: "todos", "cliente", "articulo" o "proveedor".</summary>
+    public string Alcance { get; set; }
+    /// <summary>El cliente, artículo o proveedor de la favorita de uno; 0 en las de todos.</summary>
+    public int ElementoId { get; set; }
   }
 
   /// <summary>
@@ -103,8 +108,10 @@ namespace BrilalinConsultas
 
   /// <summary>
   /// Lee las favoritas del usuario. Cada persistor de consulta guarda sus parámetros bajo la llave
-  /// \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;Controlador&gt;: la última consulta usada con el
-  /// nombre "default" y cada favorita con su Guid; el nombre de la favorita va en el XML.
+  /// \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;Controlador&gt;, seguida de \&lt;Alcance&gt; en la de un
+  /// cliente, artículo o proveedor (TmspPersConsulta.LlaveConsulta): la última consulta usada con el
+  /// nombre "default" y cada favorita con su Guid; el nombre de la favorita y el Id de su elemento
+  /// (ClienteId, ArticuloId o ProveedorId) van en el XML.
   /// </summary>
   public class TmspPersConsultasFavoritas : TmspPersistor
   {
@@ -134,14 +141,17 @@ namespace BrilalinConsultas
             continue;
           // La llave lleva el controlador ("CxPAnalisis"); la liga lleva su nombre exacto, porque MVC
           // busca las vistas con el nombre de la dirección y el sistema de archivos distingue mayúsculas.
-          string lLlaveConsulta = lLector["LLAVE"].ToString();
-          string lControlador = lLlaveConsulta.Substring(lLlaveConsulta.LastIndexOf('\\') + 1);
+          string[] lLlaveConsulta = lLector["LLAVE"].ToString().Substring(lLlave.Length).Split('\\');
+          string lControlador = lLlaveConsulta[0];
+          string lAlcance = lLlaveConsulta.Length > 1 ? lLlaveConsulta[1] : string.Empty;
           TmspMenuConsultasItem lItem = lConsultas.ListaMenuConsultas.Find(i => string.Equals(i.Controlador, lControlador, StringComparison.OrdinalIgnoreCase));
           FFavoritas.Add(new TmspConsultaFavorita
           {
             Id = lId,
             Controlador = lItem == null ? lControlador : lItem.Controlador,
-            Nombre = TmspPersConsulta.NombreFavorita(lLector["VALOR"].ToString())
+            Nombre = TmspPersConsulta.NombreFavorita(lLector["VALOR"].ToString()),
+            Alcance = lAlcance == string.Empty ? "todos" : lAlcance.ToLowerInvariant(),
+            ElementoId = lAlcance == string.Empty ? 0 : Convert.ToInt32(XDocument.Parse(lLector["VALOR"].ToString()).Root.Element(lAlcance + "Id").Value)
           });
         }
       }

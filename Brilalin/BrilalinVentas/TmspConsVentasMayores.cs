@@ -68,6 +68,8 @@ namespace BrilalinVentas
     {
       NombreConsultaFavorita = string.Empty;
       NumMaximoElementos = 10;
+      // Una consulta nueva se desglosa por almacén, que la forma ofrece en los tres alcances.
+      TipoDesglose = TmspDesgloseConsulta.dcAlmacen;
     }
   }
 }

@@ -5,18 +5,16 @@ namespace BrilalinVentas
 {
   /// <summary>
   /// Base de los persistores de las consultas de ventas: guarda y lee sus parámetros bajo la llave
-  /// de la estrategia (la última consulta usada con su nombre de valor) y ejecuta la consulta en
+  /// de la estrategia (la última consulta usada como "default") y ejecuta la consulta en
   /// una transacción de sólo lectura.
   /// </summary>
   public abstract class TmspPersConsVentas<TConsulta> : TmspPersConsulta where TConsulta : class, ImspConsulta
   {
     private readonly string FLlaveRegistry;
-    private readonly string FNombreValorRegistry;
 
-    protected TmspPersConsVentas(string ALlaveRegistry, string ANombreValorRegistry)
+    protected TmspPersConsVentas(string ALlaveRegistry)
     {
       FLlaveRegistry = ALlaveRegistry;
-      FNombreValorRegistry = ANombreValorRegistry;
       FPersValorSerializado.LlaveRegistry = ALlaveRegistry;
     }
 
@@ -60,7 +58,7 @@ namespace BrilalinVentas
 
     protected override string GetNombreValorRegistry()
     {
-      return FNombreValorRegistry ?? "default";
+      return "default";
     }
 
     /// <summary>
@@ -81,7 +79,7 @@ namespace BrilalinVentas
   {
     private readonly ImspStrtgyConsVentasAnio FStrategy;
 
-    public TmspPersConsVentasAnio(ImspStrtgyConsVentasAnio AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
+    public TmspPersConsVentasAnio(ImspStrtgyConsVentasAnio AStrategy) : base(AStrategy.LlaveRegistry)
     {
       FStrategy = AStrategy;
     }
@@ -103,7 +101,7 @@ namespace BrilalinVentas
   {
     private readonly ImspStrtgyConsVentasPorPeriodo FStrategy;
 
-    public TmspPersConsVentasPorPeriodo(ImspStrtgyConsVentasPorPeriodo AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
+    public TmspPersConsVentasPorPeriodo(ImspStrtgyConsVentasPorPeriodo AStrategy) : base(AStrategy.LlaveRegistry)
     {
       FStrategy = AStrategy;
     }
@@ -127,7 +125,7 @@ namespace BrilalinVentas
   {
     private readonly ImspStrtgyConsVentasMayores FStrategy;
 
-    public TmspPersConsVentasMayores(ImspStrtgyConsVentasMayores AStrategy) : base(AStrategy.LlaveRegistry, AStrategy.NombreValorRegistry)
+    public TmspPersConsVentasMayores(ImspStrtgyConsVentasMayores AStrategy) : base(AStrategy.LlaveRegistry)
     {
       FStrategy = AStrategy;
     }

@@ -38,29 +38,13 @@ namespace BrilalinVentas
       FAlcance = AAlcance;
     }
 
-    /// <summary>
-    /// \&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;Consulta&gt;, la misma para los tres alcances, así
-    /// una favorita se abre desde el menú con cualquiera de ellos.
-    /// </summary>
+    /// <summary>La llave de la consulta en su alcance (TmspPersConsulta.LlaveConsulta).</summary>
     public string LlaveRegistry
     {
       get
       {
-        var lGlobales = TmspStrgyVarGlobales.GetInstancia();
-        return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + FConsulta;
-      }
-    }
-
-    /// <summary>
-    /// Nombre de la última consulta usada: "default" para todas las ventas, "defaultClientes" y
-    /// "defaultArticulos" para las de un cliente y un artículo, que no heredan los filtros de aquélla.
-    /// </summary>
-    public string NombreValorRegistry
-    {
-      get
-      {
-        return FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorCliente ? "defaultClientes"
-          : FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorArticulo ? "defaultArticulos" : "default";
+        return TmspPersConsulta.LlaveConsulta(FConsulta, FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorCliente ? "Cliente"
+          : FAlcance == TmspTiposComunesVentas.TmspTipoConsultaVentas.tcvPorArticulo ? "Articulo" : null);
       }
     }
 

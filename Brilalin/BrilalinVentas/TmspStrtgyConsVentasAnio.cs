@@ -10,7 +10,6 @@ namespace BrilalinVentas
   public interface ImspStrtgyConsVentasAnio
   {
     string LlaveRegistry { get; }
-    string NombreValorRegistry { get; }
     void EjecutarConsulta(TmspConsVentasAnio AConsulta, TmspSesionBD ASesionBD);
     DataTable TblTotales { get; }
     DataTable TblDesglose { get; }

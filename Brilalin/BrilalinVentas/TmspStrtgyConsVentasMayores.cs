@@ -10,7 +10,6 @@ namespace BrilalinVentas
   public interface ImspStrtgyConsVentasMayores
   {
     string LlaveRegistry { get; }
-    string NombreValorRegistry { get; }
     void EjecutarConsulta(TmspConsVentasMayores AConsulta, TmspSesionBD ASesionBD);
     DataTable TblTotales { get; }
     DataTable TblDesglose { get; }

@@ -10,7 +10,6 @@ namespace BrilalinVentas
   public interface ImspStrtgyConsVentasPorPeriodo
   {
     string LlaveRegistry { get; }
-    string NombreValorRegistry { get; }
     void EjecutarConsulta(TmspConsVentasPorPeriodo AConsulta, TmspSesionBD ASesionBD);
     DataTable TblTotales { get; }
     DataTable TblDesglose { get; }

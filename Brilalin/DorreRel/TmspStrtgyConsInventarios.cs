@@ -53,13 +53,12 @@ namespace DorreRel
       FNombreConsulta = ANombreConsulta;
     }
 
-    /// <summary>\&lt;Sistema&gt;\&lt;Usuario&gt;\Consultas\&lt;controlador&gt;, la misma para los dos alcances.</summary>
+    /// <summary>La llave de la consulta en su alcance (TmspPersConsulta.LlaveConsulta).</summary>
     public string LlaveRegistry
     {
       get
       {
-        var lGlobales = TmspStrgyVarGlobales.GetInstancia();
-        return @"\" + lGlobales.Sistema + @"\" + lGlobales.Usuario.Nombre + @"\Consultas\" + FNombreConsulta;
+        return TmspPersConsulta.LlaveConsulta(FNombreConsulta, FDeUnArticulo ? "Articulo" : null);
       }
     }
 

@@ -191,7 +191,7 @@ namespace EvbeRix.Web.Tests
           ("AnalizarPorChecked", "true"), ("AnalizarPorSeleccionado", "Línea de artículos"), ("IdFiltroSeleccionado", "1"));
         lHtml = lSitio.Post("/ComprasAnio/ActionProcesarFavorita", ("NombreFavorita", "Tornillos del año"));
         Assert.NotNull(TmspSitio.Texto(lHtml, "ligaEliminarFavorita"));
-        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/ComprasAnio/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Tornillos del año<");
+        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/ComprasAnio/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Tornillos del año<");
         Assert.True(lLiga.Success);
       }
       using (var lSitio = new TmspSitio())

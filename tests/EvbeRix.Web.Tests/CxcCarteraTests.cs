@@ -114,7 +114,7 @@ namespace EvbeRix.Web.Tests
         lSitio.Get("/CxcCartera/ActionParametros?consulta=default");
         Consultar(lSitio, "true", "2");
         lSitio.Post("/CxcCartera/ActionProcesarFavorita", ("NombreFavorita", "Cartera del sur"));
-        string lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/CxcCartera/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Cartera del sur<").Groups[1].Value;
+        string lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/CxcCartera/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Cartera del sur<").Groups[1].Value;
         using (var lOtraSesion = new TmspSitio())
         {
           lOtraSesion.Entrar(lUsuario, "clave", FEmpresa.Id);

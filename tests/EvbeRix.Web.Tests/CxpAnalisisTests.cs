@@ -110,7 +110,7 @@ namespace EvbeRix.Web.Tests
         Assert.Equal("Esta consulta favorita ya se encuentra registrada.",
           TmspSitio.Texto(lSitio.Post("/CxpAnalisis/ActionProcesarFavorita", ("NombreFavorita", "Proveedores a 15 días")), "error"));
 
-        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/CxpAnalisis/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Proveedores a 15 días<");
+        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/CxpAnalisis/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Proveedores a 15 días<");
         Assert.True(lLiga.Success);
         using (var lOtraSesion = new TmspSitio())
         {

@@ -239,7 +239,7 @@ namespace EvbeRix.Web.Tests
       }
       using (TmspSitio lSitio = Entrar(lUsuario))
       {
-        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/BancosPosicion/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Banco Sur<");
+        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/BancosPosicion/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Banco Sur<");
         string lHtml = lSitio.Get(lLiga.Groups[1].Value);
         Assert.Equal(new[] { "Banco Sur", "Banco: Banco Sur | Moneda nacional", "6 cuentas", "42,000", "Cuenta 02" },
           Textos(lHtml, "tituloConsulta", "encabezadoConsulta", "numElementos", "saldoTotal", "cuenta1"));

@@ -156,6 +156,33 @@ namespace EvbeRix.Web.Tests
     }
 
     [Fact]
+    public void UnaFavoritaDeUnClienteSeAbreParaEseClienteDespuesDeOtraConsulta()
+    {
+      using (TmspSitio lSitio = Entrar("C10", "C30", "C31"))
+      {
+        Assert.Equal("Comercial Norte", TmspSitio.Texto(lSitio.Get("/VentasAnio/ActionParametros?consulta=default&tipoconsulta=cliente&id=1"), "nombreElemento"));
+        lSitio.Post("/VentasAnio/ActionProcesarFavorita", ("NombreFavorita", "Norte del año"));
+        lSitio.Get("/VentasPeriodo/ActionParametros?consulta=default&tipoconsulta=todos");
+        string lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"([^\"]+)\">Norte del año<").Groups[1].Value;
+        Assert.Equal("Comercial Norte", TmspSitio.Texto(lSitio.Get(lLiga), "nombreElemento"));
+      }
+    }
+
+    [Fact]
+    public void LasMayoresComprasDeUnProveedorSeDesglosanPorLoQueSuFormaOfrece()
+    {
+      using (TmspSitio lSitio = Entrar("C10", "C41"))
+      {
+        lSitio.Get("/ComprasMayores/ActionParametros?consulta=default&tipoconsulta=todos");
+        lSitio.Post("/ComprasMayores/ActionProcesarParametros", ("PeriodoSeleccionado", "Del año"), ("FechaInicial", "01/01/2000"),
+          ("FechaFinal", "01/01/2000"), ("DetallarPorSeleccionado", "Proveedor"), ("NumMaximoElementos", "10"));
+        string lHtml = lSitio.Get("/ComprasMayores/ActionParametros?consulta=default&tipoconsulta=proveedor&id=1");
+        Assert.Equal("Almacén", Regex.Match(lHtml, "<th>([^<]*)</th><th class=\"Numero\">Compras").Groups[1].Value);
+        Assert.Equal(new[] { "Aceros del Norte", "General" }, Textos(lHtml, "nombreElemento", "nombre0"));
+      }
+    }
+
+    [Fact]
     public void LaFichaDeUnArticuloMuestraExistenciaVentasComprasYSuValorEnElMetodoElegido()
     {
       string lUsuario = FEmpresa.CrearUsuario("clave", "C20", "C24", "C25", "C26", "C27");

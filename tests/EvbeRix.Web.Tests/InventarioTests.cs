@@ -166,7 +166,7 @@ namespace EvbeRix.Web.Tests
       using (var lOtraSesion = new TmspSitio())
       {
         lOtraSesion.Entrar(lUsuario, "clave", FEmpresa.Id);
-        Match lLiga = Regex.Match(lOtraSesion.Get("/MenuConsultas/MenuBrowse"), "href=\"(/InventarioAnio/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Tornillería del año<");
+        Match lLiga = Regex.Match(lOtraSesion.Get("/MenuConsultas/MenuBrowse"), "href=\"(/InventarioAnio/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Tornillería del año<");
         Assert.Equal(new[] { "Tornillería del año", "52", "7" }, Textos(lOtraSesion.Get(lLiga.Groups[1].Value), "tituloConsulta", "totalActual", "totalAnterior"));
       }
     }

@@ -210,7 +210,7 @@ namespace EvbeRix.Web.Tests
         string lHtml = lSitio.Post("/VentasPeriodo/ActionProcesarFavorita", ("NombreFavorita", "Marzo de 2024"));
         Assert.NotNull(TmspSitio.Texto(lHtml, "ligaEliminarFavorita"));
 
-        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/VentasPeriodo/ActionMostrarConsultaFavorita\\?consulta=[0-9a-f-]+)\">Marzo de 2024<");
+        Match lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "href=\"(/VentasPeriodo/ActionMostrarConsultaFavorita\\?consulta=[^\"]+)\">Marzo de 2024<");
         Assert.True(lLiga.Success);
         using (var lOtraSesion = new TmspSitio())
         {

@@ -28,14 +28,18 @@ namespace BrilalinConsultas.Mobile
     }
   }
 
-  /// <summary>Menú de las consultas favoritas del usuario; cada una se abre ya ejecutada.</summary>
+  /// <summary>
+  /// Menú de las consultas favoritas del usuario; cada una se abre ya ejecutada, en el alcance y
+  /// para el elemento con que se guardó.
+  /// </summary>
   public class TmspBuilderMenuFavoritasMobile : ImspBuilderMenuFavoritas
   {
     public string GetMenu(TmspConsultasFavoritas AFavoritas)
     {
       return TmspHtmlMenuMobile.Lista(AFavoritas.Select(f => new[] {
         "FAV" + f.Id.ToString("N"), f.Controlador + "/ActionMostrarConsultaFavorita?consulta="
-          + (string.IsNullOrEmpty(f.NombreReporte) ? f.Id.ToString() : TmspHtmlMenuMobile.NombreEnLiga(f.NombreReporte) + "&idfav=" + f.Id), f.Nombre }));
+          + (string.IsNullOrEmpty(f.NombreReporte) ? f.Id + "&tipoconsulta=" + f.Alcance + (f.ElementoId == 0 ? string.Empty : "&id=" + f.ElementoId)
+            : TmspHtmlMenuMobile.NombreEnLiga(f.NombreReporte) + "&idfav=" + f.Id), f.Nombre }));
     }
   }
 
