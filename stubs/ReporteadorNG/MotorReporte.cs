@@ -83,40 +83,40 @@ namespace ReporteadorNG
             var lCondiciones = new List<string>();
             for (int i = 0; i < Parametros.Count; i++)
             {
-                ParametroMotor p = Parametros[i];
-                if (string.IsNullOrEmpty(p.Campo))
+                ParametroMotor lParametro = Parametros[i];
+                if (string.IsNullOrEmpty(lParametro.Campo))
                 {
-                    if (Usa(p.Nombre)) lComando.Parameters.AddWithValue("@" + p.Nombre, Valor(p.Valor));
-                    if (Usa(p.Nombre + "_2")) lComando.Parameters.AddWithValue("@" + p.Nombre + "_2", Valor(p.Valor2));
+                    if (Usa(lParametro.Nombre)) lComando.Parameters.AddWithValue("@" + lParametro.Nombre, Valor(lParametro.Valor));
+                    if (Usa(lParametro.Nombre + "_2")) lComando.Parameters.AddWithValue("@" + lParametro.Nombre + "_2", Valor(lParametro.Valor2));
                     continue;
                 }
-                if (p.Todos)
+                if (lParametro.Todos)
                     continue;
-                string c = "R.\"" + p.Campo + "\"", n = "@F" + i;
-                switch (p.Operador)
+                string lColumna = "R.\"" + lParametro.Campo + "\"", lMarcador = "@F" + i;
+                switch (lParametro.Operador)
                 {
-                    case "VACIO": lCondiciones.Add("(" + c + " IS NULL OR TRIM(CAST(" + c + " AS VARCHAR(250))) = '')"); continue;
-                    case "NO VACIO": lCondiciones.Add("TRIM(CAST(" + c + " AS VARCHAR(250))) <> ''"); continue;
+                    case "VACIO": lCondiciones.Add("(" + lColumna + " IS NULL OR TRIM(CAST(" + lColumna + " AS VARCHAR(250))) = '')"); continue;
+                    case "NO VACIO": lCondiciones.Add("TRIM(CAST(" + lColumna + " AS VARCHAR(250))) <> ''"); continue;
                     case "EN":
                     case "NO EN":
                         var lNombres = new List<string>();
-                        foreach (object lValor in p.Valores ?? new List<object>())
+                        foreach (object lValor in lParametro.Valores ?? new List<object>())
                         {
-                            lNombres.Add(n + "_" + lNombres.Count);
+                            lNombres.Add(lMarcador + "_" + lNombres.Count);
                             lComando.Parameters.AddWithValue(lNombres[lNombres.Count - 1], Valor(lValor));
                         }
                         if (lNombres.Count > 0)
-                            lCondiciones.Add(c + (p.Operador == "NO EN" ? " NOT IN (" : " IN (") + string.Join(", ", lNombres) + ")");
+                            lCondiciones.Add(lColumna + (lParametro.Operador == "NO EN" ? " NOT IN (" : " IN (") + string.Join(", ", lNombres) + ")");
                         continue;
-                    case "ENTRE": lCondiciones.Add(c + " BETWEEN " + n + " AND " + n + "_2"); break;
-                    case "NO ENTRE": lCondiciones.Add(c + " NOT BETWEEN " + n + " AND " + n + "_2"); break;
-                    case "COMIENZA": lCondiciones.Add(c + " STARTING WITH " + n); break;
-                    case "NO COMIENZA": lCondiciones.Add("NOT " + c + " STARTING WITH " + n); break;
-                    default: lCondiciones.Add(c + " " + p.Operador + " " + n); break;
+                    case "ENTRE": lCondiciones.Add(lColumna + " BETWEEN " + lMarcador + " AND " + lMarcador + "_2"); break;
+                    case "NO ENTRE": lCondiciones.Add(lColumna + " NOT BETWEEN " + lMarcador + " AND " + lMarcador + "_2"); break;
+                    case "COMIENZA": lCondiciones.Add(lColumna + " STARTING WITH " + lMarcador); break;
+                    case "NO COMIENZA": lCondiciones.Add("NOT " + lColumna + " STARTING WITH " + lMarcador); break;
+                    default: lCondiciones.Add(lColumna + " " + lParametro.Operador + " " + lMarcador); break;
                 }
-                lComando.Parameters.AddWithValue(n, Valor(p.Valor));
-                if (p.Operador.EndsWith("ENTRE"))
-                    lComando.Parameters.AddWithValue(n + "_2", Valor(p.Valor2));
+                lComando.Parameters.AddWithValue(lMarcador, Valor(lParametro.Valor));
+                if (lParametro.Operador.EndsWith("ENTRE"))
+                    lComando.Parameters.AddWithValue(lMarcador + "_2", Valor(lParametro.Valor2));
             }
             lComando.CommandText = lCondiciones.Count == 0 ? Consulta : "SELECT * FROM (" + Consulta + ") R WHERE " + string.Join(" AND ", lCondiciones);
             return lComando;

@@ -1,6 +1,7 @@
 // Stand-in for the drawing of System.Web.UI.DataVisualization.Charting (Microsoft's library is not served here).
-// Plain rendering with System.Drawing: white background, titles on top, legend at the bottom, then either
-// column/bar/line series over a category axis (AxisX) and a value axis (AxisY), or a pie of the first series.
+// Plain rendering with System.Drawing of a 400 x 300 image: white background, titles on top, legend at the bottom,
+// then the column series side by side over a category axis and a value axis (AxisY's format), each column's value
+// above it when it fits.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -19,19 +20,19 @@ namespace System.Web.UI.DataVisualization.Charting
             Color.FromArgb(0, 92, 219), Color.FromArgb(243, 210, 136), Color.FromArgb(80, 99, 129)
         };
 
-        private readonly Graphics G;
-        private readonly Font Fuente = new Font(FontFamily.GenericSansSerif, 8f);
-        private readonly Font FuenteTitulo = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold);
-        private readonly StringFormat Izquierda = Formato(StringAlignment.Near), Centro = Formato(StringAlignment.Center), Derecha = Formato(StringAlignment.Far);
+        private readonly Graphics FG;
+        private readonly Font FFuente = new Font(FontFamily.GenericSansSerif, 8f);
+        private readonly Font FFuenteTitulo = new Font(FontFamily.GenericSansSerif, 10f, FontStyle.Bold);
+        private readonly StringFormat FIzquierda = Formato(StringAlignment.Near), FCentro = Formato(StringAlignment.Center), FDerecha = Formato(StringAlignment.Far);
         private readonly float FH;
 
-        private ChartRenderer(Graphics AG) { G = AG; FH = Fuente.GetHeight(AG); }
+        private ChartRenderer(Graphics AG) { FG = AG; FH = FFuente.GetHeight(AG); }
 
-        public void Dispose() { Fuente.Dispose(); FuenteTitulo.Dispose(); Izquierda.Dispose(); Centro.Dispose(); Derecha.Dispose(); }
+        public void Dispose() { FFuente.Dispose(); FFuenteTitulo.Dispose(); FIzquierda.Dispose(); FCentro.Dispose(); FDerecha.Dispose(); }
 
         internal static Bitmap Render(Chart AChart)
         {
-            var lImagen = new Bitmap(Math.Max(1, AChart.Width), Math.Max(1, AChart.Height));
+            var lImagen = new Bitmap(400, 300);
             using (Graphics lG = Graphics.FromImage(lImagen))
             using (var lR = new ChartRenderer(lG))
             {
@@ -49,54 +50,20 @@ namespace System.Web.UI.DataVisualization.Charting
             FormatFlags = StringFormatFlags.NoWrap, Trimming = StringTrimming.EllipsisCharacter
         };
 
-        // First Y value; a missing or non-finite one counts as 0.
-        private static double Valor(DataPoint AP) =>
-            AP.YValues != null && AP.YValues.Length > 0 && !double.IsNaN(AP.YValues[0]) && !double.IsInfinity(AP.YValues[0]) ? AP.YValues[0] : 0;
-
-        private static Color ColorSerie(Series AS, int AIndice) => AS.Color.IsEmpty ? FPaleta[AIndice % FPaleta.Length] : AS.Color;
-
-        private static Color ColorPunto(DataPoint AP, Color AColorSerie) => AP.Color.IsEmpty ? AColorSerie : AP.Color;
-
-        private void Texto(string ATexto, RectangleF ARect, StringFormat AFormato) => G.DrawString(ATexto, Fuente, Brushes.Black, ARect, AFormato);
+        private void Texto(string ATexto, RectangleF ARect, StringFormat AFormato) => FG.DrawString(ATexto, FFuente, Brushes.Black, ARect, AFormato);
 
         private void Rellenar(Color AColor, Action<Brush> ADibujo) { using (var lBrocha = new SolidBrush(AColor)) ADibujo(lBrocha); }
 
         private void Dibujar(Chart AChart, RectangleF AArea)
         {
-            foreach (string lTitulo in AChart.Titles.Items)
+            foreach (string lTitulo in AChart.Titles.FItems)
             {
-                float lAlto = FuenteTitulo.GetHeight(G);
-                G.DrawString(lTitulo, FuenteTitulo, Brushes.Black, new RectangleF(AArea.X, AArea.Y, AArea.Width, lAlto), Centro);
+                float lAlto = FFuenteTitulo.GetHeight(FG);
+                FG.DrawString(lTitulo, FFuenteTitulo, Brushes.Black, new RectangleF(AArea.X, AArea.Y, AArea.Width, lAlto), FCentro);
                 AArea.Y += lAlto + 2; AArea.Height -= lAlto + 2;
             }
-            List<Series> lSeries = AChart.Series.Items;
-            if (!lSeries.Any(s => s.Points.Count > 0)) return;
-            if (lSeries[0].ChartType == SeriesChartType.Pie) DibujarPastel(lSeries[0], AArea);
-            else DibujarEjes(AChart, lSeries, AArea);
-        }
-
-        // Slices for the positive points; labels and percentages go in the legend.
-        private void DibujarPastel(Series ASerie, RectangleF AArea)
-        {
-            List<DataPoint> lPuntos = ASerie.Points.Items;
-            double lTotal = lPuntos.Sum(p => Math.Max(0, Valor(p)));
-            if (lTotal <= 0) return;
-            var lEntradas = lPuntos.Select((p, i) => (
-                (p.AxisLabel != "" ? p.AxisLabel : p.Label) + " (" + (Math.Max(0, Valor(p)) / lTotal).ToString("0.0%") + ")",
-                ColorPunto(p, FPaleta[i % FPaleta.Length]))).ToList();
-            DibujarLeyenda(lEntradas, ref AArea);
-            float lD = Math.Min(AArea.Width, AArea.Height) - 4, lAngulo = -90;
-            if (lD < 4) return;
-            var r = new RectangleF(AArea.X + (AArea.Width - lD) / 2, AArea.Y + (AArea.Height - lD) / 2, lD, lD);
-            using (var lBorde = new Pen(Color.White, 1.5f))
-                for (int i = 0; i < lPuntos.Count; i++)
-                {
-                    float lBarrido = (float)(Math.Max(0, Valor(lPuntos[i])) / lTotal * 360);
-                    if (lBarrido <= 0) continue;
-                    Rellenar(lEntradas[i].Item2, b => G.FillPie(b, r.X, r.Y, r.Width, r.Height, lAngulo, lBarrido));
-                    if (lBarrido < 360) G.DrawPie(lBorde, r.X, r.Y, r.Width, r.Height, lAngulo, lBarrido);
-                    lAngulo += lBarrido;
-                }
+            List<Series> lSeries = AChart.Series.FItems;
+            if (lSeries.Any(s => s.Points.FItems.Count > 0)) DibujarColumnas(AChart, lSeries, AArea);
         }
 
         // Legend in centred rows at the bottom of AArea (at most half of it); AArea shrinks by its height.
@@ -106,7 +73,7 @@ namespace System.Web.UI.DataVisualization.Charting
             var lFilas = new List<List<(string Texto, Color Color, float Ancho)>>();
             foreach (var (lTexto, lColor) in AEntradas)
             {
-                float lAncho = Math.Min(AArea.Width, 24 + G.MeasureString(lTexto, Fuente).Width);
+                float lAncho = Math.Min(AArea.Width, 24 + FG.MeasureString(lTexto, FFuente).Width);
                 if (lFilas.Count == 0 || lAnchoFila + lAncho > AArea.Width) { lFilas.Add(new List<(string, Color, float)>()); lAnchoFila = 0; }
                 lFilas[lFilas.Count - 1].Add((lTexto, lColor, lAncho));
                 lAnchoFila += lAncho;
@@ -114,14 +81,14 @@ namespace System.Web.UI.DataVisualization.Charting
             int lNumFilas = Math.Min(lFilas.Count, (int)(AArea.Height / 2 / lAltoFila));
             float lY = AArea.Bottom - lNumFilas * lAltoFila;
             AArea.Height -= lNumFilas * lAltoFila + 4;
-            for (int f = 0; f < lNumFilas; f++, lY += lAltoFila)
+            for (int lFila = 0; lFila < lNumFilas; lFila++, lY += lAltoFila)
             {
-                float lX = AArea.X + (AArea.Width - lFilas[f].Sum(e => e.Ancho)) / 2;
-                foreach (var e in lFilas[f])
+                float lX = AArea.X + (AArea.Width - lFilas[lFila].Sum(e => e.Ancho)) / 2;
+                foreach (var lEntrada in lFilas[lFila])
                 {
-                    Rellenar(e.Color, b => G.FillRectangle(b, lX, lY + (lAltoFila - 10) / 2, 10, 10));
-                    Texto(e.Texto, new RectangleF(lX + 14, lY, e.Ancho - 14, lAltoFila), Izquierda);
-                    lX += e.Ancho;
+                    Rellenar(lEntrada.Color, b => FG.FillRectangle(b, lX, lY + (lAltoFila - 10) / 2, 10, 10));
+                    Texto(lEntrada.Texto, new RectangleF(lX + 14, lY, lEntrada.Ancho - 14, lAltoFila), FIzquierda);
+                    lX += lEntrada.Ancho;
                 }
             }
         }
@@ -133,123 +100,85 @@ namespace System.Web.UI.DataVisualization.Charting
             return (lF <= 1 ? 1 : lF <= 2 ? 2 : lF <= 5 ? 5 : 10) * lPotencia;
         }
 
-        // Column, bar and line series; a first series of type Bar makes the chart horizontal (categories top to bottom).
-        private void DibujarEjes(Chart AChart, List<Series> ASeries, RectangleF AArea)
+        private void DibujarColumnas(Chart AChart, List<Series> ASeries, RectangleF AArea)
         {
-            bool lHoriz = ASeries[0].ChartType == SeriesChartType.Bar;
-            ChartArea lZona = AChart.ChartAreas.Items.FirstOrDefault();
-            string lFormato = lZona?.AxisY.LabelStyle.Format ?? "", lTituloCat = lZona?.AxisX.Title ?? "", lTituloVal = lZona?.AxisY.Title ?? "";
+            ChartArea lZona = AChart.ChartAreas.FItems.FirstOrDefault();
+            string lFormato = lZona?.AxisY.LabelStyle.Format ?? "";
             DibujarLeyenda(ASeries.Select((s, i) => (s, i)).Where(t => t.s.IsVisibleInLegend)
-                .Select(t => (string.IsNullOrEmpty(t.s.LegendText) ? t.s.Name : t.s.LegendText, ColorSerie(t.s, t.i))).ToList(), ref AArea);
+                .Select(t => (string.IsNullOrEmpty(t.s.LegendText) ? t.s.Name : t.s.LegendText, FPaleta[t.i % FPaleta.Length])).ToList(), ref AArea);
 
             // Value axis from 0 (or the negative minimum) to the maximum, rounded out to ~5 steps.
-            int n = ASeries.Max(s => s.Points.Count);
-            string[] lCategorias = Enumerable.Range(0, n).Select(i => ASeries.First(s => s.Points.Count > i).Points[i].AxisLabel).ToArray();
-            List<double> lValores = ASeries.SelectMany(s => s.Points.Items).Select(Valor).ToList();
+            int lN = ASeries.Max(s => s.Points.FItems.Count);
+            string[] lCategorias = Enumerable.Range(0, lN).Select(i => ASeries.First(s => s.Points.FItems.Count > i).Points.FItems[i].Etiqueta).ToArray();
+            List<double> lValores = ASeries.SelectMany(s => s.Points.FItems).Select(p => p.Valor).ToList();
             double lMin = Math.Min(0, lValores.Min()), lMax = Math.Max(0, lValores.Max());
             if (lMax == lMin) lMax = lMin + 1;
             double lPaso = PasoRedondo((lMax - lMin) / 5);
             lMin = Math.Floor(lMin / lPaso) * lPaso; lMax = Math.Ceiling(lMax / lPaso) * lPaso;
             double[] lTicks = Enumerable.Range(0, (int)Math.Round((lMax - lMin) / lPaso) + 1).Select(k => lMin + k * lPaso).ToArray();
-            float lAnchoVal = lTicks.Max(t => G.MeasureString(t.ToString(lFormato), Fuente).Width);
-            float lAnchoCat = lCategorias.Max(c => G.MeasureString(c, Fuente).Width);
-            float lEspIzq = (lHoriz ? lTituloCat : lTituloVal) != "" ? FH + 2 : 0, lEspAbajo = (lHoriz ? lTituloVal : lTituloCat) != "" ? FH + 2 : 0;
+            float lAnchoVal = lTicks.Max(t => FG.MeasureString(t.ToString(lFormato), FFuente).Width);
+            float lAnchoCat = lCategorias.Max(c => FG.MeasureString(c, FFuente).Width);
 
-            // Plot rectangle, leaving room for tick, category (rotated when too wide) and value labels and axis titles.
-            RectangleF p;
-            bool lRotar = false;
-            if (lHoriz)
-            {
-                lAnchoCat = Math.Min(lAnchoCat, AArea.Width / 3);
-                p = RectangleF.FromLTRB(AArea.X + lEspIzq + lAnchoCat + 4, AArea.Y + 2, AArea.Right - lAnchoVal - 4, AArea.Bottom - lEspAbajo - FH - 4);
-            }
-            else
-            {
-                float lIzq = AArea.X + lEspIzq + lAnchoVal + 4;
-                lRotar = lAnchoCat > (AArea.Right - lIzq) / n - 2;
-                lAnchoCat = lRotar ? Math.Min(lAnchoCat, AArea.Height / 3) : FH; // height of the category labels
-                p = RectangleF.FromLTRB(lIzq, AArea.Y + FH + 4, AArea.Right - 2, AArea.Bottom - lEspAbajo - lAnchoCat - 4);
-            }
-            if (p.Width < 10 || p.Height < 10) return;
+            // Plot rectangle, leaving room for tick, category (rotated when too wide) and value labels.
+            float lIzq = AArea.X + lAnchoVal + 4;
+            bool lRotar = lAnchoCat > (AArea.Right - lIzq) / lN - 2;
+            lAnchoCat = lRotar ? Math.Min(lAnchoCat, AArea.Height / 3) : FH; // height of the category labels
+            RectangleF lP = RectangleF.FromLTRB(lIzq, AArea.Y + FH + 4, AArea.Right - 2, AArea.Bottom - lAnchoCat - 4);
+            if (lP.Width < 10 || lP.Height < 10) return;
             double lMinV = lMin, lRango = lMax - lMin;
-            float V(double AV) => lHoriz ? p.Left + (float)((AV - lMinV) / lRango) * p.Width : p.Bottom - (float)((AV - lMinV) / lRango) * p.Height;
-            float lSlot = (lHoriz ? p.Height : p.Width) / n, lC0 = lHoriz ? p.Top : p.Left, lCero = V(0);
+            float PosY(double AV) => lP.Bottom - (float)((AV - lMinV) / lRango) * lP.Height;
+            float lSlot = lP.Width / lN, lC0 = lP.Left, lCero = PosY(0);
 
             using (var lGris = new Pen(Color.Gainsboro))
-                foreach (double t in lTicks)
+                foreach (double lTick in lTicks)
                 {
-                    float v = V(t);
-                    if (lHoriz) G.DrawLine(lGris, v, p.Top, v, p.Bottom); else G.DrawLine(lGris, p.Left, v, p.Right, v);
-                    if (lHoriz) Texto(t.ToString(lFormato), new RectangleF(v - lAnchoVal, p.Bottom + 2, 2 * lAnchoVal, FH), Centro);
-                    else Texto(t.ToString(lFormato), new RectangleF(p.Left - 4 - lAnchoVal, v - FH / 2, lAnchoVal, FH), Derecha);
+                    float lV = PosY(lTick);
+                    FG.DrawLine(lGris, lP.Left, lV, lP.Right, lV);
+                    Texto(lTick.ToString(lFormato), new RectangleF(lP.Left - 4 - lAnchoVal, lV - FH / 2, lAnchoVal, FH), FDerecha);
                 }
-            G.DrawLines(Pens.Gray, new[] { new PointF(p.Left, p.Top), new PointF(p.Left, p.Bottom), new PointF(p.Right, p.Bottom) });
-            if (lMin < 0 && lHoriz) G.DrawLine(Pens.Gray, lCero, p.Top, lCero, p.Bottom);
-            if (lMin < 0 && !lHoriz) G.DrawLine(Pens.Gray, p.Left, lCero, p.Right, lCero);
-            for (int i = 0; i < n; i++)
+            FG.DrawLines(Pens.Gray, new[] { new PointF(lP.Left, lP.Top), new PointF(lP.Left, lP.Bottom), new PointF(lP.Right, lP.Bottom) });
+            if (lMin < 0) FG.DrawLine(Pens.Gray, lP.Left, lCero, lP.Right, lCero);
+            for (int i = 0; i < lN; i++)
             {
-                float c = lC0 + (i + 0.5f) * lSlot;
-                if (lHoriz) Texto(lCategorias[i], new RectangleF(p.Left - 4 - lAnchoCat, c - FH / 2, lAnchoCat, FH), Derecha);
-                else if (!lRotar) Texto(lCategorias[i], new RectangleF(c - lSlot / 2, p.Bottom + 2, lSlot, FH), Centro);
-                else TextoVertical(lCategorias[i], c, p.Bottom + 2 + lAnchoCat / 2, lAnchoCat, Derecha);
+                float lC = lC0 + (i + 0.5f) * lSlot;
+                if (!lRotar) Texto(lCategorias[i], new RectangleF(lC - lSlot / 2, lP.Bottom + 2, lSlot, FH), FCentro);
+                else TextoVertical(lCategorias[i], lC, lP.Bottom + 2 + lAnchoCat / 2, lAnchoCat);
             }
-            TextoVertical(lHoriz ? lTituloCat : lTituloVal, AArea.X + FH / 2, p.Top + p.Height / 2, p.Height, Centro);
-            Texto(lHoriz ? lTituloVal : lTituloCat, new RectangleF(p.Left, AArea.Bottom - FH, p.Width, FH), Centro);
 
-            // Columns (bars) side by side within each category; lines through the category centres.
-            List<Series> lBarras = ASeries.Where(s => s.ChartType != SeriesChartType.Line).ToList();
-            float lGrosor = lSlot * 0.8f / Math.Max(1, lBarras.Count);
-            for (int si = 0; si < ASeries.Count; si++)
+            // Columns side by side within each category.
+            float lGrosor = lSlot * 0.8f / ASeries.Count;
+            for (int lB = 0; lB < ASeries.Count; lB++)
             {
-                Series s = ASeries[si];
-                Color lColor = ColorSerie(s, si);
-                List<DataPoint> lPuntos = s.Points.Items;
-                if (s.ChartType == SeriesChartType.Line)
-                {
-                    PointF[] lPts = lPuntos.Select((pt, i) => lHoriz ? new PointF(V(Valor(pt)), lC0 + (i + 0.5f) * lSlot) : new PointF(lC0 + (i + 0.5f) * lSlot, V(Valor(pt)))).ToArray();
-                    using (var lPluma = new Pen(lColor, 2))
-                        if (lPts.Length > 1) G.DrawLines(lPluma, lPts);
-                    for (int i = 0; i < lPts.Length; i++)
-                    {
-                        PointF q = lPts[i];
-                        Rellenar(ColorPunto(lPuntos[i], lColor), b => G.FillEllipse(b, q.X - 3, q.Y - 3, 6, 6));
-                        EtiquetaValor(lPuntos[i], lFormato, lHoriz, lC0 + (i + 0.5f) * lSlot, lHoriz ? q.X : q.Y, lSlot, AArea);
-                    }
-                    continue;
-                }
-                int lB = lBarras.IndexOf(s);
+                Color lColor = FPaleta[lB % FPaleta.Length];
+                List<(string Etiqueta, double Valor)> lPuntos = ASeries[lB].Points.FItems;
                 for (int i = 0; i < lPuntos.Count; i++)
                 {
-                    float c = lC0 + i * lSlot + lSlot * 0.1f + lB * lGrosor, v = V(Valor(lPuntos[i]));
-                    RectangleF r = lHoriz ? RectangleF.FromLTRB(Math.Min(lCero, v), c, Math.Max(lCero, v), c + lGrosor)
-                                          : RectangleF.FromLTRB(c, Math.Min(lCero, v), c + lGrosor, Math.Max(lCero, v));
-                    Rellenar(ColorPunto(lPuntos[i], lColor), b => G.FillRectangle(b, r));
-                    EtiquetaValor(lPuntos[i], lFormato, lHoriz, c + lGrosor / 2, v, lGrosor, AArea);
+                    float lC = lC0 + i * lSlot + lSlot * 0.1f + lB * lGrosor, lV = PosY(lPuntos[i].Valor);
+                    RectangleF lR = RectangleF.FromLTRB(lC, Math.Min(lCero, lV), lC + lGrosor, Math.Max(lCero, lV));
+                    Rellenar(lColor, b => FG.FillRectangle(b, lR));
+                    EtiquetaValor(lPuntos[i].Valor, lFormato, lC + lGrosor / 2, lV, lGrosor, AArea);
                 }
             }
         }
 
-        // The point's Label (else its formatted value) beyond its end; drawn only when it fits the
-        // point's thickness and the chart area.
-        private void EtiquetaValor(DataPoint AP, string AFormato, bool AHoriz, float ACat, float AVal, float AGrosor, RectangleF AArea)
+        // The formatted value beyond the column's end; drawn only when it fits the column's width and the chart area.
+        private void EtiquetaValor(double AValor, string AFormato, float ACat, float AVal, float AGrosor, RectangleF AArea)
         {
-            string lTexto = string.IsNullOrEmpty(AP.Label) ? Valor(AP).ToString(AFormato) : AP.Label;
-            SizeF t = G.MeasureString(lTexto, Fuente);
-            bool lPositivo = Valor(AP) >= 0;
-            RectangleF r = AHoriz ? new RectangleF(lPositivo ? AVal + 2 : AVal - 2 - t.Width, ACat - t.Height / 2, t.Width, t.Height)
-                                  : new RectangleF(ACat - t.Width / 2, lPositivo ? AVal - 2 - t.Height : AVal + 2, t.Width, t.Height);
-            if ((AHoriz ? t.Height : t.Width) <= AGrosor + 2 && AArea.Contains(r))
-                G.DrawString(lTexto, Fuente, Brushes.Black, r.Location);
+            string lTexto = AValor.ToString(AFormato);
+            SizeF lT = FG.MeasureString(lTexto, FFuente);
+            RectangleF lR = new RectangleF(ACat - lT.Width / 2, AValor >= 0 ? AVal - 2 - lT.Height : AVal + 2, lT.Width, lT.Height);
+            if (lT.Width <= AGrosor + 2 && AArea.Contains(lR))
+                FG.DrawString(lTexto, FFuente, Brushes.Black, lR.Location);
         }
 
-        // Text reading upwards, centred on (AX, AY), laid along ALargo pixels.
-        private void TextoVertical(string ATexto, float AX, float AY, float ALargo, StringFormat AFormato)
+        // Text reading upwards, centred on (AX, AY), laid along ALargo pixels and aligned to its end.
+        private void TextoVertical(string ATexto, float AX, float AY, float ALargo)
         {
             if (string.IsNullOrEmpty(ATexto)) return;
-            G.TranslateTransform(AX, AY);
-            G.RotateTransform(-90);
-            Texto(ATexto, new RectangleF(-ALargo / 2, -FH / 2, ALargo, FH), AFormato);
-            G.ResetTransform();
+            FG.TranslateTransform(AX, AY);
+            FG.RotateTransform(-90);
+            Texto(ATexto, new RectangleF(-ALargo / 2, -FH / 2, ALargo, FH), FDerecha);
+            FG.ResetTransform();
         }
     }
 }

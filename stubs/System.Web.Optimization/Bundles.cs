@@ -13,15 +13,15 @@ namespace System.Web.Optimization
     {
         private readonly List<string> FArchivos = new List<string>();
 
-        public Bundle(string virtualPath) { Path = virtualPath; }
+        public Bundle(string AVirtualPath) { Path = AVirtualPath; }
 
         public string Path { get; private set; }
 
         public IEnumerable<string> Archivos { get { return FArchivos; } }
 
-        public Bundle Include(params string[] virtualPaths)
+        public Bundle Include(params string[] AVirtualPaths)
         {
-            FArchivos.AddRange(virtualPaths);
+            FArchivos.AddRange(AVirtualPaths);
             return this;
         }
 
@@ -30,7 +30,7 @@ namespace System.Web.Optimization
 
     public class ScriptBundle : Bundle
     {
-        public ScriptBundle(string virtualPath) : base(virtualPath) { }
+        public ScriptBundle(string AVirtualPath) : base(AVirtualPath) { }
 
         internal override string Etiqueta(string AUrl)
         {
@@ -40,7 +40,7 @@ namespace System.Web.Optimization
 
     public class StyleBundle : Bundle
     {
-        public StyleBundle(string virtualPath) : base(virtualPath) { }
+        public StyleBundle(string AVirtualPath) : base(AVirtualPath) { }
 
         internal override string Etiqueta(string AUrl)
         {
@@ -50,9 +50,9 @@ namespace System.Web.Optimization
 
     public class BundleCollection : List<Bundle>
     {
-        public Bundle GetBundleFor(string virtualPath)
+        public Bundle GetBundleFor(string AVirtualPath)
         {
-            return Find(b => string.Equals(b.Path, virtualPath, StringComparison.OrdinalIgnoreCase));
+            return Find(b => string.Equals(b.Path, AVirtualPath, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -63,10 +63,10 @@ namespace System.Web.Optimization
 
     internal static class Renderer
     {
-        internal static IHtmlString Render(string[] paths)
+        internal static IHtmlString Render(string[] APaths)
         {
             var lHtml = new StringBuilder();
-            foreach (string lPath in paths)
+            foreach (string lPath in APaths)
             {
                 var lBundle = BundleTable.Bundles.GetBundleFor(lPath);
                 if (lBundle == null)
@@ -84,11 +84,11 @@ namespace System.Web.Optimization
 
     public static class Scripts
     {
-        public static IHtmlString Render(params string[] paths) { return Renderer.Render(paths); }
+        public static IHtmlString Render(params string[] APaths) { return Renderer.Render(APaths); }
     }
 
     public static class Styles
     {
-        public static IHtmlString Render(params string[] paths) { return Renderer.Render(paths); }
+        public static IHtmlString Render(params string[] APaths) { return Renderer.Render(APaths); }
     }
 }
