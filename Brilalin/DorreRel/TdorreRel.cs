@@ -8,13 +8,8 @@ namespace DorreRel
   /// <summary>
   /// Existencias de los artículos.
   /// </summary>
-  public class TdorreRel : TmspPersistor
+  public class TdorreRel : TmspPersistorInventarios
   {
-    public TdorreRel()
-    {
-      FSesionBD = TmspStrgyVarGlobales.GetInstancia().GetSesion("Empresa");
-    }
-
     /// <summary>
     /// Un renglón por almacén, por nombre: NOMBRE, EXISTENCIA (la disponible; de un juego, los que
     /// se pueden armar con sus componentes), UNIDADES_POR_RECIBIR (pedidos de compra pendientes) y
@@ -23,16 +18,21 @@ namespace DorreRel
     /// </summary>
     public DataTable GetExistenciaDisp(TmspBoArticulo AArticulo, bool ASoloConExistencia)
     {
-      string lExistencia = AArticulo.EsJuego
-        ? "SELECT IIF(MAX_ENSAMBLES = 9999999999, 0, MAX_ENSAMBLES) FROM CALC_ENSAMMAX_ARTALM_S(@ARTICULO_ID, AL.ALMACEN_ID)"
-        : "SELECT EXIS_DISP FROM CALC_DISP_ARTALM_S(@ARTICULO_ID, AL.ALMACEN_ID)";
-      FSesionBD.SetQuery("SELECT * FROM (SELECT AL.NOMBRE, (" + lExistencia + ") AS EXISTENCIA,"
-        + " (SELECT COALESCE(SUM(UNID_POR_RECIBIR), 0) FROM PENDIENTES_REC(0, @ARTICULO_ID, AL.ALMACEN_ID, CURRENT_DATE)) AS UNIDADES_POR_RECIBIR,"
-        + " (SELECT COALESCE(SUM(UNID_POR_SURTIR), 0) FROM PENDIENTES_SURT(0, @ARTICULO_ID, AL.ALMACEN_ID, CURRENT_DATE)) AS UNIDADES_POR_SURTIR"
-        + " FROM ALMACENES AL) WHERE @SOLO_CON_EXISTENCIA = 'N' OR EXISTENCIA <> 0 ORDER BY NOMBRE");
-      FSesionBD.SetQueryParamAsId("ARTICULO_ID", AArticulo.Id);
-      FSesionBD.SetQueryParam("SOLO_CON_EXISTENCIA", TmspOpcion.OpcBoolToStr(ASoloConExistencia));
-      return FSesionBD.EjecutarQueryVista();
+      FSesionBD.SetQuery("SELECT ALMACEN_ID, NOMBRE FROM ALMACENES ORDER BY NOMBRE");
+      DataTable lAlmacenes = FSesionBD.EjecutarQueryVista(), lExistencias = new DataTable { Columns = { "NOMBRE",
+        { "EXISTENCIA", typeof(decimal) }, { "UNIDADES_POR_RECIBIR", typeof(decimal) }, { "UNIDADES_POR_SURTIR", typeof(decimal) } } };
+      // Una transacción para todos los almacenes: las de cada lectura se anidan en ella.
+      StartTransaction(this);
+      foreach (DataRow lAlmacen in lAlmacenes.Rows)
+      {
+        int lId = (int)lAlmacen["ALMACEN_ID"];
+        double lExistencia = AArticulo.EsJuego ? GetEnsamblesMaximos(AArticulo.Id, lId) : GetExistenciaDisponible(AArticulo.Id, lId);
+        if (!ASoloConExistencia || lExistencia != 0)
+          lExistencias.Rows.Add(lAlmacen["NOMBRE"], lExistencia, GetUnidadesPorRecibir(AArticulo.Id, lId, DateTime.Today),
+            GetUnidadesPorSurtir(AArticulo.Id, lId, DateTime.Today));
+      }
+      CommitTransaction(this);
+      return lExistencias;
     }
 
     /// <summary>La existencia disponible del artículo en todos los almacenes: la suma de GetExistenciaDisp.</summary>
@@ -40,7 +40,7 @@ namespace DorreRel
     {
       decimal lExistencia = 0;
       foreach (DataRow lRenglon in GetExistenciaDisp(AArticulo, false).Rows)
-        lExistencia += Convert.ToDecimal(lRenglon["EXISTENCIA"]);
+        lExistencia += (decimal)lRenglon["EXISTENCIA"];
       return lExistencia;
     }
   }
