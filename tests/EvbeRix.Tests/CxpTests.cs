@@ -108,12 +108,12 @@ namespace EvbeRix.Tests
       var lCargo = NuevoCargo(lProveedor.Id, "F100", 1000m, cHoy, cHoy.AddDays(15), cHoy.AddDays(30));
 
       Assert.Equal(160m, lCargo.ImporteImpuesto);
-      Assert.Equal("C", FEmpresa.Ejecutar("SELECT NATURALEZA_CONCEPTO FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", "@ID", lCargo.Id));
-      Assert.Equal(1160m, Convert.ToDecimal(FEmpresa.Ejecutar("SELECT SUM(IMPORTE + IMPUESTO) FROM IMPORTES_DOCTOS_CP WHERE DOCTO_CP_ID = @ID", "@ID", lCargo.Id)));
-      Assert.Equal(2, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM VENCIMIENTOS_CARGOS_CP WHERE DOCTO_CP_ID = @ID", "@ID", lCargo.Id)));
+      Assert.Equal("C", FEmpresa.Ejecutar("SELECT NATURALEZA_CONCEPTO FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id)));
+      Assert.Equal(1160m, Convert.ToDecimal(FEmpresa.Ejecutar("SELECT SUM(IMPORTE + IMPUESTO) FROM IMPORTES_DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id))));
+      Assert.Equal(2, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM VENCIMIENTOS_CARGOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id))));
 
       new TmspPersistorCargoCxp(lCargo).EliminarCargo();
-      Assert.Equal(0, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM IMPORTES_DOCTOS_CP WHERE DOCTO_CP_ID = @ID", "@ID", lCargo.Id)));
+      Assert.Equal(0, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM IMPORTES_DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id))));
     }
 
     [Fact]
@@ -126,35 +126,6 @@ namespace EvbeRix.Tests
       lCargo.Importe = 100;
       lCargo.Vencimientos.Add(new TmspVencimientoCargoCxp { FechaVencimiento = cHoy.AddDays(10), PctjeVen = 60 });
       Assert.Throws<TmspException>(() => new TmspPersistorCargoCxp(lCargo).Guardar());
-    }
-
-    [Fact]
-    public void LaCarteraDeUnProveedorDaSaldoAnticipoCreditoCargosYPlazos()
-    {
-      var lProveedor = NuevoProveedor("Plásticos del Bajío");
-      new TmspPersProveedor(lProveedor).Recuperar();
-      FEmpresa.Ejecutar("UPDATE PROVEEDORES SET LIMITE_CREDITO = 5000 WHERE PROVEEDOR_ID = @ID", "@ID", lProveedor.Id);
-      var lVencido = NuevoCargo(lProveedor.Id, "V1", 1000m, cHoy.AddDays(-40), cHoy.AddDays(-10));
-      var lPorVencer = NuevoCargo(lProveedor.Id, "P1", 500m, cHoy, cHoy.AddDays(20));
-      Acreditar(lProveedor.Id, "C1", cHoy.AddDays(-5), new Dictionary<int, decimal> { { lVencido.Id, 160m } });
-
-      var lCartera = new TmspCarteraProveedor(new TmspBoProveedor { Id = lProveedor.Id });
-      new TmspPersProveedor(lCartera.Proveedor).Recuperar();
-      lCartera.DiasPeriodoVencido = 30;
-      lCartera.DiasPeriodoxVencer = 30;
-      lCartera.CargarCartera();
-      lCartera.CargarAnalisisSaldos();
-
-      Assert.Equal(1160m + 580m - 160m, lCartera.ProveedorSaldo);
-      Assert.Equal(0m, lCartera.ProveedorSaldoAnticipo);
-      Assert.Equal(5000m - 1580m, lCartera.ProveedorCreditoDisponible);
-      Assert.Equal(1000m, lCartera.SaldoVencido1);
-      Assert.Equal(580m, lCartera.SaldoxVencer1);
-      Assert.Equal(2, lCartera.CargosProveedor.Rows.Count);
-
-      var lPlazos = new TmspProveedorPlazosCargo(lProveedor.Id, lPorVencer.Id);
-      new TmspPersProveedorPlazosCargo(lPlazos).Recuperar();
-      Assert.Equal(cHoy.AddDays(20), Convert.ToDateTime(lPlazos.PlazosCargo.Rows[0]["FECHA_VENCIMIENTO"]));
     }
 
     [Fact]
@@ -172,7 +143,7 @@ namespace EvbeRix.Tests
     {
       var lProveedor = NuevoProveedor("Servicios Digitales");
       var lCargo = NuevoCargo(lProveedor.Id, "X1", 200m, cHoy, cHoy.AddDays(10));
-      FEmpresa.Ejecutar("INSERT INTO REPOSITORIO_CFDI (CFDI_ID) VALUES (@ID)", "@ID", 77);
+      FEmpresa.Ejecutar("INSERT INTO REPOSITORIO_CFDI (CFDI_ID) VALUES (@ID)", ("ID", 77));
       var lLiga = new TmspLigaCargoCxpCFDI
       {
         EsNuevo = true, ClaveSistema = TmspLigaCargoCxpCFDI.TmspClaveSistema.mspCuentasPorPagar, DoctoId = lCargo.Id,
@@ -180,50 +151,8 @@ namespace EvbeRix.Tests
       };
       new TmspPersistorCargoCxp(lLiga).LigarCargoConCFDI();
 
-      Assert.Equal(lCargo.Id, Convert.ToInt32(FEmpresa.Ejecutar("SELECT DOCTO_ID FROM CFD_RECIBIDOS WHERE CFDI_ID = @ID", "@ID", 77)));
-      Assert.Equal("S", FEmpresa.Ejecutar("SELECT TIENE_CFD FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", "@ID", lCargo.Id));
-    }
-
-    [Fact]
-    public void ElBuscadorEncuentraProveedoresYLaListaDaSusTipos()
-    {
-      NuevoProveedor("Refacciones Ñandú");
-      NuevoProveedor("Refaccionaria Centro");
-      FEmpresa.Ejecutar("INSERT INTO TIPOS_PROV (TIPO_PROV_ID, NOMBRE) VALUES (1, 'Nacionales')");
-
-      var lBuscador = new TmspBuscadorProveedores { StringBusqueda = "refacci" };
-      lBuscador.EjecutarBusqueda();
-      Assert.Equal(new[] { "Refaccionaria Centro", "Refacciones Ñandú" }, lBuscador.DtblBusqueda.AsEnumerable().Select(r => r["NOMBRE"].ToString()).OrderBy(n => n, StringComparer.Ordinal).ToArray());
-
-      lBuscador.StringBusqueda = "refaccionaria centro";
-      lBuscador.EjecutarBusqueda();
-      Assert.Single(lBuscador.DtblBusqueda.Rows);
-
-      var lTipos = new TmspListaDeSeleccionTiposProveedores();
-      lTipos.ObtenerDatos();
-      Assert.Contains("Nacionales", lTipos.DatosSelector.AsEnumerable().Select(r => r["NOMBRE"].ToString()));
-    }
-
-    [Fact]
-    public void ElAnalisisDeCuentasPorPagarAgrupaLosSaldosPorAntiguedad()
-    {
-      var lProveedor = NuevoProveedor("Análisis SA");
-      FEmpresa.Ejecutar("INSERT INTO TIPOS_PROV (TIPO_PROV_ID, NOMBRE) VALUES (2, 'Analizados')");
-      FEmpresa.Ejecutar("UPDATE PROVEEDORES SET TIPO_PROV_ID = 2 WHERE PROVEEDOR_ID = @ID", "@ID", lProveedor.Id);
-      NuevoCargo(lProveedor.Id, "A1", 100m, cHoy.AddDays(-50), cHoy.AddDays(-45));
-      NuevoCargo(lProveedor.Id, "A2", 200m, cHoy.AddDays(-5), cHoy.AddDays(-2));
-      NuevoCargo(lProveedor.Id, "A3", 300m, cHoy, cHoy.AddDays(30));
-
-      var lConsulta = new TmspConsCxPAnalisis { FechaFinal = cHoy, DiasPeriodoVencido = 30, DiasPeriodoPorVencer = 30, MonedaId = 1, FiltrarConsulta = true, IdFiltro = 2 };
-      new TmspPersConsCxPAnalisis().ObtenerDatos(lConsulta);
-
-      var lTotales = lConsulta.TblTotales.Rows[0];
-      var lDesglose = lConsulta.TblDesglose.Rows[0];
-      Assert.Equal(696m, Convert.ToDecimal(lTotales["SALDO_CXP"]));
-      Assert.Equal(348m, Convert.ToDecimal(lTotales["SALDO_VENCIDO"]));
-      Assert.Equal(348m, Convert.ToDecimal(lTotales["SALDO_X_VENCER"]));
-      Assert.Equal(new[] { 232m, 116m, 0m }, new[] { "PER1", "PER2", "PER3" }.Select(p => Convert.ToDecimal(lDesglose["SALDO_VENCIDO_" + p])).ToArray());
-      Assert.Equal(348m, Convert.ToDecimal(lDesglose["SALDO_X_VENCER_PER1"]));
+      Assert.Equal(lCargo.Id, Convert.ToInt32(FEmpresa.Ejecutar("SELECT DOCTO_ID FROM CFD_RECIBIDOS WHERE CFDI_ID = @ID", ("ID", 77))));
+      Assert.Equal("S", FEmpresa.Ejecutar("SELECT TIENE_CFD FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id)));
     }
   }
 }

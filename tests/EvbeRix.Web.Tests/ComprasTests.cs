@@ -1,13 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -65,11 +63,6 @@ namespace EvbeRix.Web.Tests
       lSitio.Entrar(AUsuario, "clave", FEmpresa.Id);
       AHtml = lSitio.Get("/" + AConsulta + "/ActionParametros?consulta=default&tipoconsulta=todos");
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     [Fact]
@@ -206,12 +199,7 @@ namespace EvbeRix.Web.Tests
         Assert.DoesNotContain("Tornillos del año", lSitio.Get("/MenuConsultas/MenuBrowse"));
       }
 
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + lAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"([^\"]+)\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[2].Value, "\\s", "")));
+      string lPagina = TmspCorreoRecogido.Anexo(lAsunto);
       Assert.Equal("1,200", TmspSitio.Texto(lPagina, "actualTotal"));
       Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>"));
     }

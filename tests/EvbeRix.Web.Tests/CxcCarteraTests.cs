@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -74,11 +72,6 @@ namespace EvbeRix.Web.Tests
       var lSitio = new TmspSitio();
       lSitio.Entrar(AUsuario, "clave", FEmpresa.Id);
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     private static string Consultar(TmspSitio ASitio, string AFiltrar, string AZona)
@@ -200,15 +193,9 @@ namespace EvbeRix.Web.Tests
         lSitio.Post("/CarteraCliente/ActionProcesarEnviarCorreo", ("CuentaCorreoId", "1"), ("Para", lPara), ("Asunto", "Cliente " + lUsuario));
       }
 
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = Path.Combine(Path.GetDirectoryName(lWebConfig),
-        XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value);
-      string[] lCorreos = Directory.GetFiles(lCarpeta, "*.eml").Select(File.ReadAllText).ToArray();
-      Assert.Contains("To: yo@empresa.example", lCorreos.Single(c => c.Contains("Subject: Usuario " + lUsuario)));
-      string lCorreo = lCorreos.Single(c => c.Contains("Subject: Cliente " + lUsuario));
-      Assert.Contains("To: pagos@norte.example, dueno@norte.example", lCorreo);
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"Cliente Norte \\d+\\.html\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
+      Assert.Contains("To: yo@empresa.example", TmspCorreoRecogido.Correo("Usuario " + lUsuario));
+      Assert.Contains("To: pagos@norte.example, dueno@norte.example", TmspCorreoRecogido.Correo("Cliente " + lUsuario));
+      string lPagina = TmspCorreoRecogido.Anexo("Cliente " + lUsuario, "Cliente Norte \\d+\\.html");
       Assert.Equal("$3,660.00", TmspSitio.Texto(lPagina, "saldoActual"));
       Assert.Matches("<input disabled=\"true\" id=\"txtbxPeriodoVencido\"", lPagina);
       Assert.DoesNotContain("ligaEnviarCorreo", lPagina);

@@ -1,11 +1,8 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -59,11 +56,6 @@ namespace EvbeRix.Web.Tests
       AHtml = lSitio.Post("/CxpAnalisis/ActionProcesarParametros", ("DiasVencidos", ADiasVencidos), ("DiasPorVencer", ADiasPorVencer),
         ("FiltrarPorChecked", "false"), ("IdFiltroSeleccionado", "1"), ("IdMonedaSeleccionada", "1"));
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     [Fact]
@@ -139,13 +131,8 @@ namespace EvbeRix.Web.Tests
         Assert.Equal("2,000", TmspSitio.Texto(lHtml, "saldoActual"));
       }
 
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + lAsunto));
-      Assert.Contains("From: cxp@empresa.example", lCorreo);
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"Cuentas por pagar \\d+\\.html\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
+      Assert.Contains("From: cxp@empresa.example", TmspCorreoRecogido.Correo(lAsunto));
+      string lPagina = TmspCorreoRecogido.Anexo(lAsunto, "Cuentas por pagar \\d+\\.html");
       Assert.Equal("2,000", TmspSitio.Texto(lPagina, "saldoActual"));
       Assert.Equal(3, Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>").Count);
     }

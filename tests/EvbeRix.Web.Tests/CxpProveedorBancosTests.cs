@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -84,26 +82,10 @@ namespace EvbeRix.Web.Tests
       return lSitio;
     }
 
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
-    }
-
     private static string PosicionPorFiltro(TmspSitio ASitio, string AAnalizarPor, int AFiltro, int AMoneda)
     {
       return ASitio.Post("/BancosPosicion/ActionProcesarParametros", ("AnalizarPorChecked", AAnalizarPor == null ? "false" : "true"),
         ("AnalizarPorSeleccionado", AAnalizarPor ?? "Banco"), ("IdFiltroSeleccionado", AFiltro.ToString()), ("IdMonedaSeleccionada", AMoneda.ToString()));
-    }
-
-    /// <summary>The page attached to the mail of the subject given, from the pickup folder.</summary>
-    private static string Anexo(string AAsunto)
-    {
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + AAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=[^\\r\\n]*\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      return Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
     }
 
     [Fact]
@@ -186,7 +168,7 @@ namespace EvbeRix.Web.Tests
         lHtml = lSitio.Post("/CxpProveedor/ActionProcesarEnviarCorreo", ("CuentaCorreoId", "1"), ("Para", "jefe@empresa.example"), ("Asunto", "Proveedor " + lUsuario));
         Assert.Equal("$3,000.00", TmspSitio.Texto(lHtml, "saldoActual"));
       }
-      string lPagina = Anexo("Proveedor " + lUsuario);
+      string lPagina = TmspCorreoRecogido.Anexo("Proveedor " + lUsuario);
       Assert.Equal(new[] { "$3,000.00", "F11" }, Textos(lPagina, "saldoActual", "folio1"));
       Assert.NotNull(TmspSitio.Texto(lPagina, "folio12"));
       Assert.DoesNotContain("numPagina", lPagina);
@@ -230,7 +212,7 @@ namespace EvbeRix.Web.Tests
         PosicionPorFiltro(lSitio, null, 0, 1);
         lSitio.Get("/BancosPosicion/ActionEnviarCorreo");
         lSitio.Post("/BancosPosicion/ActionProcesarEnviarCorreo", ("CuentaCorreoId", "1"), ("Para", "jefe@empresa.example"), ("Asunto", "Bancos " + lUsuario));
-        string lPagina = Anexo("Bancos " + lUsuario);
+        string lPagina = TmspCorreoRecogido.Anexo("Bancos " + lUsuario);
         Assert.Equal(new[] { "Cuenta 01", "Cuenta 12", "77,900" }, Textos(lPagina, "cuenta1", "cuenta12", "saldoTotal"));
         Assert.DoesNotContain("numPagina", lPagina);
 

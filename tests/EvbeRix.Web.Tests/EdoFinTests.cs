@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -61,11 +59,6 @@ namespace EvbeRix.Web.Tests
       var lSitio = new TmspSitio();
       lSitio.Entrar(AEmpresa.CrearUsuario("clave", "C50"), "clave", AEmpresa.Id);
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     private static string[] Estados(string AHtml)
@@ -166,12 +159,7 @@ namespace EvbeRix.Web.Tests
         string lHtml = lSitio.Post("/EdoFin/ActionProcesarEnviarCorreo", ("CuentaCorreoId", "1"), ("Para", "director@empresa.example"), ("Asunto", lAsunto));
         Assert.Equal("11,800.00", TmspSitio.Texto(lHtml, "EdoFinR2C1"));
       }
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + lAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"Balance general \\d+\\.html\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
+      string lPagina = TmspCorreoRecogido.Anexo(lAsunto, "Balance general \\d+\\.html");
       Assert.Equal(new[] { "11,800.00", "12,300.00" }, Textos(lPagina, "EdoFinR2C1", "EdoFinR2C2"));
     }
   }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -81,11 +82,6 @@ namespace EvbeRix.Web.Tests
       var lSitio = new TmspSitio();
       lSitio.Entrar(FEmpresa.CrearUsuario("clave", APrivilegios), "clave", FEmpresa.Id);
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     private static string Liga(string AHtml, string AId)

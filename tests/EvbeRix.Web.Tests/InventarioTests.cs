@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -68,21 +66,6 @@ namespace EvbeRix.Web.Tests
     }
   }
 
-  /// <summary>Mail the site left in its pickup folder (appSetting CorreoCarpetaRecogida).</summary>
-  public static class TmspCorreoRecogido
-  {
-    /// <summary>The HTML page attached to the mail with this (plain ASCII) subject.</summary>
-    public static string Anexo(string AAsunto)
-    {
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + AAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=[^\\r\\n]+\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      return Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
-    }
-  }
-
   public class InventarioTests : IClassFixture<TmspEmpresaInventario>
   {
     private readonly TmspEmpresaInventario FEmpresa;
@@ -98,11 +81,6 @@ namespace EvbeRix.Web.Tests
       var lSitio = new TmspSitio();
       lSitio.Entrar(lUsuario, "clave", FEmpresa.Id);
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     [Theory]

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
-using FirebirdSql.Data.FirebirdClient;
 using Xunit;
 
 namespace EvbeRix.Web.Tests
@@ -35,13 +31,6 @@ namespace EvbeRix.Web.Tests
       Ejecutar("INSERT INTO REPORTES_PERS_PARAMS (REPORTE_ID, POSICION, NOMBRE, NOMBRE_IMP, TIPO, OPERADOR, CAMPO) VALUES (1, 2, 'ARTICULOS', 'Artículo', 'TEXTO', 'EN', 'ARTICULO')");
       Ejecutar("INSERT INTO REPORTES_PERS (REPORTE_ID, NOMBRE, CONSULTA, IMAGEN) VALUES (2, 'Artículos A+Z', 'SELECT NOMBRE FROM ARTICULOS ORDER BY NOMBRE', @IMAGEN)",
         ("IMAGEN", Convert.FromBase64String(cPng)));
-    }
-
-    /// <summary>Runs a statement on the company, on a connection of its own.</summary>
-    public void Ejecutar(string ASql, params (string, object)[] AParametros)
-    {
-      using (FbConnection lConexion = Admin.ConectarEmpresa(NombreCorto))
-        Ejecutar(lConexion, ASql, AParametros);
     }
   }
 
@@ -228,11 +217,7 @@ namespace EvbeRix.Web.Tests
         Assert.Equal(new[] { "10/01/2024 Tornillo 100.00" }, Renglones(lHtml));
       }
 
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml").Select(File.ReadAllText).Single(c => c.Contains("Subject: " + lAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"Movimientos de inventario \\d+\\.html\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
+      string lPagina = TmspCorreoRecogido.Anexo(lAsunto, "Movimientos de inventario \\d+\\.html");
       Assert.Equal(new[] { "10/01/2024 Tornillo 100.00" }, Renglones(lPagina));
       Assert.DoesNotContain("ligaEnviarCorreo", lPagina);
     }

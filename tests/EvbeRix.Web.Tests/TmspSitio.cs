@@ -1,62 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
-using EvbeRix.Db;
-using FirebirdSql.Data.FirebirdClient;
+using System.Xml.Linq;
 
 namespace EvbeRix.Web.Tests
 {
   /// <summary>
-  /// A company database made for the tests, and a browser session on the running site
-  /// (EVBERIX_URL, default http://127.0.0.1:8080) that follows redirects and keeps its cookies.
+  /// A browser session on the running site (EVBERIX_URL, default http://127.0.0.1:8080) that follows
+  /// redirects and keeps its cookies.
   /// </summary>
-  public class TmspEmpresaPrueba
-  {
-    public static readonly TmspAdminBD Admin = TmspAdminBD.DeConfiguracion(BuscarWebConfig(), "Local");
-
-    public TmspEmpresaPrueba()
-    {
-      NombreCorto = "PRUEBA_" + Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant();
-      Id = Admin.CrearEmpresa(NombreCorto, "Empresa " + NombreCorto);
-    }
-
-    public string NombreCorto { get; }
-    public int Id { get; }
-
-    /// <summary>Runs a statement with named parameters ("NAME", value) on a connection to the company.</summary>
-    protected static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
-    {
-      using (var lComando = new FbCommand(ASql, AConexion))
-      {
-        foreach (var (lNombre, lValor) in AParametros)
-          lComando.Parameters.AddWithValue("@" + lNombre, lValor ?? DBNull.Value);
-        lComando.ExecuteNonQuery();
-      }
-    }
-
-    /// <summary>Creates a server user registered in this company with the privileges given; returns his name.</summary>
-    public string CrearUsuario(string APassword, params string[] APrivilegios)
-    {
-      string lUsuario = "U" + Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant();
-      Admin.CrearUsuario(NombreCorto, lUsuario, APassword, APrivilegios);
-      return lUsuario;
-    }
-
-    internal static string BuscarWebConfig()
-    {
-      for (var lDir = new DirectoryInfo(AppContext.BaseDirectory); lDir != null; lDir = lDir.Parent)
-      {
-        string lRuta = Path.Combine(lDir.FullName, "001_EvbeRix", "src", "Web.config");
-        if (File.Exists(lRuta))
-          return lRuta;
-      }
-      throw new FileNotFoundException("001_EvbeRix/src/Web.config");
-    }
-  }
-
   public class TmspSitio : IDisposable
   {
     private readonly HttpClient FCliente;
@@ -108,9 +65,34 @@ namespace EvbeRix.Web.Tests
       return lCoincidencia.Success ? lCoincidencia.Groups[1].Value.Trim() : null;
     }
 
+    public static string[] Textos(string AHtml, params string[] AIds)
+    {
+      return AIds.Select(i => Texto(AHtml, i)).ToArray();
+    }
+
     public void Dispose()
     {
       FCliente.Dispose();
+    }
+  }
+
+  /// <summary>Mail the site left in its pickup folder (appSetting CorreoCarpetaRecogida).</summary>
+  public static class TmspCorreoRecogido
+  {
+    /// <summary>The mail with this (plain ASCII) subject.</summary>
+    public static string Correo(string AAsunto)
+    {
+      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
+      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
+      return Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
+        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + AAsunto));
+    }
+
+    /// <summary>The HTML page attached to the mail with this subject, as a file whose name matches ANombre (a pattern).</summary>
+    public static string Anexo(string AAsunto, string ANombre = "[^\"]+")
+    {
+      Match lAnexo = Regex.Match(Correo(AAsunto), "filename=\"" + ANombre + "\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
+      return Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
     }
   }
 }

@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
+using static EvbeRix.Web.Tests.TmspSitio;
 
 namespace EvbeRix.Web.Tests
 {
@@ -56,16 +54,6 @@ namespace EvbeRix.Web.Tests
         Ejecutar(lConexion, "INSERT INTO DOCTOS_VE_DET (DOCTO_VE_DET_ID, DOCTO_VE_ID, ARTICULO_ID, UNIDADES, PRECIO_TOTAL_NETO) VALUES (100, 1, 1, 5, 500)");
       }
     }
-
-    private static void Ejecutar(FbConnection AConexion, string ASql, params (string, object)[] AParametros)
-    {
-      using (var lComando = new FbCommand(ASql, AConexion))
-      {
-        foreach (var (lNombre, lValor) in AParametros)
-          lComando.Parameters.AddWithValue("@" + lNombre, lValor);
-        lComando.ExecuteNonQuery();
-      }
-    }
   }
 
   public class VentasTests : IClassFixture<TmspEmpresaVentas>
@@ -86,11 +74,6 @@ namespace EvbeRix.Web.Tests
       string lLiga = Regex.Match(lSitio.Get("/MenuConsultas/MenuBrowse"), "id=\"PRED" + AControlador + "\"[^>]*href=\"([^\"]+)\"").Groups[1].Value;
       Assert.Contains("id=\"frmParametros\"", lSitio.Get(lLiga.Replace("&amp;", "&")));
       return lSitio;
-    }
-
-    private static string[] Textos(string AHtml, params string[] AIds)
-    {
-      return AIds.Select(i => TmspSitio.Texto(AHtml, i)).ToArray();
     }
 
     private static string Anio(TmspSitio ASitio, string AAnio, string AAnalizarPor = "false")
@@ -236,12 +219,7 @@ namespace EvbeRix.Web.Tests
         Assert.Equal("3,780", TmspSitio.Texto(lHtml, "ventaActual"));
       }
 
-      string lWebConfig = TmspEmpresaPrueba.BuscarWebConfig();
-      string lCarpeta = XDocument.Load(lWebConfig).Descendants("add").Single(e => (string)e.Attribute("key") == "CorreoCarpetaRecogida").Attribute("value").Value;
-      string lCorreo = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(lWebConfig), lCarpeta), "*.eml")
-        .Select(File.ReadAllText).Single(c => c.Contains("Subject: " + lAsunto));
-      Match lAnexo = Regex.Match(lCorreo, "filename=\"[^\"]+\"\\r?\\n(?:[^\\r\\n]+\\r?\\n)*\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-      string lPagina = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(lAnexo.Groups[1].Value, "\\s", "")));
+      string lPagina = TmspCorreoRecogido.Anexo(lAsunto);
       Assert.Equal(new[] { "3,780", "Diciembre", null }, Textos(lPagina, "ventaActual", "nombre11", "ligaEnviarCorreo"));
       Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>"));
     }
