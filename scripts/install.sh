@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Installs what the build, the site and the tests need (Mono, FastCGI, nginx, Firebird 3, Chromium),
+# Installs what the build, the site and the tests need (Mono, FastCGI, nginx, Firebird 3, gcc),
 # sets the SYSDBA password and starts Firebird on 127.0.0.1:3050. Does nothing that is already done.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive

@@ -17,12 +17,6 @@ namespace BrilalinCompras
   /// </summary>
   public abstract class TmspStrtgyConsComprasAnio : TmspStrtgyConsCompras, ImspStrtgyConsComprasAnio
   {
-    private static readonly string[] cMeses =
-    {
-      "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio", "Julio", "Agosto", "Septiembre", "Octubre",
-      "Noviembre", "Diciembre"
-    };
-
     protected TmspStrtgyConsComprasAnio(TmspTipoConsultaCompras AAlcance)
       : base(AAlcance, "ComprasAnio")
     {
@@ -67,7 +61,7 @@ namespace BrilalinCompras
       decimal lTotalActual = 0, lTotalAnterior = 0;
       for (int lMes = 1; lMes <= lMeses; lMes++)
       {
-        TblDesglose.Rows.Add(cMeses[lMes - 1], lActual[lMes], lAnterior[lMes], Variacion(lActual[lMes], lAnterior[lMes], lComparar));
+        TblDesglose.Rows.Add(TmspPeriodoDeFechas.cMeses[lMes - 1], lActual[lMes], lAnterior[lMes], Variacion(lActual[lMes], lAnterior[lMes], lComparar));
         lTotalActual += lActual[lMes];
         lTotalAnterior += lAnterior[lMes];
       }

@@ -25,12 +25,10 @@ namespace BrilalinCompras
     /// <summary>Fija las fechas de un período fijo (hasta hoy, según el servidor) y ejecuta la consulta.</summary>
     public void EjecutarConsulta(TmspConsComprasMayores AConsulta, TmspSesionBD ASesionBD)
     {
-      if (AConsulta.TipoFiltroPeriodo != TmspConsComprasMayores.TmspPeriodoConsulta.tpOtro)
-      {
-        DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-        AConsulta.FechaInicial = TmspPeriodoDeFechas.InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
-        AConsulta.FechaFinal = lHoy;
-      }
+      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
+      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      AConsulta.FechaInicial = lInicial;
+      AConsulta.FechaFinal = lFinal;
       int lDesglose = (int)AConsulta.TipoDesglose;
       PrepararConsulta(ASesionBD, AConsulta, NombreDimension(lDesglose) + ", SUM(" + Valor(AConsulta) + ") AS CANTIDAD",
         "FECHA BETWEEN @FECHA_INI AND @FECHA_FIN", AgruparPor(lDesglose) + " ORDER BY 2 DESC, 1");
@@ -48,16 +46,10 @@ namespace BrilalinCompras
       for (int i = 0; i < lCompras.Rows.Count && i < AConsulta.NumMaximoElementos; i++)
       {
         decimal lCantidad = Convert.ToDecimal(lCompras.Rows[i]["CANTIDAD"]);
-        TblDesglose.Rows.Add(lCompras.Rows[i]["NOMBRE"], lCantidad, Parte(lCantidad, lTotal));
+        TblDesglose.Rows.Add(lCompras.Rows[i]["NOMBRE"], lCantidad, TmspNumFuncs.GetParte(lCantidad, lTotal));
         lListados += lCantidad;
       }
-      TblTotales.Rows.Add(lTotal, lListados, Parte(lListados, lTotal));
-    }
-
-    /// <summary>Porcentaje de ATotal que es AParte (0 con un total de 0).</summary>
-    private static decimal Parte(decimal AParte, decimal ATotal)
-    {
-      return ATotal == 0 ? 0 : Math.Round(AParte / ATotal * 100, 2);
+      TblTotales.Rows.Add(lTotal, lListados, TmspNumFuncs.GetParte(lListados, lTotal));
     }
   }
 

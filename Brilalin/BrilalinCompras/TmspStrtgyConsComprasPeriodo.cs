@@ -24,12 +24,10 @@ namespace BrilalinCompras
     /// <summary>Fija las fechas de un período fijo (hasta hoy, según el servidor) y ejecuta la consulta.</summary>
     public void EjecutarConsulta(TmspConsComprasPeriodo AConsulta, TmspSesionBD ASesionBD)
     {
-      if (AConsulta.TipoFiltroPeriodo != TmspConsComprasPeriodo.TmspPeriodoReporte.prOtroPeriodo)
-      {
-        DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-        AConsulta.FechaInicial = TmspPeriodoDeFechas.InicioPeriodo((int)AConsulta.TipoFiltroPeriodo, lHoy);
-        AConsulta.FechaFinal = lHoy;
-      }
+      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
+      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      AConsulta.FechaInicial = lInicial;
+      AConsulta.FechaFinal = lFinal;
       bool lComparar = AConsulta.CompararAnioAnterior;
       int lDesglose = (int)AConsulta.TipoDesglose;
       string lValor = Valor(AConsulta);

@@ -21,7 +21,7 @@ namespace BrilalinComun
       ttRead = tntRead,
       /// <summary>Instantánea: lo leído no cambia dentro de la transacción.</summary>
       mspRepeatableRead = 3,
-      /// <summary>Instantánea con las tablas bloqueadas para otros escritores.</summary>
+      /// <summary>Instantánea, como mspRepeatableRead: no bloquea las tablas.</summary>
       TABLE_STABILITY = 4
     }
 

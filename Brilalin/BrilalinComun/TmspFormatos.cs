@@ -72,6 +72,12 @@ namespace BrilalinComun
     }
 
     /// <summary>Variación porcentual de AAnterior a AActual; de cero a algo es 100 %, de cero a cero 0 %.</summary>
+    /// <summary>Porcentaje de ATotal que es AParte, a dos decimales (0 con un total de 0).</summary>
+    public static decimal GetParte(decimal AParte, decimal ATotal)
+    {
+      return ATotal == 0 ? 0 : Math.Round(AParte * 100 / ATotal, 2);
+    }
+
     public static decimal GetPorcentaje(decimal AActual, decimal AAnterior)
     {
       if (AAnterior == 0)

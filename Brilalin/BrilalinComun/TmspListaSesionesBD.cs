@@ -17,11 +17,6 @@ namespace BrilalinComun
       FSesiones[ANombre] = ASesion;
     }
 
-    public bool Existe(string ANombre)
-    {
-      return FSesiones.ContainsKey(ANombre);
-    }
-
     public TmspSesionBD GetSesion(string ANombre)
     {
       TmspSesionBD lSesion;

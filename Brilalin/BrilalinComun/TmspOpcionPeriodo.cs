@@ -45,22 +45,37 @@ namespace BrilalinComun
       return new DateTime(AFecha.Year, AFecha.Month, DateTime.DaysInMonth(AFecha.Year, AFecha.Month));
     }
 
-    /// <summary>
-    /// Inicio de un período fijo que termina en AHoy: 0 el día, 1 la semana (desde el lunes), 2 el
-    /// mes, 3 el año.
-    /// </summary>
-    public static DateTime InicioPeriodo(int APeriodo, DateTime AHoy)
+    /// <summary>Los nombres de los meses, de enero (0) a diciembre (11).</summary>
+    public static readonly string[] cMeses =
     {
+      "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio",
+      "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre"
+    };
+
+    /// <summary>
+    /// Fechas de un período fijo que termina hoy (del servidor): 0 el día, 1 la semana desde el
+    /// lunes, 2 el mes, 3 el año. Otro período (4) conserva las fechas que trae.
+    /// </summary>
+    public static void FijarPeriodo(int APeriodo, ref DateTime AFechaInicial, ref DateTime AFechaFinal)
+    {
+      if (APeriodo > 3)
+        return;
+      DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
+      AFechaFinal = lHoy;
       switch (APeriodo)
       {
         case 1:
-          return AHoy.AddDays(-(((int)AHoy.DayOfWeek + 6) % 7));
+          AFechaInicial = lHoy.AddDays(-(((int)lHoy.DayOfWeek + 6) % 7));
+          break;
         case 2:
-          return new DateTime(AHoy.Year, AHoy.Month, 1);
+          AFechaInicial = new DateTime(lHoy.Year, lHoy.Month, 1);
+          break;
         case 3:
-          return new DateTime(AHoy.Year, 1, 1);
+          AFechaInicial = new DateTime(lHoy.Year, 1, 1);
+          break;
         default:
-          return AHoy;
+          AFechaInicial = lHoy;
+          break;
       }
     }
 

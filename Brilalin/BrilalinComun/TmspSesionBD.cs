@@ -73,11 +73,6 @@ namespace BrilalinComun
       get { return FConexion != null && FConexion.State == ConnectionState.Open; }
     }
 
-    public bool EnTransaccion
-    {
-      get { return FTransaccion != null; }
-    }
-
     protected abstract DbConnection CrearConexion();
     protected abstract DbTransaction IniciarTransaccion(DbConnection AConexion, TmspCommon.TmspTransactionType ATipo, bool ASinEspera);
     protected abstract DbParameter CrearParametro(string ANombre, object AValor);

@@ -60,18 +60,6 @@ namespace BrilalinVentas
     {
       return "default";
     }
-
-    /// <summary>
-    /// Fechas de los períodos que terminan hoy (del servidor): 0 el día, 1 la semana desde el
-    /// lunes, 2 el mes, 3 el año. Otro período (4) conserva las fechas que trae.
-    /// </summary>
-    protected static void CalcularPeriodo(int APeriodo, ref DateTime AFechaInicial, ref DateTime AFechaFinal)
-    {
-      if (APeriodo > 3)
-        return;
-      AFechaFinal = TmspInfoServerBd.GetFechaHoraServer().Date;
-      AFechaInicial = TmspPeriodoDeFechas.InicioPeriodo(APeriodo, AFechaFinal);
-    }
   }
 
   /// <summary>Persistor de la consulta de ventas del año; un año 0 (nunca indicado) es el año en curso del servidor.</summary>
@@ -111,7 +99,7 @@ namespace BrilalinVentas
       AConsulta.TblTotales = null;
       AConsulta.TblDesglose = null;
       DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      CalcularPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
       AConsulta.FechaInicial = lInicial;
       AConsulta.FechaFinal = lFinal;
       FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
@@ -135,7 +123,7 @@ namespace BrilalinVentas
       AConsulta.TblTotales = null;
       AConsulta.TblDesglose = null;
       DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      CalcularPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
+      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
       AConsulta.FechaInicial = lInicial;
       AConsulta.FechaFinal = lFinal;
       FStrategy.EjecutarConsulta(AConsulta, FSesionBD);

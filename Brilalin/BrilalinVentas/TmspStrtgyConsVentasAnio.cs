@@ -22,12 +22,6 @@ namespace BrilalinVentas
   /// </summary>
   public abstract class TmspStrtgyConsVentasAnio : TmspStrtgyConsVentas, ImspStrtgyConsVentasAnio
   {
-    private static readonly string[] cMeses =
-    {
-      "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio",
-      "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre"
-    };
-
     protected TmspStrtgyConsVentasAnio(TmspTiposComunesVentas.TmspTipoConsultaVentas AAlcance)
       : base("VentasAnio", AAlcance)
     {
@@ -51,7 +45,7 @@ namespace BrilalinVentas
       }
       TblDesglose = TablaComparativa(true);
       for (int lMes = 0; lMes < lFin.Month; lMes++)
-        AgregarComparativo(TblDesglose, AConsulta.CompararAnioAnterior, lActual[lMes], lAnterior[lMes], cMeses[lMes]);
+        AgregarComparativo(TblDesglose, AConsulta.CompararAnioAnterior, lActual[lMes], lAnterior[lMes], TmspPeriodoDeFechas.cMeses[lMes]);
       TblTotales = TablaComparativa(false);
       if (lVentas.Rows.Count > 0)
         AgregarComparativo(TblTotales, AConsulta.CompararAnioAnterior, Total(TblDesglose, "VENTA_CANTIDAD_ACTUAL"),

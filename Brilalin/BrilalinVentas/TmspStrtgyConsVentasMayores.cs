@@ -40,7 +40,7 @@ namespace BrilalinVentas
       for (int lIdx = 0; lIdx < Math.Min(AConsulta.NumMaximoElementos, lVentas.Rows.Count); lIdx++)
       {
         decimal lCantidad = Convert.ToDecimal(lVentas.Rows[lIdx]["VENTA_CANTIDAD_ACTUAL"]);
-        TblDesglose.Rows.Add(lVentas.Rows[lIdx]["NOMBRE"].ToString(), lCantidad, Parte(lCantidad, lTotal));
+        TblDesglose.Rows.Add(lVentas.Rows[lIdx]["NOMBRE"].ToString(), lCantidad, TmspNumFuncs.GetParte(lCantidad, lTotal));
       }
 
       TblTotales = new DataTable();
@@ -50,14 +50,8 @@ namespace BrilalinVentas
       if (lVentas.Rows.Count > 0)
       {
         decimal lMostrados = Total(TblDesglose, "VENTA_CANTIDAD");
-        TblTotales.Rows.Add(lTotal, lMostrados, Parte(lMostrados, lTotal));
+        TblTotales.Rows.Add(lTotal, lMostrados, TmspNumFuncs.GetParte(lMostrados, lTotal));
       }
-    }
-
-    /// <summary>Porcentaje de ACantidad en ATotal (0 con total 0).</summary>
-    private static decimal Parte(decimal ACantidad, decimal ATotal)
-    {
-      return ATotal == 0 ? 0 : Math.Round(ACantidad * 100 / ATotal, 2);
     }
 
     private static TmspAgrupadorVentas Elemento(TmspConsVentasMayores.TmspDesgloseConsulta ADesglose)

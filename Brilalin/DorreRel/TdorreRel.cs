@@ -21,8 +21,6 @@ namespace DorreRel
       FSesionBD.SetQuery("SELECT ALMACEN_ID, NOMBRE FROM ALMACENES ORDER BY NOMBRE");
       DataTable lAlmacenes = FSesionBD.EjecutarQueryVista(), lExistencias = new DataTable { Columns = { "NOMBRE",
         { "EXISTENCIA", typeof(decimal) }, { "UNIDADES_POR_RECIBIR", typeof(decimal) }, { "UNIDADES_POR_SURTIR", typeof(decimal) } } };
-      // Una transacción para todos los almacenes: las de cada lectura se anidan en ella.
-      StartTransaction(this);
       foreach (DataRow lAlmacen in lAlmacenes.Rows)
       {
         int lId = (int)lAlmacen["ALMACEN_ID"];
@@ -31,7 +29,6 @@ namespace DorreRel
           lExistencias.Rows.Add(lAlmacen["NOMBRE"], lExistencia, GetUnidadesPorRecibir(AArticulo.Id, lId, DateTime.Today),
             GetUnidadesPorSurtir(AArticulo.Id, lId, DateTime.Today));
       }
-      CommitTransaction(this);
       return lExistencias;
     }
 
