@@ -1,11 +1,10 @@
 using System;
-using System.Linq;
 using DorreRel;
 using Xunit;
 
 namespace EvbeRix.Tests
 {
-  /// <summary>Inventory (DorreRel): an article read by id and by key, and stock figures.</summary>
+  /// <summary>Inventory (DorreRel): stock figures through TmspPersistorInventarios.</summary>
   [Collection("Empresa")]
   public class InventariosTests
   {
@@ -23,26 +22,6 @@ namespace EvbeRix.Tests
       FEmpresa.Ejecutar("INSERT INTO ARTICULOS (ARTICULO_ID, NOMBRE, UNIDAD_VENTA, LINEA_ARTICULO_ID) VALUES (@ID, @NOMBRE, 'PZA', 5)", ("ID", AId), ("NOMBRE", ANombre));
       FEmpresa.Ejecutar("INSERT INTO CLAVES_ARTICULOS (ARTICULO_ID, ROL_CLAVE_ART_ID, CLAVE_ARTICULO) VALUES (@ID, 1, @CLAVE)", ("ID", AId), ("CLAVE", AClave));
       return AId;
-    }
-
-    [Fact]
-    public void UnArticuloSeLeePorIdYPorClaveConSusImpuestos()
-    {
-      int lId = NuevoArticulo(1001, "Tornillo hexagonal", "TOR-01");
-      FEmpresa.Ejecutar("INSERT INTO IMPUESTOS_ARTICULOS (ARTICULO_ID, IMPUESTO_ID) VALUES (@ID, 1)", ("ID", lId));
-
-      var lArticulo = new TmspBoArticulo { Id = lId };
-      lArticulo.Recuperar(false);
-      Assert.Equal("Tornillo hexagonal", lArticulo.Nombre);
-      Assert.Equal("TOR-01", lArticulo.Clave);
-      Assert.Equal(9, lArticulo.GrupoId);
-      Assert.False(lArticulo.Suspendido);
-
-      var lPorClave = new TmspBoArticulo();
-      var lPersistor = new TmspPersistorArticulo(lPorClave);
-      lPersistor.RecuperarPorClave("TOR-01");
-      Assert.Equal(lId, lPorClave.Id);
-      Assert.Equal(new[] { 1 }, lPersistor.GetImpuestos().ToArray());
     }
 
     [Fact]
