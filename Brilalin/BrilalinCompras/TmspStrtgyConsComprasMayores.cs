@@ -25,10 +25,7 @@ namespace BrilalinCompras
     /// <summary>Fija las fechas de un período fijo (hasta hoy, según el servidor) y ejecuta la consulta.</summary>
     public void EjecutarConsulta(TmspConsComprasMayores AConsulta, TmspSesionBD ASesionBD)
     {
-      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
-      AConsulta.FechaInicial = lInicial;
-      AConsulta.FechaFinal = lFinal;
+      (AConsulta.FechaInicial, AConsulta.FechaFinal) = TmspPeriodoDeFechas.FechasPeriodo((int)AConsulta.TipoFiltroPeriodo, AConsulta.FechaInicial, AConsulta.FechaFinal);
       int lDesglose = (int)AConsulta.TipoDesglose;
       PrepararConsulta(ASesionBD, AConsulta, NombreDimension(lDesglose) + ", SUM(" + Valor(AConsulta) + ") AS CANTIDAD",
         "FECHA BETWEEN @FECHA_INI AND @FECHA_FIN", AgruparPor(lDesglose) + " ORDER BY 2 DESC, 1");

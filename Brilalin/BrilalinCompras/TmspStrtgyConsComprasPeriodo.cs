@@ -24,10 +24,7 @@ namespace BrilalinCompras
     /// <summary>Fija las fechas de un período fijo (hasta hoy, según el servidor) y ejecuta la consulta.</summary>
     public void EjecutarConsulta(TmspConsComprasPeriodo AConsulta, TmspSesionBD ASesionBD)
     {
-      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
-      AConsulta.FechaInicial = lInicial;
-      AConsulta.FechaFinal = lFinal;
+      (AConsulta.FechaInicial, AConsulta.FechaFinal) = TmspPeriodoDeFechas.FechasPeriodo((int)AConsulta.TipoFiltroPeriodo, AConsulta.FechaInicial, AConsulta.FechaFinal);
       bool lComparar = AConsulta.CompararAnioAnterior;
       int lDesglose = (int)AConsulta.TipoDesglose;
       string lValor = Valor(AConsulta);

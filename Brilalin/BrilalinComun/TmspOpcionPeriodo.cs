@@ -53,29 +53,24 @@ namespace BrilalinComun
     };
 
     /// <summary>
-    /// Fechas de un período fijo que termina hoy (del servidor): 0 el día, 1 la semana desde el
-    /// lunes, 2 el mes, 3 el año. Otro período (4) conserva las fechas que trae.
+    /// Fechas (inicial, final) de un período fijo que termina hoy (del servidor): 0 el día, 1 la
+    /// semana desde el lunes, 2 el mes, 3 el año. Otro período (4) conserva las fechas que trae.
     /// </summary>
-    public static void FijarPeriodo(int APeriodo, ref DateTime AFechaInicial, ref DateTime AFechaFinal)
+    public static (DateTime, DateTime) FechasPeriodo(int APeriodo, DateTime AFechaInicial, DateTime AFechaFinal)
     {
       if (APeriodo > 3)
-        return;
+        return (AFechaInicial, AFechaFinal);
       DateTime lHoy = TmspInfoServerBd.GetFechaHoraServer().Date;
-      AFechaFinal = lHoy;
       switch (APeriodo)
       {
         case 1:
-          AFechaInicial = lHoy.AddDays(-(((int)lHoy.DayOfWeek + 6) % 7));
-          break;
+          return (lHoy.AddDays(-(((int)lHoy.DayOfWeek + 6) % 7)), lHoy);
         case 2:
-          AFechaInicial = new DateTime(lHoy.Year, lHoy.Month, 1);
-          break;
+          return (new DateTime(lHoy.Year, lHoy.Month, 1), lHoy);
         case 3:
-          AFechaInicial = new DateTime(lHoy.Year, 1, 1);
-          break;
+          return (new DateTime(lHoy.Year, 1, 1), lHoy);
         default:
-          AFechaInicial = lHoy;
-          break;
+          return (lHoy, lHoy);
       }
     }
 

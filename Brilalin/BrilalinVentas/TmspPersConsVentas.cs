@@ -98,10 +98,7 @@ namespace BrilalinVentas
     {
       AConsulta.TblTotales = null;
       AConsulta.TblDesglose = null;
-      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
-      AConsulta.FechaInicial = lInicial;
-      AConsulta.FechaFinal = lFinal;
+      (AConsulta.FechaInicial, AConsulta.FechaFinal) = TmspPeriodoDeFechas.FechasPeriodo((int)AConsulta.TipoFiltroPeriodo, AConsulta.FechaInicial, AConsulta.FechaFinal);
       FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
       AConsulta.TblTotales = FStrategy.TblTotales;
       AConsulta.TblDesglose = FStrategy.TblDesglose;
@@ -122,10 +119,7 @@ namespace BrilalinVentas
     {
       AConsulta.TblTotales = null;
       AConsulta.TblDesglose = null;
-      DateTime lInicial = AConsulta.FechaInicial, lFinal = AConsulta.FechaFinal;
-      TmspPeriodoDeFechas.FijarPeriodo((int)AConsulta.TipoFiltroPeriodo, ref lInicial, ref lFinal);
-      AConsulta.FechaInicial = lInicial;
-      AConsulta.FechaFinal = lFinal;
+      (AConsulta.FechaInicial, AConsulta.FechaFinal) = TmspPeriodoDeFechas.FechasPeriodo((int)AConsulta.TipoFiltroPeriodo, AConsulta.FechaInicial, AConsulta.FechaFinal);
       FStrategy.EjecutarConsulta(AConsulta, FSesionBD);
       AConsulta.TblTotales = FStrategy.TblTotales;
       AConsulta.TblDesglose = FStrategy.TblDesglose;
