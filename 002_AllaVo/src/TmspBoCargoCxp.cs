@@ -187,7 +187,7 @@ namespace AllaVo
 
         /// <summary>
         /// Copies the tax ids from the CXP preferences, then loads the VAT rate through a cloned,
-        /// separately connected session.
+        /// separately connected session, which is disconnected afterwards.
         /// </summary>
         public override void RecuperarObjetosEmbebidos()
         {
@@ -208,6 +208,7 @@ namespace AllaVo
             TmspPersistorImpuesto PersistorImpto = new TmspPersistorImpuesto(BoImpuesto, SesionBD);
             PersistorImpto.Recuperar();
             this.PctjeImpuesto = BoImpuesto.PctjeImpuesto;
+            SesionBD.Desconectar();
 
         }
 

@@ -281,13 +281,11 @@ namespace AllaVo
 
         /// <summary>
         /// Returns the value of the first custom field whose name matches exactly; the match is
-        /// case-sensitive.
+        /// case-sensitive. With no such field, the value is null.
         /// </summary>
         public string GetCampo(string ANombreCampo)
         {
-            // Find returns null when no field matches, so reading ValorCampo then throws
-            // NullReferenceException.
-            return ListaCamposParticulares.Find(x => x.NombreCampo == ANombreCampo).ValorCampo;
+            return ListaCamposParticulares.Find(x => x.NombreCampo == ANombreCampo)?.ValorCampo;
         }
 
 	}

@@ -103,6 +103,7 @@ namespace AllaVo
                 else
                 {
                     ProveedorAnalisisSaldos.Inicializar();
+                    lData.Close();
                 }
                 FSesionBD.CommitTransaction(this);
             }

@@ -78,7 +78,7 @@ namespace AllaVo
                 FSesionBD.CommitTransaction(this);
             }
 
-            catch (ApplicationException)
+            catch (Exception)
             {
                 FSesionBD.RollbackTransaction(this);
                 throw;

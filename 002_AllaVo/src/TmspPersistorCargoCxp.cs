@@ -676,8 +676,8 @@ namespace AllaVo
 
         StringBuilder LQuery = new StringBuilder();
 
-        // The insert is built only for a new link. For a link that is not new, the query text
-        // stays empty.
+        // The insert is built and run only for a new link; a link that is not new goes on to the
+        // updates below.
         if (LigaCargoCxpCFDI.EsNuevo)
         {
 
@@ -734,7 +734,8 @@ namespace AllaVo
         FSesionBD.SetQueryParam("XML", LigaCargoCxpCFDI.XML);
         FSesionBD.SetQueryParam("CFDI_ID", LigaCargoCxpCFDI.CFDIId);
 
-        FSesionBD.EjecutarQueryUpdate();
+        if (LigaCargoCxpCFDI.EsNuevo)
+          FSesionBD.EjecutarQueryUpdate();
 
         FSesionBD.CommitTransaction(this);
 

@@ -230,7 +230,7 @@ namespace AllaVo
                 base.FSesionBD.CommitTransaction(this);
 
 
-                TmspPersCamposParticulares VPers = new TmspPersCamposParticulares(FSesionBD, TmspCampoParticular.TmspClaveObjeto.mspcpCreditoDocumentoCxC);
+                TmspPersCamposParticulares VPers = new TmspPersCamposParticulares(FSesionBD, TmspCampoParticular.TmspClaveObjeto.mspcpCreditoDocumentoCxP);
                 // Must read EsNuevo before it is reset to false at the end of Guardar.
                 VPers.GuardarCamposParticulares(CreditoCxp.EsNuevo, CreditoCxp.Id);
 

@@ -142,7 +142,9 @@ namespace DorreRel
 
         public override void Recuperar(int AElementoId)
         {
-            // Sets the id first because Recuperar always queries by FBoArticulo.Id.
+            // Resets the item so nothing of one it held before stays, then sets the id, because
+            // Recuperar always queries by FBoArticulo.Id.
+            FBoArticulo.Inicializar();
             FBoArticulo.Id = AElementoId;
             Recuperar();
         }

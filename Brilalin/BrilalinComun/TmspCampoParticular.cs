@@ -12,7 +12,7 @@ namespace BrilalinComun
     {
       cloGeneral,
       mspDoctoCp,
-      mspcpCreditoDocumentoCxC
+      mspcpCreditoDocumentoCxP
     }
 
     public string NombreCampo { get; set; }

@@ -44,7 +44,7 @@ namespace EvbeRix.Tests
     }
 
     /// <summary>A credit allocated over the supplier's pending charges the way the credit form does.</summary>
-    private static void Acreditar(int AProveedorId, string AFolio, DateTime AFecha, Dictionary<int, decimal> AImportes)
+    private static TmspBoCreditoCxp Acreditar(int AProveedorId, string AFolio, DateTime AFecha, Dictionary<int, decimal> AImportes)
     {
       var lCargos = new TmspProveedorCargos(AProveedorId);
       new TmspPersProveedorCargos(lCargos).RecuperarCargosPendientesDeAcreditar();
@@ -52,6 +52,7 @@ namespace EvbeRix.Tests
       var lCredito = new TmspBoCreditoCxp { ConceptoCpId = 2, Folio = AFolio, Fecha = AFecha, ProveedorId = AProveedorId, TipoCambio = 1, Descripcion = "Pago", Importe = AImportes.Values.Sum() };
       lCredito.CargosPorAcreditar = lCargos.Cargos;
       new TmspPersistorCreditoCxp(lCredito).Guardar();
+      return lCredito;
     }
 
     private static Dictionary<int, decimal> SaldosDeCargos(int AProveedorId)
@@ -76,8 +77,15 @@ namespace EvbeRix.Tests
       new TmspPersProveedorSaldo(lSaldo).Recuperar();
       Assert.Equal(116m + 580m - 200m, lSaldo.Monto);
 
-      Acreditar(lProveedor.Id, "R2", cHoy, new Dictionary<int, decimal> { { lSegundo.Id, 96m } });
+      var lCredito = Acreditar(lProveedor.Id, "R2", cHoy, new Dictionary<int, decimal> { { lSegundo.Id, 96m } });
       Assert.Equal(580m - 84m - 96m, SaldosDeCargos(lProveedor.Id)[lSegundo.Id]);
+
+      // Saved again under a new id, the credit leaves the custom fields of a receivables credit with that id alone.
+      int lNuevoId = Convert.ToInt32(FEmpresa.Ejecutar("SELECT GEN_ID(ID_DOCTOS, 0) + 1 FROM RDB$DATABASE"));
+      FEmpresa.Ejecutar("INSERT INTO CAMPOS_PARTICULARES (CLAVE_OBJETO, OBJETO_ID, NOMBRE_CAMPO, VALOR) VALUES ('mspcpCreditoDocumentoCxC', @ID, 'BANCO', 'Norte')", ("ID", lNuevoId));
+      new TmspPersistorCreditoCxp(lCredito).Guardar();
+      Assert.Equal(lNuevoId, lCredito.Id);
+      Assert.Equal("Norte", FEmpresa.Ejecutar("SELECT VALOR FROM CAMPOS_PARTICULARES WHERE OBJETO_ID = @ID", ("ID", lNuevoId)));
     }
 
     [Fact]
@@ -92,6 +100,7 @@ namespace EvbeRix.Tests
       Assert.Equal("XAXX010101000", lLeido.RFCCURP);
       Assert.Equal("Av. Juárez 10", lLeido.Calle);
       Assert.Equal("compras@proveedor.mx; pagos@proveedor.mx", lLeido.EMailImp);
+      Assert.Null(lLeido.GetCampo("SIN_CAMPO"));
 
       lLeido.Telefono1 = "555-0202";
       new TmspPersProveedor(lLeido).Guardar();
@@ -114,6 +123,13 @@ namespace EvbeRix.Tests
 
       new TmspPersistorCargoCxp(lCargo).EliminarCargo();
       Assert.Equal(0, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM IMPORTES_DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id))));
+
+      // A new charge reads its tax rate on a connection of its own, and lets it go.
+      Func<int> lConexiones = () => Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$ATTACHMENT_ID <> CURRENT_CONNECTION"));
+      int lAntes = lConexiones();
+      for (int i = 0; i < 3; i++)
+        new TmspBoCargoCxp();
+      Assert.True(lConexiones() <= lAntes + 1);
     }
 
     [Fact]
@@ -153,6 +169,12 @@ namespace EvbeRix.Tests
 
       Assert.Equal(lCargo.Id, Convert.ToInt32(FEmpresa.Ejecutar("SELECT DOCTO_ID FROM CFD_RECIBIDOS WHERE CFDI_ID = @ID", ("ID", 77))));
       Assert.Equal("S", FEmpresa.Ejecutar("SELECT TIENE_CFD FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id)));
+
+      // Linked again, the link already recorded marks the charge without being recorded twice.
+      FEmpresa.Ejecutar("UPDATE DOCTOS_CP SET TIENE_CFD = 'N' WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id));
+      new TmspPersistorCargoCxp(lLiga).LigarCargoConCFDI();
+      Assert.Equal("S", FEmpresa.Ejecutar("SELECT TIENE_CFD FROM DOCTOS_CP WHERE DOCTO_CP_ID = @ID", ("ID", lCargo.Id)));
+      Assert.Equal(1, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM CFD_RECIBIDOS WHERE CFDI_ID = @ID", ("ID", 77))));
     }
   }
 }

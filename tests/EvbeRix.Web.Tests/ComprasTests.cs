@@ -121,6 +121,10 @@ namespace EvbeRix.Web.Tests
           ("FechaFinal", "01/01/2000"), ("DetallarPorSeleccionado", "Artículo"), ("NumMaximoElementos", "2"));
         Assert.Equal(new[] { "1,712", "2 artículos", "1,700", "99.30" }, Textos(lHtml, "compraTotal", "encabezadoTotales", "compraNElementos", "percTotal"));
         Assert.Equal(new[] { "Tornillo", "1,200", "70.09", "Pintura", "500", null }, Textos(lHtml, "nombre0", "compra0", "perc0", "nombre1", "compra1", "nombre2"));
+        // With no breakdown chosen, the count of elements is shown without a name.
+        lHtml = lSitio.Post("/ComprasMayores/ActionProcesarParametros", ("PeriodoSeleccionado", "Del día"), ("FechaInicial", "01/01/2000"),
+          ("FechaFinal", "01/01/2000"), ("DetallarPorSeleccionado", ""), ("NumMaximoElementos", "1"));
+        Assert.Equal(new[] { "1", "Tornillo" }, Textos(lHtml, "encabezadoTotales", "nombre0"));
 
         lHtml = lSitio.Post("/ComprasMayores/ActionProcesarParametros", ("PeriodoSeleccionado", "Del día"), ("FechaInicial", "01/01/2000"),
           ("FechaFinal", "01/01/2000"), ("DetallarPorSeleccionado", "Artículo"), ("NumMaximoElementos", "20"));
@@ -201,7 +205,7 @@ namespace EvbeRix.Web.Tests
 
       string lPagina = TmspCorreoRecogido.Anexo(lAsunto);
       Assert.Equal("1,200", TmspSitio.Texto(lPagina, "actualTotal"));
-      Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>"));
+      Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/png;base64,[A-Za-z0-9+/=]+\"/>"));
     }
   }
 }

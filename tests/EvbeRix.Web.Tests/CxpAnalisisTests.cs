@@ -134,7 +134,7 @@ namespace EvbeRix.Web.Tests
       Assert.Contains("From: cxp@empresa.example", TmspCorreoRecogido.Correo(lAsunto));
       string lPagina = TmspCorreoRecogido.Anexo(lAsunto, "Cuentas por pagar \\d+\\.html");
       Assert.Equal("2,000", TmspSitio.Texto(lPagina, "saldoActual"));
-      Assert.Equal(3, Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>").Count);
+      Assert.Equal(3, Regex.Matches(lPagina, "<img src=\"data:image/png;base64,[A-Za-z0-9+/=]+\"/>").Count);
     }
 
     [Fact]
@@ -153,6 +153,14 @@ namespace EvbeRix.Web.Tests
         Assert.Matches("<input checked=\"checked\"[^>]*id=\"PrefVentasPeriodo\"", lHtml);
         Assert.DoesNotMatch("<input checked=\"checked\"[^>]*id=\"PrefCuentasPorPagar\"", lHtml);
       }
+      // Without C10 the edition is not saved.
+      string lSinMenu = FEmpresa.CrearUsuario("clave", "C20");
+      using (var lSitio = new TmspSitio())
+      {
+        lSitio.Entrar(lSinMenu, "clave", FEmpresa.Id);
+        lSitio.Post("/MenuConsultas/ActionGuardar", ("PrefVentasPeriodo", "true"), ("PrefCuentasPorPagar", "false"));
+      }
+      Assert.Equal(0, Convert.ToInt32(FEmpresa.Ejecutar("SELECT COUNT(*) FROM OPCIONES WHERE LLAVE = @LLAVE AND NOMBRE = 'MenuConsultasOcultas'", ("LLAVE", "\\EvbeRix\\" + lSinMenu))));
     }
   }
 }

@@ -86,8 +86,20 @@ namespace EvbeRix.Web.Tests
         Assert.Equal(new[] { "Balance general", "Comparativo de resultados" }, Estados(lHtml));
         Assert.DoesNotMatch("<input checked=\"checked\"[^>]*id=\"EstadosFinancierosBool_2_\"", lSitio.Get("/MenuEdoFin/ActionMenuEdicion"));
       }
-      using (TmspSitio lSitio = Entrar(new TmspEmpresaPrueba()))
+      var lOtraEmpresa = new TmspEmpresaPrueba();
+      using (TmspSitio lSitio = Entrar(lOtraEmpresa))
+      {
         Assert.Equal("No hay estados financieros definidos en Contabilidad.", TmspSitio.Texto(lSitio.Get("/MenuEdoFin/ActionMenuBrowse"), "error"));
+        lOtraEmpresa.Ejecutar("INSERT INTO ESTADOS_FIN VALUES (1, 'Ingresos & egresos', 'R', 'P')");
+        Assert.Contains(" >Ingresos &amp; egresos</a>", lSitio.Get("/MenuEdoFin/ActionMenuBrowse", false));
+      }
+      // Without C50 the edition is not saved.
+      using (var lSitio = new TmspSitio())
+      {
+        lSitio.Entrar(FEmpresa.CrearUsuario("clave", "C10"), "clave", FEmpresa.Id);
+        lSitio.Post("/MenuEdoFin/ActionGuardar", ("EstadosFinancierosCad[0]", "Balance general"), ("EstadosFinancierosBool[0]", "false"));
+        Assert.Equal("/", lSitio.UltimaRuta);
+      }
     }
 
     [Fact]

@@ -236,6 +236,16 @@ namespace EvbeRix.Web.Tests
         lSitio.Get("/CRUDProveedor/ActionBusquedaInicial");
         Assert.Equal("/", lSitio.UltimaRuta);
       }
+      // Each card, opened or searched directly, asks for its privilege too.
+      foreach (var (lPrivilegio, lFicha, lBusqueda) in new[] { ("C30", "Proveedor", "Proveedores"), ("C40", "Articulo", "Articulos"), ("C20", "Cliente", "Clientes") })
+        using (TmspSitio lSitio = Entrar(lPrivilegio))
+        {
+          lSitio.Get("/CRUD" + lFicha + "/ActionCargarItem?AId=1");
+          Assert.Equal("/", lSitio.UltimaRuta);
+          lSitio.Post("/CRUD" + lFicha + "/ActionRefrescarDatos" + lFicha, ("Id" + lFicha, "1"));
+          Assert.Equal("/", lSitio.UltimaRuta);
+          Assert.Equal("[]", lSitio.Get("/CRUD" + lFicha + "/Get" + lBusqueda + "?term=n"));
+        }
     }
   }
 }

@@ -134,7 +134,7 @@ namespace EvbeRix.Web.Tests
         Assert.Equal("52", TmspSitio.Texto(lHtml, "totalActual"));
         string lPagina = TmspCorreoRecogido.Anexo("Anual " + lUsuario);
         Assert.Equal("52", TmspSitio.Texto(lPagina, "actual11"));
-        Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>"));
+        Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/png;base64,[A-Za-z0-9+/=]+\"/>"));
 
         // The running year ends today: its months after this one are left out.
         lHtml = lSitio.Post("/InventarioAnio/ActionProcesarParametros", ParametrosAnio(DateTime.Today.Year, "Línea de artículos", "5"));
@@ -165,6 +165,8 @@ namespace EvbeRix.Web.Tests
         Assert.Equal(new[] { "Aceros del Norte", "50", "3.00", "100", "7.50" },
           Textos(lPoliticas, "nombreProveedorSeleccionado", "unidades0", "percDescuento0", "unidades1", "percDescuento1"));
         Assert.Contains("<option selected=\"selected\" value=\"1\">Volumen</option>", lPoliticas);
+        lPoliticas = lSitio.Post(Regex.Match(lHtml, "href=\"([^\"]*)\" id=\"ligaPoliticas0\"").Groups[1].Value.Replace("IdProveedorSeleccionado=1", "IdProveedorSeleccionado=2"));
+        Assert.Equal(new[] { "Tornillos SA", null }, Textos(lPoliticas, "nombreProveedorSeleccionado", "unidades0"));
 
         foreach (var (lMeses, lError) in new[] { ("0", "El valor de meses debe estar entre 1 y 99."), ("100", "El valor de meses debe estar entre 1 y 99."), ("seis", "El valor de meses debe ser un número entero.") })
         {

@@ -27,9 +27,10 @@ namespace EvbeRix.Web.Tests
     /// <summary>Address of the last page received.</summary>
     public string UltimaRuta { get; private set; }
 
-    public string Get(string ARuta)
+    /// <summary>The page, its character references decoded unless ADecodificar is false.</summary>
+    public string Get(string ARuta, bool ADecodificar = true)
     {
-      return Leer(FCliente.GetAsync(ARuta));
+      return Leer(FCliente.GetAsync(ARuta), ADecodificar);
     }
 
     public string Post(string ARuta, params (string, string)[] ACampos)
@@ -49,14 +50,14 @@ namespace EvbeRix.Web.Tests
       return Post("/Login/IndexM", ("SeleccionarBaseDatos", "true"), ("Conexion", "Local"), ("Usuario", AUsuario), ("BaseDatosId", AEmpresaId.ToString()));
     }
 
-    private string Leer(System.Threading.Tasks.Task<HttpResponseMessage> APeticion)
+    private string Leer(System.Threading.Tasks.Task<HttpResponseMessage> APeticion, bool ADecodificar = true)
     {
       var lRespuesta = APeticion.Result;
       UltimaRuta = lRespuesta.RequestMessage.RequestUri.AbsolutePath;
       string lHtml = lRespuesta.Content.ReadAsStringAsync().Result;
       if (!lRespuesta.IsSuccessStatusCode)
         throw new HttpRequestException(UltimaRuta + " " + (int)lRespuesta.StatusCode + ": " + lHtml);
-      return WebUtility.HtmlDecode(lHtml);
+      return ADecodificar ? WebUtility.HtmlDecode(lHtml) : lHtml;
     }
 
     public static string Texto(string AHtml, string AId)

@@ -221,7 +221,7 @@ namespace EvbeRix.Web.Tests
 
       string lPagina = TmspCorreoRecogido.Anexo(lAsunto);
       Assert.Equal(new[] { "3,780", "Diciembre", null }, Textos(lPagina, "ventaActual", "nombre11", "ligaEnviarCorreo"));
-      Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/gif;base64,[A-Za-z0-9+/=]+\"/>"));
+      Assert.Single(Regex.Matches(lPagina, "<img src=\"data:image/png;base64,[A-Za-z0-9+/=]+\"/>"));
     }
   }
 }

@@ -236,7 +236,7 @@ namespace EvbeRix.Controllers
       {
         // If the favourite cannot be loaded or its id does not parse, an empty query is used
         // instead.
-        Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsBancosPosicion;
+        Consulta = (TmspConsBancosPosicion)RecuperarOpciones(new Guid(ConsultaFavoritaId));
       }
       catch
       {

@@ -186,6 +186,15 @@ namespace EvbeRix.Controllers
         public ActionResult ActionRefrescarDatosArticulo(TmspCRUDArticuloModel AModel)
         {
             Modelo = AModel;
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdArticulo = Modelo.IdArticulo;
             ModelState.Clear();
 
@@ -205,6 +214,15 @@ namespace EvbeRix.Controllers
         {
             //Carga Modelo
             Modelo = new TmspCRUDArticuloModel();
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdArticulo = AId;
             Modelo.IdArticulo = AId;
             ModelState.Clear();
@@ -417,6 +435,15 @@ namespace EvbeRix.Controllers
 
         public JsonResult GetArticulos(string term)
         {
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return Json(new TmspAutoCompleteItemMobile[0], JsonRequestBehavior.AllowGet);
+            }
+
             //Recupera preferencia actual de búsqueda
             TmspBuscadorArticulos buscador = new TmspBuscadorArticulos();
             buscador.Recuperar();

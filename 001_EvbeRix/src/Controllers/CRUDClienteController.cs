@@ -115,6 +115,15 @@ namespace EvbeRix.Controllers
         public ActionResult ActionRefrescarDatosCliente(TmspCRUDClienteModel AModel)
         {
             Modelo = AModel;
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdCliente = Modelo.IdCliente;
             ModelState.Clear();
 
@@ -137,6 +146,15 @@ namespace EvbeRix.Controllers
         {
             //Carga Modelo
             Modelo = new TmspCRUDClienteModel();
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdCliente = AId;
             Modelo.IdCliente = AId;
             ModelState.Clear();
@@ -317,6 +335,15 @@ namespace EvbeRix.Controllers
 
         public JsonResult GetClientes(string term)
         {
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return Json(new TmspAutoCompleteItemMobile[0], JsonRequestBehavior.AllowGet);
+            }
+
             //Recupera preferencia actual de búsqueda
             TmspBuscadorClientes buscador = new TmspBuscadorClientes();
             buscador.Recuperar();

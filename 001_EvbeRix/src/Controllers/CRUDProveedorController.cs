@@ -117,6 +117,15 @@ namespace EvbeRix.Controllers
         public ActionResult ActionRefrescarDatosProveedor(TmspCRUDProveedorModel AModel)
         {
             Modelo = AModel;
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdProveedor = Modelo.IdProveedor;
             ModelState.Clear();
             TmspBoProveedor lBoProveedor = new TmspBoProveedor { Id = Modelo.IdProveedor };
@@ -132,6 +141,15 @@ namespace EvbeRix.Controllers
         public ActionResult ActionCargarItem(int AId)
         {
             Modelo = new TmspCRUDProveedorModel();
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
+
             IdProveedor = AId;
             Modelo.IdProveedor = AId;
             ModelState.Clear();
@@ -323,6 +341,15 @@ namespace EvbeRix.Controllers
         #region Utilerias/Jquery UI
         public JsonResult GetProveedores(string term)
         {
+            try
+            {
+                ValidarPermisos();
+            }
+            catch
+            {
+                return Json(new TmspAutoCompleteItemMobile[0], JsonRequestBehavior.AllowGet);
+            }
+
             TmspBuscadorProveedores lBusqueda = new TmspBuscadorProveedores();
             lBusqueda.Recuperar();
             List<TmspAutoCompleteItemMobile> items = new List<TmspAutoCompleteItemMobile>();

@@ -445,6 +445,7 @@ namespace EvbeRix.Controllers
             else
             {
                 Modelo.PnlPlazosVisible = true;
+                Modelo.ListaPlazos.Clear();
                 foreach (TmspPlazoSaldo plazoSaldo in vBoCliente.GetPlazos(int.Parse(ACargoId)))
                 {
                     TmspPlazosItem vItemsPlazos = new()

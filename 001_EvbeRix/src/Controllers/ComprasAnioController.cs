@@ -283,10 +283,9 @@ namespace EvbeRix.Controllers
 		{
 			try
 			{
-                // If the favourite cannot be recovered, or its Guid text does not parse, a fresh
-                // default query replaces it. A stored object of another type yields null through
-                // the as cast and does not reach this fallback.
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsComprasAnio;
+                // If the favourite cannot be recovered, its Guid text does not parse or the stored
+                // object is of another type, a fresh default query replaces it.
+                Consulta = (TmspConsComprasAnio)RecuperarOpciones(new Guid(ConsultaFavoritaId));
 			}
             catch
 			{

@@ -319,7 +319,7 @@ namespace EvbeRix.Controllers
             {
                 // If the favourite cannot be recovered, for example because the id is not a valid
                 // Guid or the stored query is missing, a new default query takes its place.
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsComprasMayores;
+                Consulta = (TmspConsComprasMayores)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch
             {

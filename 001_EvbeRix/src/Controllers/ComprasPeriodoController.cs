@@ -357,7 +357,7 @@ namespace EvbeRix.Controllers{
         /// </summary>
         protected override void CargarConsultaFavorita(){
             try{
-                Consulta = (RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsComprasPeriodo);
+                Consulta = ((TmspConsComprasPeriodo)RecuperarOpciones(new Guid(ConsultaFavoritaId)));
             } catch{
                 Consulta = (TmspConsComprasPeriodo)GetConsulta();
             }

@@ -296,9 +296,8 @@ namespace EvbeRix.Controllers
             try
             {
                 // If the favourite cannot be loaded, or is not a cartera query, a blank query
-                // takes its place so the page still opens. With "as", a wrong type yields null
-                // rather than throwing.
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsCxCCartera;
+                // takes its place so the page still opens.
+                Consulta = (TmspConsCxCCartera)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch
             {

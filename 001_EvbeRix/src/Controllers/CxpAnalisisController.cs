@@ -268,9 +268,8 @@ namespace EvbeRix.Controllers
     {
       try
       {
-        // The "as" cast yields null when the stored object is of another type, and no exception is
-        // raised in that case.
-        Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsCxPAnalisis;
+        // A stored object of another type fails the cast, and a blank query takes its place.
+        Consulta = (TmspConsCxPAnalisis)RecuperarOpciones(new Guid(ConsultaFavoritaId));
       }
       catch
       {

@@ -682,6 +682,7 @@ namespace EvbeRix.Controllers
             vPersPPC.Recuperar();
             DataTable vDT = vPPC.PlazosCargo;
 
+            Modelo.ListaPlazos.Clear();
             foreach (DataRow vDR in vDT.Rows)
             {
                 TmspPlazosItem vPlazos = new TmspPlazosItem();
@@ -689,7 +690,6 @@ namespace EvbeRix.Controllers
                 vPlazos.FechaVencimiento = DateTime.Parse(vDR["FECHA_VENCIMIENTO"].ToString());
                 vPlazos.Importe = Decimal.Parse(vDR["SALDO_VENCIMIENTO"].ToString());
 
-                // The rows are appended to ListaPlazos as posted, without clearing it first.
                 Modelo.ListaPlazos.Add(vPlazos);
             }
 

@@ -277,7 +277,7 @@ namespace EvbeRix.Controllers
             BoMon.Recuperar(false);
             TmspCompras compras = new TmspCompras();
             DataTable dt;
-            if (ARecuperarDeBD)
+            if (ARecuperarDeBD || PreciosCompra == null)
             {
                 if (Modelo.UltimosMesesSeleccionado)
                     dt = compras.GetUltimasCompras(AArticulo, int.Parse(Modelo.UltimosMeses));
@@ -287,7 +287,7 @@ namespace EvbeRix.Controllers
             else
                 dt = PreciosCompra;
             // When ARecuperarDeBD is false, dt is the table held in session from an earlier
-            // request. If it was never loaded in this session, dt is null and this line throws.
+            // request; if none was loaded in this session, it is read from the database.
             if (dt.Rows.Count == 0)
             {
                 Modelo.ErrorPreciosCompra = "No existen compras con las características seleccionadas.";
@@ -584,11 +584,14 @@ namespace EvbeRix.Controllers
 
             int idPolSel;
 
-            if (string.IsNullOrEmpty(Modelo.IdPoliticaVolSel))
+            if (string.IsNullOrEmpty(Modelo.IdPoliticaVolSel) && spPolsDsctoVig.PoliticasVigentesVol.Count == 0)
             {
-                // With no policy chosen yet, the first active volume policy is selected. If the
-                // supplier has no active volume policies on the purchase date, indexing element 0
-                // throws.
+                // The supplier has no active volume policy on the purchase date: none is shown.
+                idPolSel = 0;
+            }
+            else if (string.IsNullOrEmpty(Modelo.IdPoliticaVolSel))
+            {
+                // With no policy chosen yet, the first active volume policy is selected.
                 idPolSel = spPolsDsctoVig.PoliticasVigentesVol[0].Id;
                 Modelo.IdPoliticaVolSel = spPolsDsctoVig.PoliticasVigentesVol[0].Id.ToString();
             } 

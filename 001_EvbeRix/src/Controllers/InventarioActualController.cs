@@ -228,7 +228,7 @@ namespace EvbeRix.Controllers
         {
             try
             {
-                Consulta=RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsInvValor;
+                Consulta=(TmspConsInvValor)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch
             {

@@ -351,7 +351,7 @@ namespace EvbeRix.Controllers
             // replaces it instead of failing the request.
             try
             {
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsInvValorAnio;
+                Consulta = (TmspConsInvValorAnio)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch
             {

@@ -126,6 +126,15 @@ namespace EvbeRix.Controllers
         public ActionResult ActionGuardar(TmspMenuConsultasModelEdicion AModel)
         {
             this.ModeloEdicion = AModel;
+
+            try
+            {
+                ChecarPermiso();
+            }
+            catch
+            {
+                return this.RedirectToAction("Index", "Home");
+            }
             
             ActualizarMenu();
             

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using EvbeRix.ViewModels;
 using BrilalinContabilidad;
+using System.Web;
 using System.Web.Mvc;
 using BrilalinComunMVC.Controllers;
 using BrilalinComun;
@@ -66,6 +67,14 @@ namespace EvbeRix.Controllers
         public ActionResult ActionGuardar(TmspMenuEdoFinModelEdicion AModelo)
         {
             ModeloEdicion=AModelo;
+            try
+            {
+                ChecarPermiso();
+            }
+            catch
+            {
+                return RedirectToAction("Index", "Home");
+            }
             var lItems=MenuEdoFin.ListaElementosMenu;
             int lIndice=0;
             foreach (String lItem in ModeloEdicion.EstadosFinancierosCad)
@@ -111,6 +120,8 @@ namespace EvbeRix.Controllers
                     ConfigurarPantallaNoEspecsEdoFin();
                     return View("MenuBrowse", ModeloBrowse);
                 }
+                ModeloBrowse.Error.Add(ex.MessageBrilalin);
+                return View("MenuBrowse", ModeloBrowse);
             }
             ModoBrowse();
             return View("MenuBrowse", ModeloBrowse);
@@ -194,7 +205,7 @@ namespace EvbeRix.Controllers
                             "<a href=\"#\" "+
                             "data-url-consulta=\"../EdoFin/ActionParametros?idestado="+lItemMenuEdoFin.EspecEdoFin.Id.ToString()+"\" "+
                             "data-anchor-retorno=\"EDOF"+lNumItem.ToString()+"\" >"+
-                            lItemMenuEdoFin.EspecEdoFin.Nombre+"</a> "+
+                            HttpUtility.HtmlEncode(lItemMenuEdoFin.EspecEdoFin.Nombre)+"</a> "+
                             "</div> ";
                 if (lItemMenuEdoFin.Visible)
                 {

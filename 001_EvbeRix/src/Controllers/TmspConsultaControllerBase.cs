@@ -509,8 +509,7 @@ namespace EvbeRix.Controllers
 
     /// <summary>
     /// Rejects a null, empty or whitespace-only name. A TmspException with code 1 from saving is
-    /// reported as a duplicate favourite. Other TmspException codes are caught without being
-    /// rethrown, and the query is still marked as non-predefined.
+    /// reported as a duplicate favourite; other TmspException codes are rethrown as they are.
     /// </summary>
     protected void AltaFavorita(ImspConsulta AConsulta)
     {
@@ -534,6 +533,7 @@ namespace EvbeRix.Controllers
         {
           throw new TmspException("Esta consulta favorita ya se encuentra registrada.", 1, string.Empty);
         }
+        throw;
       }
 
       EsConsultaPredefinida = false;
@@ -644,7 +644,7 @@ namespace EvbeRix.Controllers
         grafica.SaveImage(path);
         var graficaEnBase64 = TmspImgFuncs.PngABase64(path);
 
-        AHTML = AHTML.Replace("<!--IMAGEN" + i.ToString() + "-->", "<img src=\"data:image/gif;base64," + graficaEnBase64 + "\"/>");
+        AHTML = AHTML.Replace("<!--IMAGEN" + i.ToString() + "-->", "<img src=\"data:image/png;base64," + graficaEnBase64 + "\"/>");
 
         System.IO.File.Delete(path);
 

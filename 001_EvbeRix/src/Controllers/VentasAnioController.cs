@@ -339,7 +339,7 @@ namespace EvbeRix.Controllers
         {
             try
             {
-                this.Consulta  = RecuperarOpciones(new Guid(this.ConsultaFavoritaId)) as TmspConsVentasAnio;
+                this.Consulta  = (TmspConsVentasAnio)RecuperarOpciones(new Guid(this.ConsultaFavoritaId));
             }
             catch
             {

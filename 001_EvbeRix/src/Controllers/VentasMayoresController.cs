@@ -259,7 +259,7 @@ namespace EvbeRix.Controllers
             {
                 // Any failure, such as a malformed id or a favourite that cannot be retrieved,
                 // falls back to a fresh query so the page still opens with default values.
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsVentasMayores;
+                Consulta = (TmspConsVentasMayores)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch (Exception)
             {

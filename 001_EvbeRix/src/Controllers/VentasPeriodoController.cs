@@ -388,7 +388,7 @@ namespace EvbeRix.Controllers
         {
             try
             {
-                Consulta = RecuperarOpciones(new Guid(ConsultaFavoritaId)) as TmspConsVentasPorPeriodo;
+                Consulta = (TmspConsVentasPorPeriodo)RecuperarOpciones(new Guid(ConsultaFavoritaId));
             }
             catch
             {

@@ -102,7 +102,7 @@ namespace EvbeRix.ViewModels
                     {
                         aEncabezado = "almacén";
                     }
-                    else
+                    else if (aEncabezado.Length > 0)
                     {
                         // Manera más fácil
                         aEncabezado = aEncabezado.Substring(0, aEncabezado.Length - 1);

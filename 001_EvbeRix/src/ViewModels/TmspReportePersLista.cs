@@ -57,7 +57,7 @@ namespace EvbeRix.ViewModels
             {
                 try
                 {
-                    return HiddenCaracteresNoValidos.Split(',').ToList();
+                    return HiddenCaracteresNoValidos.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 catch (Exception)
                 {

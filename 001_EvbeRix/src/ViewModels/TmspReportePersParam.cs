@@ -33,7 +33,7 @@ namespace EvbeRix.ViewModels
                     // The list is rebuilt from the hidden comma-joined field that the view posts
                     // back. If that field is null, the exception is caught and an empty list is
                     // returned, so no characters are rejected.
-                    return HiddenCaracteresNoValidos.Split(',').ToList();
+                    return HiddenCaracteresNoValidos.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 catch (Exception)
                 {
@@ -1092,8 +1092,7 @@ namespace EvbeRix.ViewModels
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaNumeroEntero:
                         return lChanio + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaSiNo:
-                        // Yes/no points at TxtbxParamText even though only the checkbox is shown.
-                        return lChanio + "TxtbxParamText";
+                        return lChanio + "ChckbxParamChecked";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTexto:
                         return lChanio + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTiempo:

@@ -54,14 +54,13 @@ namespace EvbeRix.ViewModels
         {
             get
             {
-                // Unknown or null selection falls through to "Línea: ", which FiltrosEnc then
-                // follows with another ": ".
+                // Unknown or null selection falls through to "Línea".
                 if (AnalizarPorSeleccionado == "Línea de artículos") { return "Línea"; }
                 if (AnalizarPorSeleccionado == "Grupo de líneas"){ return "Grupo"; }
                 if (AnalizarPorSeleccionado == "Zona de clientes") { return "Zona"; }
                 if (AnalizarPorSeleccionado == "Tipo de clientes") { return "Tipo"; }
                 if (AnalizarPorSeleccionado == "Almacén") { return "Almacén"; }
-                else { return "Línea: "; }
+                else { return "Línea"; }
             }
         }
         public List<string> AnalizarPor { get; set; }

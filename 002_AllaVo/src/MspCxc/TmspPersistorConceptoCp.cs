@@ -101,7 +101,7 @@ namespace MspCxc
 
                 FSesionBD.CommitTransaction(this);
             }
-            catch (ApplicationException E)
+            catch (Exception E)
             {
                 FSesionBD.RollbackTransaction(this);
                 throw new TmspException("TmspPersistorConceptoCp.Recuperar: " + E.Message, 99);
