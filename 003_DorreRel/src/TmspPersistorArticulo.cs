@@ -65,11 +65,11 @@ namespace DorreRel
             FSesionBD.SetQuery(lSbQuery.ToString());
             FSesionBD.SetQueryParamAsId("ARTICULO_ID", FBoArticulo.Id);
 
-            var lDtblEncoding = FSesionBD.EjecutarQueryVista();
+            var lDtblArticulo = FSesionBD.EjecutarQueryVista();
 
-            if (lDtblEncoding != null)
+            if (lDtblArticulo != null)
             {
-                if (lDtblEncoding.Rows.Count == 0)
+                if (lDtblArticulo.Rows.Count == 0)
                 {
                     // No row for the id resets the item instead of throwing, so callers must check
                     // the result rather than expect an error.
@@ -77,14 +77,14 @@ namespace DorreRel
                 }
                 else
                 {
-                    FBoArticulo.Id = TmspOpcion.OpcStrToInt(lDtblEncoding.Rows[0]["ARTICULO_ID"].ToString());
-                    FBoArticulo.Nombre = lDtblEncoding.Rows[0]["NOMBRE"].ToString();
-                    FBoArticulo.UVenta = lDtblEncoding.Rows[0]["UNIDAD_VENTA"].ToString();
-                    FBoArticulo.Seguimiento = lDtblEncoding.Rows[0]["SEGUIMIENTO"].ToString();
-                    FBoArticulo.EsAlmacenable = TmspOpcion.OpcStrToBool(lDtblEncoding.Rows[0]["ES_ALMACENABLE"].ToString());
-                    FBoArticulo.EsJuego = TmspOpcion.OpcStrToBool(lDtblEncoding.Rows[0]["ES_JUEGO"].ToString());
-                    FBoArticulo.Estatus = lDtblEncoding.Rows[0]["ESTATUS"].ToString();
-                    FBoArticulo.CausaSusp = lDtblEncoding.Rows[0]["CAUSA_SUSP"].ToString();
+                    FBoArticulo.Id = TmspOpcion.OpcStrToInt(lDtblArticulo.Rows[0]["ARTICULO_ID"].ToString());
+                    FBoArticulo.Nombre = lDtblArticulo.Rows[0]["NOMBRE"].ToString();
+                    FBoArticulo.UVenta = lDtblArticulo.Rows[0]["UNIDAD_VENTA"].ToString();
+                    FBoArticulo.Seguimiento = lDtblArticulo.Rows[0]["SEGUIMIENTO"].ToString();
+                    FBoArticulo.EsAlmacenable = TmspOpcion.OpcStrToBool(lDtblArticulo.Rows[0]["ES_ALMACENABLE"].ToString());
+                    FBoArticulo.EsJuego = TmspOpcion.OpcStrToBool(lDtblArticulo.Rows[0]["ES_JUEGO"].ToString());
+                    FBoArticulo.Estatus = lDtblArticulo.Rows[0]["ESTATUS"].ToString();
+                    FBoArticulo.CausaSusp = lDtblArticulo.Rows[0]["CAUSA_SUSP"].ToString();
 
                     // Line, group and code are read in separate queries after the main fields,
                     // using the Id just loaded.
@@ -110,14 +110,14 @@ namespace DorreRel
             FSesionBD.SetQuery(lSbQuery.ToString());
             FSesionBD.SetQueryParamAsId("ARTICULO_ID", FBoArticulo.Id);
             
-            var lDtblEncoding = FSesionBD.EjecutarQueryVista();
+            var lDtblArticulo = FSesionBD.EjecutarQueryVista();
             
             // The LEFT JOIN still returns the item when it has no line; the group then converts
             // from an empty value.
-            if (lDtblEncoding != null && lDtblEncoding.Rows.Count > 0)
+            if (lDtblArticulo != null && lDtblArticulo.Rows.Count > 0)
             {
-                FBoArticulo.LineaId = TmspOpcion.OpcStrToInt(lDtblEncoding.Rows[0]["LINEA_ARTICULO_ID"].ToString());
-                FBoArticulo.GrupoId = TmspOpcion.OpcStrToInt(lDtblEncoding.Rows[0]["GRUPO_LINEA_ID"].ToString());
+                FBoArticulo.LineaId = TmspOpcion.OpcStrToInt(lDtblArticulo.Rows[0]["LINEA_ARTICULO_ID"].ToString());
+                FBoArticulo.GrupoId = TmspOpcion.OpcStrToInt(lDtblArticulo.Rows[0]["GRUPO_LINEA_ID"].ToString());
             }
 
             lSbQuery = new StringBuilder();
@@ -132,11 +132,11 @@ namespace DorreRel
             FSesionBD.SetQuery(lSbQuery.ToString());
             FSesionBD.SetQueryParamAsId("ARTICULO_ID", FBoArticulo.Id);
 
-            lDtblEncoding = FSesionBD.EjecutarQueryVista();
+            lDtblArticulo = FSesionBD.EjecutarQueryVista();
 
-            if (lDtblEncoding != null && lDtblEncoding.Rows.Count > 0)
+            if (lDtblArticulo != null && lDtblArticulo.Rows.Count > 0)
             {
-                FBoArticulo.Clave = lDtblEncoding.Rows[0]["CLAVE_ARTICULO"].ToString();
+                FBoArticulo.Clave = lDtblArticulo.Rows[0]["CLAVE_ARTICULO"].ToString();
             }
         }
 

@@ -46,7 +46,7 @@ namespace DorreRel
                 //Armar inicio de query para buscar por clave y por nombre
                 lcQuery.AppendLine("SELECT A.ARTICULO_ID AS ID, A.NOMBRE, B.CLAVE_ARTICULO AS CLAVE ");
 
-                String lQueryPosicion;
+                String lCampoBusqueda;
                 // Code search starts from the codes table; name search starts from the items table
                 // and takes each item's code from GET_CLAVE_ART.
                 if (FBuscador.EsBusquedaXClave)
@@ -56,7 +56,7 @@ namespace DorreRel
                     lcQuery.Append("LEFT JOIN ARTICULOS A ");
                     lcQuery.Append("  ON (B.ARTICULO_ID = A.ARTICULO_ID)");
 
-                    lQueryPosicion = "B.CLAVE_ARTICULO";
+                    lCampoBusqueda = "B.CLAVE_ARTICULO";
                 }
                 else
                 {
@@ -64,7 +64,7 @@ namespace DorreRel
                     lcQuery.Append("LEFT JOIN GET_CLAVE_ART(A.ARTICULO_ID) B ");
                     lcQuery.Append("ON (A.ARTICULO_ID = B.ARTICULO_ID) ");
 
-                    lQueryPosicion = "A.NOMBRE";
+                    lCampoBusqueda = "A.NOMBRE";
                 }
 
                 /* Primero para intentar encontrar una coincidencia, buscar coincidencia 
@@ -74,32 +74,32 @@ namespace DorreRel
                 if (FBuscador.CoincidirMayMin)
                 {
                     lcQuery.Append(" WHERE ");
-                    lcQuery.Append(lQueryPosicion);
+                    lcQuery.Append(lCampoBusqueda);
                 }
                 else
                 {
                     // Without case matching both sides are cast to ISO8859_1 with ES_ES collation
                     // and upper-cased so the comparison ignores case, including accented letters.
                     lcQuery.Append(" WHERE UPPER(CAST(");
-                    lcQuery.Append(lQueryPosicion);
+                    lcQuery.Append(lCampoBusqueda);
                     lcQuery.Append(" AS VARCHAR(200) CHARACTER SET ISO8859_1");
                     lcQuery.Append(") COLLATE ES_ES) ");
                 }
 
-                StringBuilder lUnionLCQ = new StringBuilder();
+                StringBuilder lSbCondicionExacta = new StringBuilder();
                 if (FBuscador.CoincidirMayMin)
                 {
-                    lUnionLCQ.AppendLine(" = @BUSQUEDA");
+                    lSbCondicionExacta.AppendLine(" = @BUSQUEDA");
                 }
                 else
                 {
-                    lUnionLCQ.AppendLine(" = UPPER(CAST(@BUSQUEDA AS VARCHAR(255) CHARACTER SET ISO8859_1) COLLATE ES_ES)");
+                    lSbCondicionExacta.AppendLine(" = UPPER(CAST(@BUSQUEDA AS VARCHAR(255) CHARACTER SET ISO8859_1) COLLATE ES_ES)");
                 }
 
-                lUnionLCQ.Append(" AND A.ESTATUS <> 'B' ");
+                lSbCondicionExacta.Append(" AND A.ESTATUS <> 'B' ");
 
                 FBuscador.DtblBusqueda = null;
-                FSesionBD.SetQuery(lcQuery.ToString() + lUnionLCQ.ToString());
+                FSesionBD.SetQuery(lcQuery.ToString() + lSbCondicionExacta.ToString());
                 FSesionBD.SetQueryParam("BUSQUEDA", lstrStringBusqueda);
                 FBuscador.DtblBusqueda = FSesionBD.EjecutarQueryVista();
 
@@ -123,22 +123,22 @@ namespace DorreRel
                     lPatron = lstrStringBusqueda + "%";
                 }
 
-                StringBuilder lUnionLCQ2 = new StringBuilder();
+                StringBuilder lSbCondicionPatron = new StringBuilder();
                 if (FBuscador.CoincidirMayMin)
                 {
-                    lUnionLCQ2.Append(" LIKE @BUSQUEDA");
+                    lSbCondicionPatron.Append(" LIKE @BUSQUEDA");
                 }
                 else
                 {
-                    lUnionLCQ2.AppendLine(" LIKE UPPER(CAST(@BUSQUEDA AS VARCHAR(255) CHARACTER SET ISO8859_1) COLLATE ES_ES)");
+                    lSbCondicionPatron.AppendLine(" LIKE UPPER(CAST(@BUSQUEDA AS VARCHAR(255) CHARACTER SET ISO8859_1) COLLATE ES_ES)");
                 }
 
                 // Only the pattern search is ordered, by the same column that was searched.
-                lUnionLCQ2.Append(" AND A.ESTATUS <> 'B' ORDER BY ");
-                lUnionLCQ2.Append(lQueryPosicion);
+                lSbCondicionPatron.Append(" AND A.ESTATUS <> 'B' ORDER BY ");
+                lSbCondicionPatron.Append(lCampoBusqueda);
 
                 FBuscador.DtblBusqueda = null;
-                FSesionBD.SetQuery(lcQuery.ToString() + lUnionLCQ2.ToString());
+                FSesionBD.SetQuery(lcQuery.ToString() + lSbCondicionPatron.ToString());
                 FSesionBD.SetQueryParam("BUSQUEDA", lPatron);
                 FBuscador.DtblBusqueda = FSesionBD.EjecutarQueryVista();
 
