@@ -31,9 +31,7 @@ namespace AllaVo
         {
             get
             {
-                decimal LImporteImpuesto = decimal.Zero;
-                
-                return LImporteImpuesto;
+                return decimal.Zero;
 			}
         }
 

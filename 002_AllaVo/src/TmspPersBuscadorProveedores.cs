@@ -77,25 +77,25 @@ namespace AllaVo
                 
                 // The search text is embedded as a literal, with single quotes doubled above,
                 // rather than passed as a parameter.
-                StringBuilder SqlCother = new StringBuilder();
+                StringBuilder SqlCoincidenciaExacta = new StringBuilder();
                 if (FBuscador.CoincidirMayMin)
                 {
-                    SqlCother.Append(" = '");
-                    SqlCother.Append(StringBusqueda);
-                    SqlCother.AppendLine("'");
+                    SqlCoincidenciaExacta.Append(" = '");
+                    SqlCoincidenciaExacta.Append(StringBusqueda);
+                    SqlCoincidenciaExacta.AppendLine("'");
                 }
                 else
                 {
-                    SqlCother.Append(" = UPPER(_ISO8859_1 '");
-                    SqlCother.Append(StringBusqueda);
-                    SqlCother.AppendLine("' COLLATE ES_ES)");
+                    SqlCoincidenciaExacta.Append(" = UPPER(_ISO8859_1 '");
+                    SqlCoincidenciaExacta.Append(StringBusqueda);
+                    SqlCoincidenciaExacta.AppendLine("' COLLATE ES_ES)");
                 }
                 // Se excluyen los proveedores con estatus 'B'
-                SqlCother.Append(" AND A.ESTATUS <> 'B' ");
+                SqlCoincidenciaExacta.Append(" AND A.ESTATUS <> 'B' ");
 
                 // Realiza la búsqueda incializando el dataTable del buscador
                 FBuscador.DtblBusqueda = null;
-                FSesionBD.SetQuery(SqlQuery + SqlCother.ToString());
+                FSesionBD.SetQuery(SqlQuery + SqlCoincidenciaExacta.ToString());
                 FBuscador.DtblBusqueda = FSesionBD.EjecutarQueryVista();
 
                 // Se evalua si se encontraron coincidencias exactas.
@@ -109,46 +109,46 @@ namespace AllaVo
                 }
                 // En caso de no encontrar coincidencias, se buscan coincidencias parciales.
 
-                StringBuilder SqlOther = new StringBuilder();
+                StringBuilder SqlCoincidenciaParcial = new StringBuilder();
                 // CualquierPosicion matches the text anywhere ("%text%"); otherwise only as a
                 // prefix ("text%").
                 if (FBuscador.CualquierPosicion)
                 {
                     if (FBuscador.CoincidirMayMin)
                     {
-                        SqlOther.Append(" LIKE '%");
-                        SqlOther.Append(StringBusqueda);
-                        SqlOther.Append("%'");
+                        SqlCoincidenciaParcial.Append(" LIKE '%");
+                        SqlCoincidenciaParcial.Append(StringBusqueda);
+                        SqlCoincidenciaParcial.Append("%'");
                     }
                     else
                     {
-                        SqlOther.Append(" LIKE UPPER(_ISO8859_1 '%");
-                        SqlOther.Append(StringBusqueda);
-                        SqlOther.AppendLine("%' COLLATE ES_ES)");
+                        SqlCoincidenciaParcial.Append(" LIKE UPPER(_ISO8859_1 '%");
+                        SqlCoincidenciaParcial.Append(StringBusqueda);
+                        SqlCoincidenciaParcial.AppendLine("%' COLLATE ES_ES)");
                     }
                 }
                 else
                 {
                     if (FBuscador.CoincidirMayMin)
                     {
-                        SqlOther.Append(" LIKE '");
-                        SqlOther.Append(StringBusqueda);
-                        SqlOther.Append("%'");
+                        SqlCoincidenciaParcial.Append(" LIKE '");
+                        SqlCoincidenciaParcial.Append(StringBusqueda);
+                        SqlCoincidenciaParcial.Append("%'");
                     }
                     else
                     {
-                        SqlOther.Append(" LIKE UPPER(_ISO8859_1 '");
-                        SqlOther.Append(StringBusqueda);
-                        SqlOther.AppendLine("%' COLLATE ES_ES)");
+                        SqlCoincidenciaParcial.Append(" LIKE UPPER(_ISO8859_1 '");
+                        SqlCoincidenciaParcial.Append(StringBusqueda);
+                        SqlCoincidenciaParcial.AppendLine("%' COLLATE ES_ES)");
                     }
                 }
                 // Se excluyen los proveedores con estatus 'B'
-                SqlOther.Append(" AND A.ESTATUS <> 'B' ORDER BY ");
-                SqlOther.Append(StrCampoBusqueda);
+                SqlCoincidenciaParcial.Append(" AND A.ESTATUS <> 'B' ORDER BY ");
+                SqlCoincidenciaParcial.Append(StrCampoBusqueda);
 
                 // Realiza la búsqueda incializando el dataTable del buscador
                 FBuscador.DtblBusqueda = null;
-                FSesionBD.SetQuery(SqlQuery + SqlOther.ToString());
+                FSesionBD.SetQuery(SqlQuery + SqlCoincidenciaParcial.ToString());
                 FBuscador.DtblBusqueda = FSesionBD.EjecutarQueryVista();
 
                 // Se termina la transacción.

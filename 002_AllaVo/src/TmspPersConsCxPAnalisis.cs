@@ -14,8 +14,8 @@ namespace AllaVo
         // Recuperar los valores guardados en el registry
         protected override ImspConsulta Recuperar()
         {
-            // Loads the saved settings from the value named by GetNombreValorRegistry under
-            // GetLlaveRegistry.
+            // Loads the saved settings from the value FPersValorSerializado names (the predefined
+            // query's or a favourite's) under GetLlaveRegistry.
             return FPersValorSerializado.Recuperar<TmspConsCxPAnalisis>();
         }
 

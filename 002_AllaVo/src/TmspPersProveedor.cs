@@ -187,8 +187,8 @@ namespace AllaVo
                 // Custom fields are read after the commit, so their query is not part of the
                 // supplier's read transaction.
                 FSesionBD.CommitTransaction(this);
-                ((TmspPersistor)new TmspPersCamposParticulares(FSesionBD, BOProveedor.ListaCamposParticulares,
-                    TmspCampoParticular.TmspClaveObjeto.cloGeneral)).Recuperar(BOProveedor.Id);
+                new TmspPersCamposParticulares(FSesionBD, BOProveedor.ListaCamposParticulares,
+                    TmspCampoParticular.TmspClaveObjeto.cloGeneral).Recuperar(BOProveedor.Id);
             }
             catch (ApplicationException)
             {

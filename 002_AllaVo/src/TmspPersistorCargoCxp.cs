@@ -120,10 +120,8 @@ namespace AllaVo
         }
 
         String LFolioJustificado = CargoCxp.FolioJustificado;
-        String LNaturalezaConcepto = CargoCxp.NaturalezaConcepto;
         String LClaveProv = CargoCxp.ClaveProv;
-        // The branch is always the head office, read through a different session, not a branch
-        // stored on the charge.
+        // The branch is always the head office, not a branch stored on the charge.
         int sucursalId = new TmspPersistorSucursal(TmspStrgyVarGlobales.GetInstancia().SesionBDTorreniaRentas).RecuperarIdDeMatriz();
 
 
@@ -967,7 +965,7 @@ namespace AllaVo
       //Genero una lista con los id de los proveedores contenidos en la tabla de comisiones
       //por liquidar que ingresa delmétodo, y una cadena con un parámetro por cada id.
       List<String> LProveedoresIds = AComisionesPorLiquidar.AsEnumerable()
-        .Select(x => x["ProveedorId"].ToString()).ToList().Where(x => x.ToString() != "").ToList();
+        .Select(x => x["ProveedorId"].ToString()).Where(x => x != "").ToList();
       String LProveedoresIdsCadena = String.Join(",", LProveedoresIds.Select((x, i) => "@PROVEEDOR_ID" + i));
 
       //Genero una cadena con los folios de los proveedores contenidos en la tabla de comisiones

@@ -99,8 +99,8 @@ namespace AllaVo
 
                 string clave_prov = CreditoCxp.ClaveProv;
 
-                // The branch id is read through a different session from FSesionBD and always
-                // comes from the head-office branch, whatever branch the user is in.
+                // The branch id always comes from the head-office branch, whatever branch the user
+                // is in.
                 TmspPersistorSucursal persistorSucursal = new TmspPersistorSucursal(TmspStrgyVarGlobales.GetInstancia().SesionBDTorreniaRentas);
                 int sucursalId = persistorSucursal.RecuperarIdDeMatriz();
 
