@@ -115,7 +115,7 @@ namespace EvbeRix.Controllers
       // Predefined queries are all saved under this fixed id; favourites use their own id, and a
       // malformed id makes the Guid constructor throw.
       if(EsConsultaPredefinida)
-        LConsulta.Id = new Guid("11111111111111111111111111111111");
+        LConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
       else
         LConsulta.Id = new Guid(ConsultaFavoritaId);
       #endregion
@@ -338,7 +338,7 @@ namespace EvbeRix.Controllers
       {
         // A direct cast is used here, so a stored object of another type is caught and replaced by
         // an empty query.
-        Consulta = (TmspConsBancosPosicion)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+        Consulta = (TmspConsBancosPosicion)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
       }
       catch
       {
@@ -373,7 +373,7 @@ namespace EvbeRix.Controllers
       // Any run from the parameter form turns a favourite back into the predefined query before
       // executing.
       ConvertirFavoritaAPredefinida();
-      GenerarConsulta(true, 10, true, 1);
+      GenerarConsulta(true, cNumRegistrosPorPagina, true, 1);
 
       if(HayDatos)
       {
@@ -415,7 +415,7 @@ namespace EvbeRix.Controllers
       Modelo = new TmspBancosPosicionModel();
       ConfigurarListas();
       CargarParametrosEnModeloVista();
-      GenerarConsulta(false, 10, false, 1);
+      GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
 
       return PartialView("Consulta", Modelo);
     }
@@ -505,7 +505,7 @@ namespace EvbeRix.Controllers
       ConfigurarListas();
       CargarParametrosEnModeloVista();
       // Reuses the data already fetched; only the page shown changes.
-      GenerarConsulta(false, 10, false, AModelo.PaginaActual);
+      GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);
 
       return PartialView("Consulta", Modelo);
     }
@@ -574,7 +574,7 @@ namespace EvbeRix.Controllers
 
       Modelo.TituloPagina = ObtenerNombreConsulta();
       // Fetches data without copying parameters, so the favourite runs as it was saved.
-      GenerarConsulta(true, 10, false, 1);
+      GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
 
       return View("IndexConsulta", Modelo);
     }

@@ -99,7 +99,7 @@ namespace EvbeRix.Controllers
 			consulta.CompararAnioAnterior = Modelo.CompararAnioAnterior;
 			consulta.FiltrarConsulta = Modelo.AnalizarPorChecked;
 			if (EsConsultaPredefinida)
-				consulta.Id = new Guid("11111111111111111111111111111111");
+				consulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
 			else
 				consulta.Id = new Guid(ConsultaFavoritaId);
 			// When the breakdown is unchecked, TipoFiltro, IdFiltro and NombreFiltro keep whatever
@@ -381,7 +381,7 @@ namespace EvbeRix.Controllers
 				// The predefined report is stored under a fixed Guid of all ones.
 				// CargarParametrosEnObjetoConsulta writes the same Guid back, so a saved
 				// predefined report is found again on the next load.
-				Consulta = (TmspConsComprasAnio)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+				Consulta = (TmspConsComprasAnio)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
 				// A supplier or item report opened from the predefined entry goes straight to the
 				// results page, since its element is already fixed.
 				if (EsConsultaProveedor || EsConsultaArticulo)
@@ -431,7 +431,7 @@ namespace EvbeRix.Controllers
 			}
 			// This runs after validation, so a report that fails validation remains a favourite.
 			ConvertirFavoritaAPredefinida();
-			GenerarConsulta(true, 10, true);
+			GenerarConsulta(true, cNumRegistrosPorPagina, true);
 			// When there is no data, the parameters form comes back with the error and with Cancel
 			// hidden.
 			if (HayDatos)
@@ -474,7 +474,7 @@ namespace EvbeRix.Controllers
 			Modelo = new TmspComprasAnioModel();
 			ConfigurarListas();
 			CargarParametrosEnModeloVista();
-			GenerarConsulta(false, 10, false);
+			GenerarConsulta(false, cNumRegistrosPorPagina, false);
 			return PartialView("Consulta", Modelo);
 		}
 
@@ -485,7 +485,7 @@ namespace EvbeRix.Controllers
 			ModelState.Clear();
 			ConfigurarListas();
 			CargarParametrosEnModeloVista();
-			GenerarConsulta(true, 10, false);
+			GenerarConsulta(true, cNumRegistrosPorPagina, false);
 			if (!HayDatos)
 			{
 				Modelo.Error.Add(cErrorNoHayDatos);
@@ -624,7 +624,7 @@ namespace EvbeRix.Controllers
 				return RedirectToAction("Index", "Home");
 			}
 			Modelo.TituloPagina = ObtenerNombreConsulta();
-			GenerarConsulta(true, 10, false);
+			GenerarConsulta(true, cNumRegistrosPorPagina, false);
 			return View("IndexConsulta", Modelo);
 		}
 	}

@@ -154,7 +154,7 @@ namespace EvbeRix.Controllers
                 // This fixed Guid must stay identical to the one used in
                 // CargarConsultaPredefinida. It is the key under which the predefined query's
                 // parameters are saved and recovered.
-                liConsulta.Id = new Guid("11111111111111111111111111111111");
+                liConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             }
             else
             {
@@ -410,7 +410,7 @@ namespace EvbeRix.Controllers
                 // This must be the same Guid that CargarParametrosEnObjetoConsulta assigns to
                 // predefined queries. Otherwise the saved parameters are never found and the catch
                 // falls back to a fresh query.
-                Consulta = (TmspConsComprasMayores)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta = (TmspConsComprasMayores)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 // A predefined query opened from an article or supplier context skips the
                 // parameter screen and goes straight to results. The flag is reset first so a
                 // value from an earlier request never carries over.
@@ -476,7 +476,7 @@ namespace EvbeRix.Controllers
             ConvertirFavoritaAPredefinida();
             // Arguments: fetch data, 10 rows per page, copy the parameters from the model into the
             // query, start at page 1.
-            GenerarConsulta(true, 10, true, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true, 1);
 
             if (HayDatos)
             {
@@ -504,7 +504,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // Data is not refetched here. The rows already held by the session query are repaged.
-            GenerarConsulta(false, 10, false, 1);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
             return PartialView("Consulta", Modelo);
         }
 
@@ -516,7 +516,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // Parameters come from the session query (false), but the data is fetched again.
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
 
             if (!HayDatos)
             {
@@ -616,7 +616,7 @@ namespace EvbeRix.Controllers
             CargarParametrosEnModeloVista();
             // The page number comes from the posted model. The parameters themselves come from the
             // session query.
-            GenerarConsulta(false, 10, false, AModelo.PaginaActual);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);
 
             return PartialView("Consulta", Modelo);
         }
@@ -646,7 +646,7 @@ namespace EvbeRix.Controllers
             }
 
             Modelo.TituloPagina = ObtenerNombreConsulta();
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
             return View("IndexConsulta", Modelo);
         }
 

@@ -134,7 +134,7 @@ namespace EvbeRix.Controllers{
             // Predefined queries share one fixed Id, the same one CargarConsultaPredefinida loads.
             // A favourite uses its own Id, and ConsultaFavoritaId must be a valid Guid string.
             if (EsConsultaPredefinida){
-                lConsulta.Id = new Guid("11111111111111111111111111111111");
+                lConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             } else{
                 lConsulta.Id = new Guid(ConsultaFavoritaId);
             }
@@ -433,7 +433,7 @@ namespace EvbeRix.Controllers{
             try{
                 // This Id must be the one CargarParametrosEnObjetoConsulta assigns to predefined
                 // queries, or the saved options are never found again.
-                Consulta = (TmspConsComprasPeriodo)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta = (TmspConsComprasPeriodo)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 if (EsConsultaProveedor || EsConsultaArticulo){
                     FRedirigirAConsulta = true;
                 }
@@ -460,7 +460,7 @@ namespace EvbeRix.Controllers{
             ConvertirFavoritaAPredefinida();
             // Posted parameters are copied into the query, data is fetched, and page 1 is shown
             // with 10 rows per page.
-            GenerarConsulta(true, 10, true, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true, 1);
             if (HayDatos){
                 ModelState.Clear();
                 return PartialView("Consulta", Modelo);
@@ -486,7 +486,7 @@ namespace EvbeRix.Controllers{
             CargarParametrosEnModeloVista();
             // This re-renders from the data already in the session query, without going back to
             // the database.
-            GenerarConsulta(false, 10, false, 1);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
             return PartialView("Consulta", Modelo);
         }
 
@@ -495,7 +495,7 @@ namespace EvbeRix.Controllers{
             ModelState.Clear();
             ConfigurarListas();
             CargarParametrosEnModeloVista();
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
             if (!HayDatos){
                 Modelo.Error.Add(cErrorNoHayDatos);
                 return View("Index", Modelo);
@@ -575,7 +575,7 @@ namespace EvbeRix.Controllers{
             CargarParametrosEnModeloVista();
             // This pages through the cached result using the page number posted back from the
             // view.
-            GenerarConsulta(false, 10, false, AModelo.PaginaActual);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);
             return PartialView("Consulta", Modelo);
         }
 
@@ -636,7 +636,7 @@ namespace EvbeRix.Controllers{
                 return RedirectToAction("Index", "Home");
             }
             Modelo.TituloPagina = ObtenerNombreConsulta();
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
             return View("IndexConsulta", Modelo);
         }
     }

@@ -137,7 +137,7 @@ namespace EvbeRix.Controllers
             // The predefined query is always saved and loaded under this same fixed id (see
             // CargarConsultaPredefinida). A favourite uses its own id, which must parse as a Guid.
             if (EsConsultaPredefinida)
-                lCons.Id = new Guid("11111111111111111111111111111111");
+                lCons.Id = TmspPersConsulta.cIdConsultaPredefinida;
             else
                 lCons.Id = new Guid(ConsultaFavoritaId);
             if (Modelo.AnalizarPorChecked)
@@ -396,7 +396,7 @@ namespace EvbeRix.Controllers
             {
                 // If the predefined query cannot be recovered, a blank query takes its place. Here
                 // a wrong type throws from the cast and is caught the same way.
-                Consulta = (TmspConsCxCCartera)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta = (TmspConsCxCCartera)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
             }
             catch
             {
@@ -455,7 +455,7 @@ namespace EvbeRix.Controllers
             ConvertirFavoritaAPredefinida();
             // Data is fetched and the posted parameters are copied into the query before the data
             // is read.
-            GenerarConsulta(true, 10, true);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true);
             // When there is no data, the parameters view is shown again with an error and the
             // cancel button hidden.
             if (HayDatos)
@@ -501,7 +501,7 @@ namespace EvbeRix.Controllers
             CargarParametrosEnModeloVista();
             // This only redisplays the query already in session, without querying the database or
             // reading posted parameters.
-            GenerarConsulta(false, 10, false);           
+            GenerarConsulta(false, cNumRegistrosPorPagina, false);           
             return PartialView("Consulta", Modelo);
         }
 
@@ -684,7 +684,7 @@ namespace EvbeRix.Controllers
             }
 
             this.Modelo.TituloPagina = ObtenerNombreConsulta();
-            GenerarConsulta(true, 10, false);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false);
             
             return View("IndexConsulta", Modelo);
         }

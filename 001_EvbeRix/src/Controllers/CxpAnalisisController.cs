@@ -106,7 +106,7 @@ namespace EvbeRix.Controllers
       // The predefined query is stored under a fixed identifier. It must match the one
       // CargarConsultaPredefinida loads, or the saved parameters are never found again.
       if (EsConsultaPredefinida)
-        lConsulta.Id = new Guid("11111111111111111111111111111111");
+        lConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
       else
         lConsulta.Id = new Guid(ConsultaFavoritaId);
 
@@ -359,7 +359,7 @@ namespace EvbeRix.Controllers
     {
       try
       {
-        Consulta = (TmspConsCxPAnalisis)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+        Consulta = (TmspConsCxPAnalisis)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
       }
       catch (Exception)
       {
@@ -404,7 +404,7 @@ namespace EvbeRix.Controllers
       ConvertirFavoritaAPredefinida();
       // true, true: parameters are copied from the form and data is fetched from the database. The
       // 10 is the page size.
-      GenerarConsulta(true, 10, true);
+      GenerarConsulta(true, cNumRegistrosPorPagina, true);
 
       if (HayDatos)
       {
@@ -475,7 +475,7 @@ namespace EvbeRix.Controllers
       CargarParametrosEnModeloVista();
       // Data already in the session query is reused. No parameters are reloaded and nothing is
       // fetched again.
-      GenerarConsulta(false, 10, false);
+      GenerarConsulta(false, cNumRegistrosPorPagina, false);
       return PartialView("Consulta", Modelo);
     }
 
@@ -641,7 +641,7 @@ namespace EvbeRix.Controllers
       }
 
       Modelo.TituloPagina = ObtenerNombreConsulta();
-      GenerarConsulta(true, 10, false);
+      GenerarConsulta(true, cNumRegistrosPorPagina, false);
       return View("IndexConsulta", Modelo);
     }
     #endregion

@@ -89,7 +89,7 @@ namespace EvbeRix.Controllers
             var lConsulta=Consulta;
             lConsulta.FechaFinal=TmspInfoServerBd.GetFechaHoraServer();
             if (EsConsultaPredefinida)
-                lConsulta.Id=new Guid("11111111111111111111111111111111");
+                lConsulta.Id=TmspPersConsulta.cIdConsultaPredefinida;
             else
                 lConsulta.Id=new Guid(ConsultaFavoritaId);
             if (Modelo.DetallarPorChecked)
@@ -326,7 +326,7 @@ namespace EvbeRix.Controllers
             FRedirigirAConsulta=false;
             try
             {
-                Consulta=(TmspConsInvValor)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta=(TmspConsInvValor)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 if (EsConsultaArticulo)
                 {
                     FRedirigirAConsulta=true;
@@ -345,7 +345,7 @@ namespace EvbeRix.Controllers
             Modelo=AModelo;
             if (EsConsultaArticulo) Modelo.ArticuloId=ArticuloId;
             ConvertirFavoritaAPredefinida();
-            GenerarConsulta(true, 10, true, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true, 1);
             if (HayDatos)
             {
                 ModelState.Clear();
@@ -368,7 +368,7 @@ namespace EvbeRix.Controllers
             Modelo=new TmspInventarioActualModel();
             ConfigurarListas();   //Requerido para el init de la pantalla de parámetros
             CargarParametrosEnModeloVista();
-            GenerarConsulta(false, 10, false, 1);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
             return PartialView("Consulta", Modelo);
         }
         /// <summary>
@@ -381,7 +381,7 @@ namespace EvbeRix.Controllers
             if (EsConsultaArticulo) Modelo.ArticuloId=ArticuloId;
             ConfigurarListas();   //Requerido para el init de la pantalla de parámetros
             CargarParametrosEnModeloVista();
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
             if (!HayDatos)
             {
                 Modelo.Error.Add(cErrorNoHayDatos);
@@ -473,7 +473,7 @@ namespace EvbeRix.Controllers
             Modelo=AModelo;
             ConfigurarListas();   //Requerido para el init de la pantalla de parámetros
             CargarParametrosEnModeloVista();
-            GenerarConsulta(false, 10, false, AModelo.PaginaActual);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);
             return PartialView("Consulta", Modelo);
         }
 
@@ -506,7 +506,7 @@ namespace EvbeRix.Controllers
                 return RedirectToAction("Index", "Home");
             }
             Modelo.TituloPagina=ObtenerNombreConsulta();
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
             return View("IndexConsulta", Modelo);
         }
 

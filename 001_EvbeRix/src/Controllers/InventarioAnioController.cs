@@ -131,7 +131,7 @@ namespace EvbeRix.Controllers
             // the literal in CargarConsultaPredefinida or the saved parameters will never be found
             // again.
             if (EsConsultaPredefinida)
-                vConsulta.Id = new Guid("11111111111111111111111111111111");
+                vConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             else
                 vConsulta.Id = new Guid(ConsultaFavoritaId);
             // When the filter is off, TipoFiltro, IdFiltro and NombreFiltro keep their earlier
@@ -429,7 +429,7 @@ namespace EvbeRix.Controllers
             {
                 // If recovery fails, a new default query is used and no redirect to direct results
                 // happens. A per-article query that is recovered goes straight to the results.
-                Consulta = (TmspConsInvValorAnio) RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta = (TmspConsInvValorAnio) RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 if (EsConsultaArticulo)
                     FRedirigirAConsulta = true;
             }
@@ -469,7 +469,7 @@ namespace EvbeRix.Controllers
             ConvertirFavoritaAPredefinida();
             // This loads the model into the query and then reads the data. The 10 is the records
             // per page.
-            GenerarConsulta(true, 10, true);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true);
             if (HayDatos)
             {
                 ModelState.Clear();
@@ -516,7 +516,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // This reuses the data already in the session query without reading it again.
-            GenerarConsulta(false, 10, false);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false);
             return PartialView("Consulta", Modelo);
         }
 
@@ -535,7 +535,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // This reads data with the stored parameters, without taking them from the model.
-            GenerarConsulta(true, 10, false);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false);
             if (!HayDatos)
             {
                 Modelo.Error.Add(cErrorNoHayDatos);
@@ -679,7 +679,7 @@ namespace EvbeRix.Controllers
                 return RedirectToAction("Index", "Home");
             }
             Modelo.TituloPagina = ObtenerNombreConsulta();
-            GenerarConsulta(true, 10, false);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false);
             return View("IndexConsulta", Modelo);
         }
 

@@ -469,7 +469,7 @@ namespace EvbeRix.Controllers
             }
             else
             {
-                Reporte.Id = new Guid("11111111111111111111111111111111");
+                Reporte.Id = TmspPersConsulta.cIdConsultaPredefinida;
                 Reporte.NombreReporteFavorito = String.Empty;
             }
             lTmspPersPreferenciasReporteNG.Guardar();
@@ -603,7 +603,7 @@ namespace EvbeRix.Controllers
             }
             catch (TmspException e)
             {
-                if (!((e.CodigoError == 1 || e.CodigoError == 2 || e.CodigoError == 3) && e.Referencia == "TmspPersPreferenciasReporteNG.ValidarParametrosRecuperados" && !Reporte.EsConsultaFavorita))
+                if (!((e.CodigoError == 1 || e.CodigoError == 2 || e.CodigoError == 3) && e.Referencia == TmspPersPreferenciasReporteNG.cReferenciaValidacion && !Reporte.EsConsultaFavorita))
                 {
                     EstablecerAnchoEstandarDivReporte();
                     Modelo.DvParamsVisible = false;
@@ -647,7 +647,7 @@ namespace EvbeRix.Controllers
             {
                 if (e.CodigoError == 1 || e.CodigoError == 2 || e.CodigoError == 3)
                 {
-                    if (e.Referencia == "TmspPersPreferenciasReporteNG.ValidarParametrosRecuperados" && Reporte.EsConsultaFavorita)
+                    if (e.Referencia == TmspPersPreferenciasReporteNG.cReferenciaValidacion && Reporte.EsConsultaFavorita)
                     {
                         TmspPersPreferenciasReporteNG lObjPrefs = new TmspPersPreferenciasReporteNG(Reporte);
                         lObjPrefs.Eliminar();
@@ -686,7 +686,7 @@ namespace EvbeRix.Controllers
 
         private void ProcesarParamsReporte()
         {
-            Reporte.Id = new Guid("11111111111111111111111111111111");
+            Reporte.Id = TmspPersConsulta.cIdConsultaPredefinida;
 
             CargarParamsEnReporte();
 
@@ -772,7 +772,7 @@ namespace EvbeRix.Controllers
             Reporte.EmpresaId = TmspStrgyVarGlobales.GetInstancia().EmpresaId;
             Reporte.NombreSis = ConfigurationManager.AppSettings["NombreApp"];
             Reporte.NombreReporte = HttpUtility.UrlDecode(Request.QueryString["consulta"]);
-            Reporte.Id = new Guid("11111111111111111111111111111111");
+            Reporte.Id = TmspPersConsulta.cIdConsultaPredefinida;
             ConsultaFavoritaId = String.Empty;
 
 
@@ -788,7 +788,7 @@ namespace EvbeRix.Controllers
                 }
                 catch
                 {
-                    Reporte.Id = new Guid("11111111111111111111111111111111"); //consulta predefinida
+                    Reporte.Id = TmspPersConsulta.cIdConsultaPredefinida; //consulta predefinida
                     return;
                 }
 
@@ -796,7 +796,7 @@ namespace EvbeRix.Controllers
             }
             else
             {
-                Reporte.Id = new Guid("11111111111111111111111111111111"); //consulta predefinida
+                Reporte.Id = TmspPersConsulta.cIdConsultaPredefinida; //consulta predefinida
                 return;
             }
 
@@ -888,12 +888,12 @@ namespace EvbeRix.Controllers
             }
             catch (TmspException e)
             {
-                if (e.Referencia == "TmspPersPreferenciasReporteNG.ValidarParametrosRecuperados" && e.CodigoError == 4)
+                if (e.Referencia == TmspPersPreferenciasReporteNG.cReferenciaValidacion && e.CodigoError == 4)
                 {
                     //No hacemos nada si es una consulta default
                     Reporte.ParametrosRecuperadosDeRegistry = false;
                 }
-                else if (e.Referencia == "TmspPersPreferenciasReporteNG.ValidarParametrosRecuperados")
+                else if (e.Referencia == TmspPersPreferenciasReporteNG.cReferenciaValidacion)
                 {
                     //Sólo dejamos los parámetros recuperados de la definición del reporte
                     Reporte.ParametrosRecuperadosDeRegistry = false;

@@ -402,7 +402,7 @@ namespace EvbeRix.Controllers
     protected string MostrarPeriodo(DateTime AFechaInicial, DateTime AFechaFinal)
     {
       var periodo = new TmspOpcionPeriodo("Dummy", "Dummy");
-      periodo.TipoPeriodo = 2;
+      periodo.TipoPeriodo = TmspOpcionPeriodo.cTipoRango;
       periodo.FechaIni = AFechaInicial;
       periodo.FechaFin = AFechaFinal;
 
@@ -465,7 +465,7 @@ namespace EvbeRix.Controllers
       }
       else
       {
-        consulta.Id = new Guid("11111111111111111111111111111111");
+        consulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
         consulta.NombreConsultaFavorita = string.Empty;
       }
 
@@ -502,7 +502,7 @@ namespace EvbeRix.Controllers
     protected void ConvertirFavoritaAPredefinida()
     {
       ImspConsulta consulta = ConsultaContBase;
-      consulta.Id = new Guid("11111111111111111111111111111111");
+      consulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
       EsConsultaPredefinida = true;
       ConsultaFavoritaId = consulta.Id.ToString();
     }

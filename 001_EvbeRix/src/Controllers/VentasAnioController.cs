@@ -121,7 +121,7 @@ namespace EvbeRix.Controllers
 
             if(this.EsConsultaPredefinida)
             {
-                lConsulta.Id = new Guid("11111111111111111111111111111111");
+                lConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             }
             else
             {
@@ -406,7 +406,7 @@ namespace EvbeRix.Controllers
 
             try
             {
-                this.Consulta = (TmspConsVentasAnio) RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                this.Consulta = (TmspConsVentasAnio) RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
 
                 if(this.EsConsultaCliente || this.EsConsultaArticulo)
                 {
@@ -470,7 +470,7 @@ namespace EvbeRix.Controllers
 
             ConvertirFavoritaAPredefinida();
 
-            this.GenerarConsulta(true, 10, true);
+            this.GenerarConsulta(true, cNumRegistrosPorPagina, true);
 
             if (this.HayDatos)
             {
@@ -510,7 +510,7 @@ namespace EvbeRix.Controllers
 
             this.CargarParametrosEnModeloVista();
 
-            this.GenerarConsulta(false, 10, false);
+            this.GenerarConsulta(false, cNumRegistrosPorPagina, false);
 
             return this.PartialView("Consulta", this.Modelo);
         }
@@ -525,7 +525,7 @@ namespace EvbeRix.Controllers
 
             this.CargarParametrosEnModeloVista();
 
-            this.GenerarConsulta(true, 10, false);
+            this.GenerarConsulta(true, cNumRegistrosPorPagina, false);
 
             if (!HayDatos)
             {
@@ -681,7 +681,7 @@ namespace EvbeRix.Controllers
 
             Modelo.TituloPagina = ObtenerNombreConsulta();
 
-            this.GenerarConsulta(true, 10, false);
+            this.GenerarConsulta(true, cNumRegistrosPorPagina, false);
 
             return this.View("IndexConsulta", this.Modelo);
 

@@ -121,7 +121,7 @@ namespace EvbeRix.Controllers
 
             // Se asigna el identificador de la consulta.
             if (EsConsultaPredefinida)
-                consulta.Id = Guid.Parse("11111111111111111111111111111111");
+                consulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             else
                 consulta.Id = Guid.Parse(ConsultaFavoritaId);
 
@@ -348,7 +348,7 @@ namespace EvbeRix.Controllers
                 // Same fixed id as in CargarParametrosEnObjetoConsulta. If the load or the cast
                 // fails, the query falls back to a fresh one from GetConsulta. In that case the
                 // redirect flag stays false, so the user sees the parameters page.
-                Consulta = (TmspConsVentasMayores)RecuperarOpciones(Guid.Parse("11111111111111111111111111111111"));
+                Consulta = (TmspConsVentasMayores)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 if (EsConsultaCliente || EsConsultaArticulo) FRedirigirAConsulta = true;
             }
             catch (Exception)
@@ -416,7 +416,7 @@ namespace EvbeRix.Controllers
             ConvertirFavoritaAPredefinida();                              
             /* 18900 - Se generan datos para determinar si hay registros. */
             /* ----------------------------- 18900 INICIO -------------------------- */
-            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: 10, ACargarParamsEnConsulta: true, APaginaActual: 1);
+            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: cNumRegistrosPorPagina, ACargarParamsEnConsulta: true, APaginaActual: 1);
             /* ----------------------------- 18900 FIN ----------------------------- */
 
             if (!HayDatos)
@@ -443,7 +443,7 @@ namespace EvbeRix.Controllers
             CargarParametrosEnModeloVista();
             /* 18900 - Como no vienen desde Parametros, ya se han generado los datos pero no crea los objetos de la página. */
             /* ------------------------------------------ 18900 INICIO------------------------------------------------------- */
-            GenerarConsulta(false, 10, false, 1);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
             /* ---------------------------------------- 18900 FIN -------------------------------------------------------- */
             return PartialView("Consulta", Modelo);
         }
@@ -460,7 +460,7 @@ namespace EvbeRix.Controllers
             CargarParametrosEnModeloVista();            
             /* 18900 - Ya en DerivarOPresentarConsultaOParams están los datos generados. */
             /* ------------------------------------------ 18900 INICIO ------------------------------------------------------*/
-            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: 10, ACargarParamsEnConsulta: false, APaginaActual: 1);
+            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: cNumRegistrosPorPagina, ACargarParamsEnConsulta: false, APaginaActual: 1);
             /*------------------------------------------- 18900 FIN -----------------------------------------------------------*/
             if (!HayDatos)
             {
@@ -555,7 +555,7 @@ namespace EvbeRix.Controllers
             Modelo = AModelo; // Junto con lo seleccionado (página a la que se quiere mostrar).
             ConfigurarListas();
             CargarParametrosEnModeloVista();
-            GenerarConsulta(false, 10, false, AModelo.PaginaActual);           
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);           
             return PartialView("Consulta", Modelo);
         }
 
@@ -635,7 +635,7 @@ namespace EvbeRix.Controllers
             Modelo.TituloPagina = ObtenerNombreConsulta(); // Funciona despues de executeRequest
             // The favourite's stored parameters are used as they are, so the form is not copied
             // into the query.
-            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: 10, ACargarParamsEnConsulta: false, APaginaActual: 1);
+            GenerarConsulta(AObtenerDatosConsulta: true, ANumRegistrosPorPagina: cNumRegistrosPorPagina, ACargarParamsEnConsulta: false, APaginaActual: 1);
             return View("IndexConsulta", Modelo);
             
         }

@@ -167,7 +167,7 @@ namespace EvbeRix.Controllers
             // loads; favourites use their own id, which must parse as a Guid or this throws.
             if (EsConsultaPredefinida)
             {
-                lConsulta.Id = new Guid("11111111111111111111111111111111");
+                lConsulta.Id = TmspPersConsulta.cIdConsultaPredefinida;
             }
             else
             {
@@ -475,7 +475,7 @@ namespace EvbeRix.Controllers
             FRedirigirAConsulta = false;
             try
             {
-                Consulta = (TmspConsVentasPorPeriodo)RecuperarOpciones(new Guid("11111111111111111111111111111111"));
+                Consulta = (TmspConsVentasPorPeriodo)RecuperarOpciones(TmspPersConsulta.cIdConsultaPredefinida);
                 if (EsConsultaCliente || EsConsultaArticulo)
                 {
                     FRedirigirAConsulta = true;
@@ -506,7 +506,7 @@ namespace EvbeRix.Controllers
             ConvertirFavoritaAPredefinida();
             // Parameters go into the query before fetching data; starts at page 1 with 10 rows per
             // page.
-            GenerarConsulta(true, 10, true, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, true, 1);
             if (HayDatos)
             {
                 // Model state is cleared so the view renders the updated model values rather than
@@ -545,7 +545,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // Reuses data already in the session query; nothing is fetched again.
-            GenerarConsulta(false, 10, false, 1);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, 1);
             return PartialView("Consulta", Modelo);
         }
 
@@ -556,7 +556,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
 
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
 
             if (!HayDatos)
             {
@@ -580,7 +580,7 @@ namespace EvbeRix.Controllers
 
             Modelo.TituloPagina = ObtenerNombreConsulta();
 
-            GenerarConsulta(true, 10, false, 1);
+            GenerarConsulta(true, cNumRegistrosPorPagina, false, 1);
 
             return View("IndexConsulta", Modelo);
         }
@@ -673,7 +673,7 @@ namespace EvbeRix.Controllers
             ConfigurarListas();
             CargarParametrosEnModeloVista();
             // Paging reuses cached data; only the page number comes from the posted model.
-            GenerarConsulta(false, 10, false, AModelo.PaginaActual);
+            GenerarConsulta(false, cNumRegistrosPorPagina, false, AModelo.PaginaActual);
             return PartialView("Consulta", Modelo);
         }
 

@@ -49,7 +49,7 @@ namespace EvbeRix.ViewModels
       }
       // Both values must stay between cValorMin and cValorMax. The aging ranges are built from
       // these limits, so 365 gives a last bucket of "731 o más".
-      if (Int32.Parse(this.DiasVencidos) < 1)
+      if (Int32.Parse(this.DiasVencidos) < cValorMin)
       {
         this.FocoId = "txtbxMaxVencidos";
         throw new TmspException("El período de días vencidos no debe ser menor a " + cValorMin.ToString() + ".",
@@ -61,7 +61,7 @@ namespace EvbeRix.ViewModels
         throw new TmspException("El período de días vencidos no debe ser mayor a " + cValorMax.ToString() + ".",
           3, "TmspCxpAnalisisModel.Validar");
       }
-      if (Int32.Parse(this.DiasPorVencer) < 1)
+      if (Int32.Parse(this.DiasPorVencer) < cValorMin)
       {
         this.FocoId = "txtbxMaxPorVencer";
         throw new TmspException("El período de días por vencer no debe ser menor a " + cValorMin.ToString() + ".",
