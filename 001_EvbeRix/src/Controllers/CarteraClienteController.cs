@@ -177,7 +177,7 @@ namespace EvbeRix.Controllers
         {
             TmspBoCliente BoCliente = new() { Id = IdCliente };
             TmspBoPreferenciasVe vPreferencias = new();
-            ((TmspPersistor)new TmspPersPreferenciasVe(vPreferencias)).Recuperar();
+            new TmspPersPreferenciasVe(vPreferencias).Recuperar();
             BoCliente.StrategyPoliticasCredito = vPreferencias;
             BoCliente.Recuperar(false);
             this.BoCliente = BoCliente;
@@ -488,7 +488,7 @@ namespace EvbeRix.Controllers
 
         public ActionResult ActionEnviarCorreo(TmspCarteraClienteModel AModelo)
 		{
-			Modelo = (TmspCarteraClienteModel)AModelo;
+			Modelo = AModelo;
             CargarDatosEnPantalla(int.MaxValue);
 			Modelo.OcultarItemsNoImprimibles = true; 
 			String vRazorRender = RenderRazorViewToString("CarteraCliente.mobile", Modelo);
@@ -534,7 +534,7 @@ namespace EvbeRix.Controllers
 
 		public ActionResult ActionEnviarCorreoCliente(TmspCarteraClienteModel AModelo)
 		{
-			Modelo = (TmspCarteraClienteModel)AModelo;
+			Modelo = AModelo;
 			CargarDatosEnPantalla(int.MaxValue);
 			Modelo.OcultarItemsNoImprimibles = true; 
 			string vRazorRender = RenderRazorViewToString("CarteraCliente.mobile", Modelo);
@@ -598,10 +598,10 @@ namespace EvbeRix.Controllers
 
 		public ActionResult ActionProcesarEnviarCorreo(TmspCarteraClienteModel AModelo)
 		{
-			Modelo = (TmspCarteraClienteModel)AModelo;
+			Modelo = AModelo;
 			try
 			{
-				ObjEnviarCorreo.Vista = (TmspCarteraClienteModel)Modelo;
+				ObjEnviarCorreo.Vista = Modelo;
 				ObjEnviarCorreo.EnviarSelected();
 			}
 			catch (TmspException e)

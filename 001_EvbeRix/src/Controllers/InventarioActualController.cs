@@ -60,7 +60,7 @@ namespace EvbeRix.Controllers
                 if (Modelo.DetallarPor.Count > 0) Modelo.DetallarPorSeleccionado=Modelo.DetallarPor[0];
             }
             Modelo.DetallarPorChecked=lConsulta.DesglosarResultados && Modelo.DetallarPor.Count> 0;
-            switch ((TmspConsInvValor.TmspValuacionConsulta)lConsulta.TipoValuacion)
+            switch (lConsulta.TipoValuacion)
             {
                 case TmspConsInvValor.TmspValuacionConsulta.vcPEPS:
                     Modelo.TipoValuacionSeleccionado="PEPS";

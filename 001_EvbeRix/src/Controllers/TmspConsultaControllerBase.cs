@@ -545,9 +545,8 @@ namespace EvbeRix.Controllers
     /// name is used. Mail preferences are stored per system and user, under the given value name
     /// for predefined queries or under the favourite's Guid otherwise.
     /// </summary>
-    protected void PrepararEnviarCorreo(string ANombeValorRegistry, string ANombreConsultaFavorita)
+    protected void PrepararEnviarCorreo(string ANombreValorRegistry, string ANombreConsultaFavorita)
     {
-      var nombeValorRegistry = ANombeValorRegistry;
       string nombreArchivoStr;
       string asuntoCorreoStr;
 
@@ -585,7 +584,7 @@ namespace EvbeRix.Controllers
 
       if (EsConsultaPredefinida)
       {
-        personalizacionDatosPage.NombreValorRegistry = nombeValorRegistry;
+        personalizacionDatosPage.NombreValorRegistry = ANombreValorRegistry;
       }
       else
       {

@@ -20,7 +20,7 @@ namespace EvbeRix.Controllers
         if (HttpContext.Current.Session["MenuPredefinidas"] == null)
         {
           // When no saved menu configuration exists, every query is loaded.
-          var menuConsultas = (TmspMenuConsultas)new TmspPersMenuConsultas().Recuperar();
+          var menuConsultas = new TmspPersMenuConsultas().Recuperar();
 
           if (menuConsultas == null)
           {
@@ -28,7 +28,7 @@ namespace EvbeRix.Controllers
             menuConsultas.CargarTodasConsultas();
           }
 
-          ImspBuilderMenuConsPredis builderMenuPredefinidas = (ImspBuilderMenuConsPredis)new TmspBuilderMenuConsPredisMobile();
+          ImspBuilderMenuConsPredis builderMenuPredefinidas = new TmspBuilderMenuConsPredisMobile();
 
           HttpContext.Current.Session["MenuPredefinidas"] = builderMenuPredefinidas.GetMenu(menuConsultas);
         }
@@ -54,7 +54,7 @@ namespace EvbeRix.Controllers
           string menuPersonalizadas;
           List<string> nombresReportes = reporte.GetReportes();
 
-          ImspBuilderMenuReportesPers builderMenuPersonalizadas = (ImspBuilderMenuReportesPers)new TmspBuilderMenuReportesPersMobile();
+          ImspBuilderMenuReportesPers builderMenuPersonalizadas = new TmspBuilderMenuReportesPersMobile();
 
           menuPersonalizadas = builderMenuPersonalizadas.GetMenuReportesPers(nombresReportes);
 
@@ -80,7 +80,7 @@ namespace EvbeRix.Controllers
           var persConsultasFavoritas = new TmspPersConsultasFavoritas(consultasFavoritas);
           persConsultasFavoritas.Recuperar();
 
-          var builderMenuFavoritas = (ImspBuilderMenuFavoritas)new TmspBuilderMenuFavoritasMobile();
+          ImspBuilderMenuFavoritas builderMenuFavoritas = new TmspBuilderMenuFavoritasMobile();
 
           var menuFavoritas = builderMenuFavoritas.GetMenu(consultasFavoritas);
           HttpContext.Current.Session["MenuFavoritas"] = menuFavoritas;

@@ -243,8 +243,7 @@ namespace EvbeRix.ViewModels
 
                 if (Int32.TryParse(this.AnioConsulta, out AnioPrevio))
                 {
-                    int Temp = AnioPrevio -= 1;
-                    return Temp.ToString(System.Globalization.CultureInfo.CurrentCulture);
+                    return (AnioPrevio - 1).ToString(System.Globalization.CultureInfo.CurrentCulture);
                 }
                 return this.AnioConsulta;
             }

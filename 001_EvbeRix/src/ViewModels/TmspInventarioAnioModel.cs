@@ -129,8 +129,7 @@ namespace EvbeRix.ViewModels
 
                 if (int.TryParse(this.AnioConsulta, out AnioC))
                 {
-                    int AnioP = --AnioC;
-                    return AnioP.ToString(CultureInfo.CurrentCulture);
+                    return (AnioC - 1).ToString(CultureInfo.CurrentCulture);
                 }
                 else
                 {
