@@ -563,8 +563,6 @@ namespace EvbeRix.Controllers
             Modelo = new TmspComprasAnioModel();
             ConfigurarListas();
             CargarParametrosEnModeloVista();
-            // Int32.MaxValue is passed as the page size so the e-mailed page lists every detail
-            // row instead of the first ten.
             GenerarConsulta(false, Int32.MaxValue, false);
             // Non-printable items are hidden only while the HTML for the mail is rendered, then
             // shown again so the model is left as the page uses it.

@@ -62,7 +62,7 @@ namespace EvbeRix.Controllers{
                     Modelo.PeriodoSeleccionado = "Del año";
                     break;
                 // Only a custom period keeps its own dates. The fixed periods are recomputed from
-                // the server date in CargarEncabezadoFechaConsulta.
+                // the server date by the query's strategy.
                 case TmspConsComprasPeriodo.TmspPeriodoReporte.prOtroPeriodo:
                     Modelo.PeriodoSeleccionado = "Otro";
                     Modelo.FechaInicial = lConsulta.FechaInicial.ToString("dd/MM/yyyy");

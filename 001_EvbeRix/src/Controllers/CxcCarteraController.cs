@@ -607,7 +607,6 @@ namespace EvbeRix.Controllers
 
             ConfigurarListas();
             CargarParametrosEnModeloVista();
-            // int.MaxValue asks for every record rather than one page, for the e-mailed copy.
             GenerarConsulta(false, int.MaxValue, false);
             // Items that cannot be printed are hidden only while the mobile view is rendered into
             // HTML, then shown again.

@@ -574,8 +574,6 @@ namespace EvbeRix.Controllers
       Modelo = new TmspCxpAnalisisModel();
       ConfigurarListas();
       CargarParametrosEnModeloVista();
-      // int.MaxValue as the page size asks for everything on one page, since the e-mailed copy has
-      // no paging.
       GenerarConsulta(false, int.MaxValue, false);
       // Non-printable items are hidden only while the HTML is rendered, then shown again so the
       // e-mail form view is unaffected.

@@ -42,7 +42,7 @@ namespace EvbeRix.Controllers
         }
 
         /// <summary>
-        /// Carga los parámetros del Model en el objeto de Consulta.
+        /// Carga los parámetros del objeto de Consulta en el Model.
         /// </summary>
         protected override void CargarParametrosEnModeloVista()
         {
@@ -692,7 +692,6 @@ namespace EvbeRix.Controllers
             Modelo = new TmspInventarioAnioModel();
             ConfigurarListas();
             CargarParametrosEnModeloVista();
-            // int.MaxValue asks for every record, so the mailed report is not cut to one page.
             GenerarConsulta(false, int.MaxValue, false);
             // Non-printable items are hidden only while rendering the mail HTML, then restored for
             // the on-screen view.

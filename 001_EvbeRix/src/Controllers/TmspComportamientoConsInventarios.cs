@@ -38,8 +38,8 @@ namespace EvbeRix.Controllers {
             }
         }
         /// <summary>
-        /// An article query uses the global inventory mode, not the per-article list; an unassigned
-        /// or unknown type gives tiArticulos. An article id of 0 keeps the one already in the
+        /// An article query gets the one-article scope (tiGlobal); an unassigned or unknown type gives
+        /// the whole inventory (tiArticulos). An article id of 0 keeps the one already in the
         /// recovered query.
         /// </summary>
         public void ConfigurarConsultaRecuperada(ImspConsultaInvArt AConsulta) {

@@ -920,7 +920,7 @@ namespace EvbeRix.ViewModels
                         Txtbx2ParamText = Parametro.IntValue2.ToString(CultureInfo.CurrentCulture);
                         break;
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaSiNo:
-                        // Same misconfiguration check as in Initializar and
+                        // Same misconfiguration check as in Inicializar and
                         // CargarControlEnParametro. Here the error code is 1 instead of 0.
                         throw new TmspException("El operador 'entre' no admite un parámetro tipo Si/No.", 1, "TmspReportePersParam.CargarParametroEnControl");
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTexto:
@@ -1106,7 +1106,7 @@ namespace EvbeRix.ViewModels
 
         public TmspReportePersParam()
         {
-            // LstParam is created here so that Initializar and ConfigurarLista can write to it
+            // LstParam is created here so that Inicializar and ConfigurarLista can write to it
             // before any list is posted.
             LstParam = new TmspReportePersLista();
         }

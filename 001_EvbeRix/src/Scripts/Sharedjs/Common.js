@@ -1,5 +1,5 @@
-// Common page behaviour: focus the element the model names (data-foco) and scroll to the one it
-// asks for (data-scroll), on load and after a form replaced part of the page by AJAX.
+// Common page behaviour: on load, focus the element the model names (data-foco) and scroll to the
+// one it asks for (data-scroll); Site.mobile.js does the same after an AJAX form.
 function EvbeRixFocoYScroll() {
     var lPagina = $("#pagina");
     var lFoco = lPagina.attr("data-foco");

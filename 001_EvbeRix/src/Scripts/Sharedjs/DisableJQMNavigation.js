@@ -1,5 +1,5 @@
 // Loaded before jQuery Mobile: pages load as plain requests (no AJAX navigation nor hash history),
-// so every link and form gets a whole page from the server.
+// so a link or form gets a whole page from the server unless it is an Ajax one.
 $(document).on("mobileinit", function () {
     $.mobile.ajaxEnabled = false;
     $.mobile.hashListeningEnabled = false;
