@@ -533,7 +533,7 @@ namespace EvbeRix.Controllers
 
       try
       {
-        LController.AccíonesIniciales();
+        LController.AccionesIniciales();
       }
       catch(TmspException E)
       {

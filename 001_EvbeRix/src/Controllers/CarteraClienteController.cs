@@ -516,7 +516,7 @@ namespace EvbeRix.Controllers
 			TmspCompControllerEnviarCorreo vCtrlEnviaCorreo = new(Modelo) {PersDatosPageCorreo = vPersDatosPageCorreo};
 			try
 			{
-				vCtrlEnviaCorreo.AccíonesIniciales();
+				vCtrlEnviaCorreo.AccionesIniciales();
 			}
 			catch (TmspException ex)
 			{
@@ -575,7 +575,7 @@ namespace EvbeRix.Controllers
 			TmspCompControllerEnviarCorreo vCtrlEnviaCorreo = new(Modelo) {PersDatosPageCorreo = vPersDatosPageCorreo};
 			try
 			{
-				vCtrlEnviaCorreo.AccíonesIniciales();
+				vCtrlEnviaCorreo.AccionesIniciales();
 			}
 			catch (TmspException ex)
 			{

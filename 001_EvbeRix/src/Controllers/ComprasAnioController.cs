@@ -585,7 +585,7 @@ namespace EvbeRix.Controllers
 
             try
             {
-                objEnviarCorreo.AccíonesIniciales();
+                objEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException ex)
             {

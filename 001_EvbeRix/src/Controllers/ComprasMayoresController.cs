@@ -592,7 +592,7 @@ namespace EvbeRix.Controllers
             if (Consulta.TblDesglose != null)
             {
                 // The element count is the size of the whole table, not of the current page.
-                Modelo.NumTotalEementos = Consulta.TblDesglose.Rows.Count;
+                Modelo.NumTotalElementos = Consulta.TblDesglose.Rows.Count;
             }
         }
 
@@ -679,7 +679,7 @@ namespace EvbeRix.Controllers
             };
             try
             {
-                lObjEnviarCorreo.AccíonesIniciales();
+                lObjEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException ex)
             {

@@ -610,7 +610,7 @@ namespace EvbeRix.Controllers{
             PrepararEnviarCorreo("ComprasPeriodo", Consulta.NombreConsultaFavorita);
             var lObjEnviarCorreo = new TmspCompControllerEnviarCorreo(Modelo){PersDatosPageCorreo = PersDatosCorreo};
             try{
-                lObjEnviarCorreo.AccíonesIniciales();
+                lObjEnviarCorreo.AccionesIniciales();
             }catch(TmspException lEx){
                 Modelo.Error.Add(lEx.MessageBrilalin);
                 // A Referencia of "ExistenPreferencias" marks the error as a failure to load

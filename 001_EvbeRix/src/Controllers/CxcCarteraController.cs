@@ -650,7 +650,7 @@ namespace EvbeRix.Controllers
             };
             try
             {
-                lEnviarCorreo.AccíonesIniciales();
+                lEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException e)
             {

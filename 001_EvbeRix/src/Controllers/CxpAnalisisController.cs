@@ -606,7 +606,7 @@ namespace EvbeRix.Controllers
 
       try
       {
-        lObjEnviarCorreo.AccíonesIniciales();
+        lObjEnviarCorreo.AccionesIniciales();
       }
       catch (TmspException AEx)
       {

@@ -797,7 +797,7 @@ namespace EvbeRix.Controllers
 
             try
             {
-                vObjEnvarCorreo.AccíonesIniciales();
+                vObjEnvarCorreo.AccionesIniciales();
             }
             catch (TmspException Exc)
             {

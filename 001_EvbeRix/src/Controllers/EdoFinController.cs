@@ -510,7 +510,7 @@ namespace EvbeRix.Controllers
 
 			try
 			{
-				controllerAcuses.AccíonesIniciales();
+				controllerAcuses.AccionesIniciales();
 			}
 			catch(TmspException e)
 			{

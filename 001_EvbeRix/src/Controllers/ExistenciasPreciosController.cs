@@ -762,7 +762,7 @@ namespace EvbeRix.Controllers
             };
 
             // Starts with an empty recipient list. The saved mail preferences loaded by
-            // AccíonesIniciales are expected to supply the recipients.
+            // AccionesIniciales are expected to supply the recipients.
             valoresIniciales.Destinatarios = new System.Collections.ObjectModel.Collection<System.Net.Mail.MailAddress>();
             persDatosPageCorreo.CorreoValoresIniciales = valoresIniciales;
             persDatosPageCorreo.CorreoValoresOverride = valoresOverride;
@@ -774,7 +774,7 @@ namespace EvbeRix.Controllers
 
             try
             {
-                enviarCorController.AccíonesIniciales();
+                enviarCorController.AccionesIniciales();
             }
             catch (TmspException ex)
             {

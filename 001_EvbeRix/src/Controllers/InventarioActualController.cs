@@ -529,7 +529,7 @@ namespace EvbeRix.Controllers
             lObjEnviarCorreo.PersDatosPageCorreo=PersDatosCorreo;
             try
             {
-                lObjEnviarCorreo.AccíonesIniciales();
+                lObjEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException lExepcion)
             {

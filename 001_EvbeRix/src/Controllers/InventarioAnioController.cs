@@ -711,7 +711,7 @@ namespace EvbeRix.Controllers
             var vCtrl = new TmspCompControllerEnviarCorreo(Modelo) { PersDatosPageCorreo = PersDatosCorreo };
             try
             {
-                vCtrl.AccíonesIniciales();
+                vCtrl.AccionesIniciales();
             }
             catch (TmspException ex)
             {

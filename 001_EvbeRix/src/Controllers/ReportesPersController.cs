@@ -307,7 +307,7 @@ namespace EvbeRix.Controllers
 
             try
             {
-                objEnviarCorreo.AccíonesIniciales();
+                objEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException te)
             {

@@ -11,8 +11,8 @@ namespace EvbeRix.Controllers {
     /// </summary>
     public class TmspComportamientoConsCompras {
         private readonly ImspControllerConsultaCompras FController;
-        public TmspComportamientoConsCompras(ImspControllerConsultaCompras AControlller) {
-            FController = AControlller;
+        public TmspComportamientoConsCompras(ImspControllerConsultaCompras AController) {
+            FController = AController;
         }
         /// <summary>
         /// The default branch and the unassigned case both fall back to "C10", the same privilege

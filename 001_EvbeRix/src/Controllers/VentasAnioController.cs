@@ -649,7 +649,7 @@ namespace EvbeRix.Controllers
            
             try
             {
-                lControladorEnviarCorreo.AccíonesIniciales();
+                lControladorEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException lEx)
             {

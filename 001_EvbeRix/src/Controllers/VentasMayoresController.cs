@@ -527,7 +527,7 @@ namespace EvbeRix.Controllers
             }
             // The total counts every row of the breakdown table, not just the rows on the current
             // page.
-            if (Consulta.TblDesglose != null) Modelo.NumTotalEementos = Consulta.TblDesglose.Rows.Count;
+            if (Consulta.TblDesglose != null) Modelo.NumTotalElementos = Consulta.TblDesglose.Rows.Count;
         }
 
         private void LlenarListaTotales()
@@ -598,7 +598,7 @@ namespace EvbeRix.Controllers
             TmspCompControllerEnviarCorreo lObjEnvCorreo = new TmspCompControllerEnviarCorreo(Modelo) { PersDatosPageCorreo = PersDatosCorreo };
             try
             {
-                lObjEnvCorreo.AccíonesIniciales();
+                lObjEnvCorreo.AccionesIniciales();
             }
             catch (TmspException lE)
             {

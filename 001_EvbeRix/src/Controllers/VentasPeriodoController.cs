@@ -713,7 +713,7 @@ namespace EvbeRix.Controllers
             ObjEnviarCorreo = lControllerEnviarCorreo;
             try
             {
-                lControllerEnviarCorreo.AccíonesIniciales();
+                lControllerEnviarCorreo.AccionesIniciales();
             }
             catch (TmspException lTmspException)
             {

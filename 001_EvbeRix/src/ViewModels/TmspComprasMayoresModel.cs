@@ -44,7 +44,7 @@ namespace EvbeRix.ViewModels
         #endregion
 
         #region Propiedades
-        public int NumTotalEementos { get; set; } // Número total de elementos que se han consultado
+        public int NumTotalElementos { get; set; } // Número total de elementos que se han consultado
 
         public bool OcultarItemsNoImprimibles { get; set; } // Propiedad que controlará la visibilidad de los items del reporte con el mismo nombre
 
@@ -90,7 +90,7 @@ namespace EvbeRix.ViewModels
 
                 // Singular forms: "proveedores" and "almacenes" need special cases; the rest drop
                 // their final "s", e.g. "líneas" to "línea".
-                if (this.NumTotalEementos == 1)
+                if (this.NumTotalElementos == 1)
                 {
                     // Hacer serlo singular
 
@@ -109,7 +109,7 @@ namespace EvbeRix.ViewModels
                     }
                 }
 
-                return NumTotalEementos.ToString() + " " + aEncabezado;
+                return NumTotalElementos.ToString() + " " + aEncabezado;
             }
         }
 

@@ -22,7 +22,7 @@ namespace EvbeRix.ViewModels
 
         public bool OcultarItemsNoImprimibles { get; set; }
 
-        public int NumTotalEementos{get;set;}
+        public int NumTotalElementos{get;set;}
 
         public string EncabezadoTotales
         {
@@ -42,14 +42,14 @@ namespace EvbeRix.ViewModels
                 }
                 // Singular for a count of exactly 1: irregular plurals are mapped by hand, the
                 // rest drop the final letter, e.g. "clientes" becomes "cliente".
-                if (NumTotalEementos == 1)
+                if (NumTotalElementos == 1)
                 {
                     if (lMensaje == "vendedores") { lMensaje = "vendedor"; }
                     else if(lMensaje == "almacenes") { lMensaje = "almacén"; }
                     else if (lMensaje.Length > 0) { lMensaje = lMensaje.Substring(0, lMensaje.Length - 1); }
                 }
                 // An unknown selection gives only the number followed by a space.
-                return NumTotalEementos.ToString() + " " + lMensaje;
+                return NumTotalElementos.ToString() + " " + lMensaje;
             }
         }
 

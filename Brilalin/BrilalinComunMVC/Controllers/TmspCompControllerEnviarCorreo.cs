@@ -30,7 +30,7 @@ namespace BrilalinComunMVC.Controllers
     /// valores iniciales, las preferencias se descartan y se lanza TmspException con la referencia
     /// "ExistenPreferencias".
     /// </summary>
-    public void AccíonesIniciales()
+    public void AccionesIniciales()
     {
       TmspCorreo lIniciales = PersDatosPageCorreo.CorreoValoresIniciales;
       TmspCorreo lOverride = PersDatosPageCorreo.CorreoValoresOverride;
