@@ -481,7 +481,7 @@ namespace EvbeRix.Controllers
       Modelo.ListaDet.Clear();
       foreach(DataRow LFila in LDataTable.Rows)
       {
-        var LDetallesFlujoEfectivo = new TmspBancosPosItemListaDet()
+        var LDetalleCuenta = new TmspBancosPosItemListaDet()
         {
           Nombre = LFila["CUENTA_BAN_NOMBRE"].ToString(),
           SaldoTotal = LFila["SALDO_TOTAL"].ToString(),
@@ -490,7 +490,7 @@ namespace EvbeRix.Controllers
           Retiros = LFila["RETIROS_TRAN"].ToString()
         };
 
-        Modelo.ListaDet.Add(LDetallesFlujoEfectivo);
+        Modelo.ListaDet.Add(LDetalleCuenta);
       }
     }
 

@@ -338,8 +338,8 @@ namespace EvbeRix.Controllers
             Modelo.ComprasAnio = comprasAnio.ImporteCompras.ToString("$#,##0.00");
 
             TmspBoMoneda moneda = new TmspBoMoneda();
-            TmspPersistorMisc preferencias2 = new TmspPersistorMisc();
-            moneda.Id = preferencias2.GetMonedaLocalId();
+            TmspPersistorMisc persistorMisc = new TmspPersistorMisc();
+            moneda.Id = persistorMisc.GetMonedaLocalId();
             moneda.Recuperar(false);
             Modelo.MonedaCompras = moneda.Simbolo;
 

@@ -306,8 +306,8 @@ namespace EvbeRix.Controllers
             {
                 Modelo.MonedaSaldoActual = cliente.Moneda.Simbolo;
                 TmspBoMoneda monedaLocal = new TmspBoMoneda();
-                TmspPersistorMisc preferencias = new TmspPersistorMisc();
-                monedaLocal.Id = preferencias.GetMonedaLocalId();
+                TmspPersistorMisc persistorMisc = new TmspPersistorMisc();
+                monedaLocal.Id = persistorMisc.GetMonedaLocalId();
                 monedaLocal.Recuperar(false);
                 Modelo.MonedaVentasAnio = monedaLocal.Simbolo;
             }

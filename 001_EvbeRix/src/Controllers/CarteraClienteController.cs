@@ -348,14 +348,14 @@ namespace EvbeRix.Controllers
                 vMoneda = "";
             else
                 vMoneda = ACartera.Cliente.Moneda.Simbolo;
-            decimal ACantTotCargos;
-            ACantTotCargos = 0.0m;
+            decimal vCantTotCargos;
+            vCantTotCargos = 0.0m;
             string[] vTotCargos;
             for (int I = 0; I < dt.Rows.Count; I += 1)
             {
-                ACantTotCargos += decimal.Parse(dt.Rows[I]["SALDO_CARGO"].ToString());
+                vCantTotCargos += decimal.Parse(dt.Rows[I]["SALDO_CARGO"].ToString());
             }
-            vTotCargos = new string[] { vNumTotalDeCargos.ToString(), ACantTotCargos.ToString("$#,##0.00"), vMoneda };
+            vTotCargos = new string[] { vNumTotalDeCargos.ToString(), vCantTotCargos.ToString("$#,##0.00"), vMoneda };
             Modelo.TotalCargos = vTotCargos[0];
             Modelo.ImporteCargos = vTotCargos[1] + " " + vTotCargos[2];
             if (ACartera.CobrosXLiberar != null && ACartera.CobrosXLiberar.Rows.Count > 0)
@@ -471,15 +471,15 @@ namespace EvbeRix.Controllers
                         vNumTotalDePlazos.Append(" plazo");
                     else
                         vNumTotalDePlazos.Append(" plazos");
-                    decimal ACantTotPlazos;
-                    ACantTotPlazos = 0.0m;
+                    decimal vCantTotPlazos;
+                    vCantTotPlazos = 0.0m;
                     string[] vTotPlazos;
                     for (int I=0; I<vBoCliente.GetPlazos(int.Parse(ACargoId)).Count; I += 1)
                     {
                         TmspPlazoSaldo plazoSaldo = vBoCliente.GetPlazos(int.Parse(ACargoId))[I];
-                        ACantTotPlazos += plazoSaldo.Saldo;
+                        vCantTotPlazos += plazoSaldo.Saldo;
                     }
-                    vTotPlazos = new string[] { vNumTotalDePlazos.ToString(), ACantTotPlazos.ToString("$#,##0.00")};
+                    vTotPlazos = new string[] { vNumTotalDePlazos.ToString(), vCantTotPlazos.ToString("$#,##0.00")};
                     Modelo.TotalPlazos = vTotPlazos[0];
                     Modelo.CantTotPlazos = vTotPlazos[1];
                 }

@@ -468,11 +468,11 @@ namespace EvbeRix.Controllers
                 return PartialView("Parametros", Modelo);
             }
             //Validar fechas y mover dia de la fecha final
-            string cFechaFinaltemporal = Modelo.FechaFinal;
+            string lcFechaFinal = Modelo.FechaFinal;
             // The final date must be adjusted before GenerarConsulta, because that call copies the
             // model's dates into the session query.
-            CorregirFechasPeriodo(Modelo.FechaInicial, ref cFechaFinaltemporal);
-            Modelo.FechaFinal = cFechaFinaltemporal;
+            CorregirFechasPeriodo(Modelo.FechaInicial, ref lcFechaFinal);
+            Modelo.FechaFinal = lcFechaFinal;
             ConvertirFavoritaAPredefinida();
             // Arguments: fetch data, 10 rows per page, copy the parameters from the model into the
             // query, start at page 1.

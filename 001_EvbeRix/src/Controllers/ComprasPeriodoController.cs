@@ -69,33 +69,33 @@ namespace EvbeRix.Controllers{
                     Modelo.FechaFinal = lConsulta.FechaFinal.ToString("dd/MM/yyyy");
                     break;
             }
-            // If TipoDesglose matches no case, s stays empty and the lookup below fails, so the
+            // If TipoDesglose matches no case, lDesglose stays empty and the lookup below fails, so the
             // previous selection is kept.
-            var s = String.Empty;
+            var lDesglose = String.Empty;
             switch (lConsulta.TipoDesglose){
                 case TmspConsComprasPeriodo.TmspDesgloseReporte.drLinea:
-                    s = "Línea de artículos";
+                    lDesglose = "Línea de artículos";
                     break;
                 case TmspConsComprasPeriodo.TmspDesgloseReporte.drGrupoLineas:
-                    s = "Grupo de líneas";
+                    lDesglose = "Grupo de líneas";
                     break;
                 case TmspConsComprasPeriodo.TmspDesgloseReporte.drTipoProveedores:
-                    s = "Tipo de proveedores";
+                    lDesglose = "Tipo de proveedores";
                     break;
                 case TmspConsComprasPeriodo.TmspDesgloseReporte.drAlmacen:
-                    s = "Almacén";
+                    lDesglose = "Almacén";
                     break;
             }
-            if (Modelo.FindDetallarPor(s)){
-                Modelo.DetallarPorSeleccionado = s;
+            if (Modelo.FindDetallarPor(lDesglose)){
+                Modelo.DetallarPorSeleccionado = lDesglose;
             }
             Modelo.CompararAnioAnterior = lConsulta.CompararAnioAnterior;
             // The breakdown box stays unchecked when the model offers no breakdown options, even
             // if the saved query asked for one.
             Modelo.DetallarPorChecked = Modelo.DetallarPor.Count > 0 && lConsulta.DesglosarResultados;
-            String l = Modelo.ComprasEnSeleccionado;
-            GetObjetoComportamientoCompras().CargarTipoDatosEnSelector(lConsulta, ref l);
-            Modelo.ComprasEnSeleccionado = l;
+            String lComprasEn = Modelo.ComprasEnSeleccionado;
+            GetObjetoComportamientoCompras().CargarTipoDatosEnSelector(lConsulta, ref lComprasEn);
+            Modelo.ComprasEnSeleccionado = lComprasEn;
             if (EsConsultaArticulo){
                 Modelo.ArticuloId = ArticuloId;
             }

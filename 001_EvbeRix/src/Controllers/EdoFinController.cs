@@ -281,20 +281,20 @@ namespace EvbeRix.Controllers
 			TmspPersistor persistor = new TmspPersPreferenciasContabilidad(preferencias);
 			persistor.Recuperar();
 			
-			int mes, anio, diasEnPeriodo;
+			int anio, mes, diasEnPeriodo;
 			DateTime fechaCorte2;
 				
-			mes = preferencias.FechaFinalPerCaptura.AddMonths(-1).Year;
-			anio = preferencias.FechaFinalPerCaptura.AddMonths(-1).Month;
-			diasEnPeriodo = DateTime.DaysInMonth(mes, anio);
-			fechaCorte2 = new DateTime(mes, anio, diasEnPeriodo);
+			anio = preferencias.FechaFinalPerCaptura.AddMonths(-1).Year;
+			mes = preferencias.FechaFinalPerCaptura.AddMonths(-1).Month;
+			diasEnPeriodo = DateTime.DaysInMonth(anio, mes);
+			fechaCorte2 = new DateTime(anio, mes, diasEnPeriodo);
 				
-			int mes2, anio2; 
+			int anio2, mes2; 
 			DateTime fechaPeriodo2Inicial;
 				
-			mes2 = preferencias.FechaInicialPerCaptura.AddMonths(-1).Year;
-			anio2 = preferencias.FechaInicialPerCaptura.AddMonths(-1).Month;
-			fechaPeriodo2Inicial = new DateTime(mes2, anio2, 1);
+			anio2 = preferencias.FechaInicialPerCaptura.AddMonths(-1).Year;
+			mes2 = preferencias.FechaInicialPerCaptura.AddMonths(-1).Month;
+			fechaPeriodo2Inicial = new DateTime(anio2, mes2, 1);
 				
 			this.Modelo.FechaCorte1String = preferencias.FechaFinalPerCaptura.ToString("dd/MM/yyyy");
 			this.Modelo.FechaCorte2String = fechaCorte2.ToString("dd/MM/yyyy");
@@ -506,11 +506,11 @@ namespace EvbeRix.Controllers
 			persDatosPageCorreo.CorreoValoresIniciales = correo;
 			persDatosPageCorreo.CorreoValoresOverride = correoOverride;
 
-			TmspCompControllerEnviarCorreo controllerAcuses = new TmspCompControllerEnviarCorreo(this.Modelo) { PersDatosPageCorreo = persDatosPageCorreo };
+			TmspCompControllerEnviarCorreo objEnviarCorreo = new TmspCompControllerEnviarCorreo(this.Modelo) { PersDatosPageCorreo = persDatosPageCorreo };
 
 			try
 			{
-				controllerAcuses.AccionesIniciales();
+				objEnviarCorreo.AccionesIniciales();
 			}
 			catch(TmspException e)
 			{
@@ -521,7 +521,7 @@ namespace EvbeRix.Controllers
 				return PartialView("EnviarCorreo", Modelo);
 			}
 			
-			this.ObjEnviarCorreo = controllerAcuses;
+			this.ObjEnviarCorreo = objEnviarCorreo;
 			this.EscribirHTMLPagina(contenidoPaginaHTML, archivoHTML);
 			Modelo.TituloPagina = cTituloEnviarCorreo;
 			ModelState.Remove("TituloPagina");

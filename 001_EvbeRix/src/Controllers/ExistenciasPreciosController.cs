@@ -294,17 +294,17 @@ namespace EvbeRix.Controllers
             }
             else
             {
-                int NumPagTemp;
-                int PagAlta;
-                // The pager returns the page actually used (PagAlta) and the total page count. The
+                int lTotalPaginas;
+                int lPaginaActual;
+                // The pager returns the page actually used (lPaginaActual) and the total page count. The
                 // requested page can be out of range, so the model is overwritten with the page
                 // that was shown.
                 DataTable dtaux = new TmspPaginadorDataTable().ObtenerPaginaDataTable(Modelo.PaginaActualPrecios,
                                                                                                     dt, AElementosPorPagina,
-                                                                                                    out NumPagTemp,
-                                                                                                    out PagAlta);
-                Modelo.PaginaActualPrecios = PagAlta;
-                Modelo.TotalPaginasPrecios = NumPagTemp;
+                                                                                                    out lTotalPaginas,
+                                                                                                    out lPaginaActual);
+                Modelo.PaginaActualPrecios = lPaginaActual;
+                Modelo.TotalPaginasPrecios = lTotalPaginas;
                 Modelo.ListaPreciosCompra.Clear();
                 foreach (DataRow dr in dtaux.Rows)
                 {
@@ -517,14 +517,14 @@ namespace EvbeRix.Controllers
             else
             {
                 #region Llenar la parte del detalle de existencia
-                int NumPagTemp;
-                int PagAlta;
+                int lTotalPaginas;
+                int lPaginaActual;
                 DataTable dtAux = new TmspPaginadorDataTable().ObtenerPaginaDataTable(Modelo.PaginaActualExistencias,
                                                                                                     dt, AElementosPorPagina,
-                                                                                                    out NumPagTemp,
-                                                                                                    out PagAlta);
-                Modelo.PaginaActualExistencias = PagAlta;
-                Modelo.TotalPaginasExistencias = NumPagTemp;
+                                                                                                    out lTotalPaginas,
+                                                                                                    out lPaginaActual);
+                Modelo.PaginaActualExistencias = lPaginaActual;
+                Modelo.TotalPaginasExistencias = lTotalPaginas;
                 Modelo.ListaExistencia.Clear();
                 foreach (DataRow dr in dtAux.Rows)
                 {

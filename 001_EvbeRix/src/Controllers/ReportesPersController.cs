@@ -260,7 +260,7 @@ namespace EvbeRix.Controllers
                 lAsuntoCorreo = Reporte.NombreReporteFavorito;
             }
             String lNombreArchivo = lNombrePagina + " " + TmspStrgyVarGlobales.GetInstancia().Usuario.Id.ToString() + ".html";
-            TmspCorreo lFuncCorreo = new TmspCorreo()
+            TmspCorreo lCorreoValoresIniciales = new TmspCorreo()
             {
                 AsuntoCorreo = lAsuntoCorreo
         
@@ -278,7 +278,7 @@ namespace EvbeRix.Controllers
             };
             lCorreoOverride.ArchivosAnexos.Add(Path.Combine(lPathTemporal, lNombreArchivo));
 
-            TmspPersDatosPageCorreo lPersDatos = new TmspPersDatosPageCorreo(lFuncCorreo, lCorreoOverride)
+            TmspPersDatosPageCorreo lPersDatos = new TmspPersDatosPageCorreo(lCorreoValoresIniciales, lCorreoOverride)
             {
                 TipoRegistry = TmspCommon.TmspSessionType.Registry,
                 LlaveRegistry = @"\" + TmspStrgyVarGlobales.GetInstancia().Sistema + @"\" + TmspStrgyVarGlobales.GetInstancia().Usuario.Nombre + @"\PreferenciasCorreo",
@@ -295,9 +295,9 @@ namespace EvbeRix.Controllers
             }
 
 
-            lFuncCorreo.Destinatarios = new System.Collections.ObjectModel.Collection<MailAddress>();
+            lCorreoValoresIniciales.Destinatarios = new System.Collections.ObjectModel.Collection<MailAddress>();
 
-            lPersDatos.CorreoValoresIniciales = lFuncCorreo ;
+            lPersDatos.CorreoValoresIniciales = lCorreoValoresIniciales ;
             lPersDatos.CorreoValoresOverride = lCorreoOverride ;
 
             TmspCompControllerEnviarCorreo objEnviarCorreo = new TmspCompControllerEnviarCorreo(Modelo)

@@ -195,9 +195,9 @@ namespace EvbeRix.Controllers
         {
           try
           {
-            var formattedIdThroughtGuid = new Guid(Request.QueryString["consulta"]);
-            Session["ConsultaFavoritaId"] = formattedIdThroughtGuid.ToString();
-            return formattedIdThroughtGuid.ToString();
+            var guidFavorita = new Guid(Request.QueryString["consulta"]);
+            Session["ConsultaFavoritaId"] = guidFavorita.ToString();
+            return guidFavorita.ToString();
           }
           catch
           {

@@ -482,22 +482,22 @@ namespace EvbeRix.ViewModels
 
             //Filtro
             this.Filtro.Clear();
-            string Tmp;
+            string lAnalizarPor;
             // With no selection the filters follow the first option; with no options an empty
             // string is passed on.
             if (string.IsNullOrEmpty(this.AnalizarPorSeleccionado))
             {
                 if (this.AnalizarPor.Count > 0)
-                    Tmp = this.AnalizarPor[0];
+                    lAnalizarPor = this.AnalizarPor[0];
                 else
-                    Tmp = string.Empty;
+                    lAnalizarPor = string.Empty;
             }
             else
-                Tmp = this.AnalizarPorSeleccionado;
+                lAnalizarPor = this.AnalizarPorSeleccionado;
 
 
             TmspHelperListasSeleccion HListSel = new TmspHelperListasSeleccion();
-            HListSel.LlenarFiltrosAnalizarPor(Tmp, this.Filtro);
+            HListSel.LlenarFiltrosAnalizarPor(lAnalizarPor, this.Filtro);
 
             //Monedas
             this.Monedas.Clear();
@@ -532,9 +532,9 @@ namespace EvbeRix.ViewModels
         /// </summary>
         public bool FindAnalizarPor(string ACadena)
         {
-            foreach (string Itema in this.AnalizarPor)
+            foreach (string lItem in this.AnalizarPor)
             {
-                if (Itema == ACadena)
+                if (lItem == ACadena)
                 {
                     return true;
                 }
@@ -545,9 +545,9 @@ namespace EvbeRix.ViewModels
 
         public bool FindFiltro(int AIdFiltro)
         {
-            foreach (KeyValuePair<int, string> Itema in this.Filtro)
+            foreach (KeyValuePair<int, string> lItem in this.Filtro)
             {
-                if (Itema.Key == AIdFiltro)
+                if (lItem.Key == AIdFiltro)
                 {
                     return true;
                 }
@@ -558,9 +558,9 @@ namespace EvbeRix.ViewModels
 
         public bool FindMoneda(int AIdFiltro)
         {
-            foreach (KeyValuePair<int, string> Itema in this.Monedas)
+            foreach (KeyValuePair<int, string> lItem in this.Monedas)
             {
-                if (Itema.Key == AIdFiltro)
+                if (lItem.Key == AIdFiltro)
                 {
                     return true;
                 }

@@ -222,7 +222,7 @@ namespace EvbeRix.ViewModels
             if (lListasSeleccion.IndexOf("Almacén") >= 0){
                 DetallarPor.Add("Almacén");}
 
-            string cTipoValuacion = string.Empty;
+            string lTipoValuacion = string.Empty;
 
             //Buscar el tipo de valuación que esta en base de datos
             TmspBoPreferenciasEmpresaInventarios lPrefEmpInv = new TmspBoPreferenciasEmpresaInventarios();
@@ -231,16 +231,16 @@ namespace EvbeRix.ViewModels
             // option.
             switch (lPrefEmpInv.MetodoCosteo)
             {
-                case "C": cTipoValuacion = "Costo promedio"; break;
-                case "P": cTipoValuacion = "PEPS"; break;
-                case "U": cTipoValuacion = "UEPS"; break;
+                case "C": lTipoValuacion = "Costo promedio"; break;
+                case "P": lTipoValuacion = "PEPS"; break;
+                case "U": lTipoValuacion = "UEPS"; break;
             }
 
 
             // Cleared before refilling so repeated calls do not duplicate entries; "Último costo"
             // is always last.
             TipoValuacion.Clear();
-            if (!String.IsNullOrEmpty(cTipoValuacion)) { TipoValuacion.Add(cTipoValuacion); }
+            if (!String.IsNullOrEmpty(lTipoValuacion)) { TipoValuacion.Add(lTipoValuacion); }
             TipoValuacion.Add("Último costo");
         }
 

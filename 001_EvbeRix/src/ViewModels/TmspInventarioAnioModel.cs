@@ -237,11 +237,11 @@ namespace EvbeRix.ViewModels
         {
             get 
             {
-                List<string> Grl = new List<string>();
+                List<string> lLineasEncabezado = new List<string>();
 
                 if (this.InventarioEnSeleccionado == "Valor")
                 {
-                    Grl.Add("Valuación: " + this.TipoValuacionSeleccionado);
+                    lLineasEncabezado.Add("Valuación: " + this.TipoValuacionSeleccionado);
                 }
 
                 string dato = string.Empty;
@@ -266,10 +266,10 @@ namespace EvbeRix.ViewModels
 
                     TmspHelperListasSeleccion hls = new TmspHelperListasSeleccion();
                     dato = dato + " " + hls.ObtenerNombreFiltro(this.AnalizarPorSeleccionado, this.IdFiltroSeleccionado);
-                    Grl.Add(dato);
+                    lLineasEncabezado.Add(dato);
                 }
 
-                return Grl;
+                return lLineasEncabezado;
             }
         }
 
@@ -381,9 +381,9 @@ namespace EvbeRix.ViewModels
 
         public bool FindAnalizarPor(string ACadena)
         {
-            foreach (string Itema in this.AnalizarPor)
+            foreach (string lItem in this.AnalizarPor)
             {
-                if (Itema == ACadena)
+                if (lItem == ACadena)
                 {
                     return true;
                 }
@@ -440,29 +440,29 @@ namespace EvbeRix.ViewModels
                 this.AnalizarPorSeleccionado = this.AnalizarPor[0];
 
 
-            string sTemp = string.Empty;
-            TmspBoPreferenciasEmpresaInventarios pform = new TmspBoPreferenciasEmpresaInventarios();
-            pform.Recuperar(false);
+            string lTipoValuacion = string.Empty;
+            TmspBoPreferenciasEmpresaInventarios lPrefEmpInv = new TmspBoPreferenciasEmpresaInventarios();
+            lPrefEmpInv.Recuperar(false);
 
             this.TipoValuacion.Clear();
             // The company costing method adds its name first; an unknown code adds nothing, so
             // "Último costo" is always present and always last.
-            switch (pform.MetodoCosteo)
+            switch (lPrefEmpInv.MetodoCosteo)
             {
                 case "C":
-                    sTemp = "Costo promedio";
+                    lTipoValuacion = "Costo promedio";
                     break;
                 case "P":
-                    sTemp = "PEPS";
+                    lTipoValuacion = "PEPS";
                     break;
                 case "U":
-                    sTemp = "UEPS";
+                    lTipoValuacion = "UEPS";
                     break;
             }
 
-            if (!string.IsNullOrEmpty(sTemp))
+            if (!string.IsNullOrEmpty(lTipoValuacion))
             {
-                this.TipoValuacion.Add(sTemp);
+                this.TipoValuacion.Add(lTipoValuacion);
             }
 
             this.TipoValuacion.Add("Último costo");

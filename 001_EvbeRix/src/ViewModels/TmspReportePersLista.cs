@@ -179,10 +179,10 @@ namespace EvbeRix.ViewModels
             Valida.ValidaFechaHora();
         }
 
-        private void ValidaTime(string ATextBox)
+        private void ValidaTime(string ACampo)
         {
             // Usar el validador de BrilalinComun a partir de aqui
-            var Valida = new TmspValidaCampo(ATextBox, NombreElemento, TmspCommon.TmspNaturalezaType.Info, TmspCommon.TmspCardinalityType.Obligatorio);
+            var Valida = new TmspValidaCampo(ACampo, NombreElemento, TmspCommon.TmspNaturalezaType.Info, TmspCommon.TmspCardinalityType.Obligatorio);
             Valida.ValidaHora();
         }
 

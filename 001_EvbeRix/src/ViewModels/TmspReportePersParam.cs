@@ -724,22 +724,22 @@ namespace EvbeRix.ViewModels
                 }
             }
         }
-        private void ValidaDouble(string ATextBox)
+        private void ValidaDouble(string AValor)
         {
             // With "show all" checked, ValidaVacio allows a blank. Only then does the blank-to-"0"
             // step below matter, and it changes only the local copy; the caller still parses the
             // original string.
-            ValidaVacio(ATextBox);
+            ValidaVacio(AValor);
 
             try
             {
                 // A null value here makes Trim throw. The catch turns that into the "must be
                 // numeric" message.
-                if (ATextBox.Trim() == string.Empty)
+                if (AValor.Trim() == string.Empty)
                 {
-                    ATextBox = "0";
+                    AValor = "0";
                 }
-                double.Parse(ATextBox);
+                double.Parse(AValor);
             }
             catch (Exception)
             {
@@ -748,17 +748,17 @@ namespace EvbeRix.ViewModels
                 throw new TmspException(sb.ToString(), 0, "TmspReportePersParam.ValidaDouble");
             }
         }
-        private void ValidaInt(string ATextBox)
+        private void ValidaInt(string AValor)
         {
-            ValidaVacio(ATextBox);
+            ValidaVacio(AValor);
 
             try
             {
-                if (ATextBox.Trim() == string.Empty)
+                if (AValor.Trim() == string.Empty)
                 {
-                    ATextBox = "0";
+                    AValor = "0";
                 }
-                int.Parse(ATextBox);
+                int.Parse(AValor);
             }
             catch (Exception)
             {
@@ -767,13 +767,13 @@ namespace EvbeRix.ViewModels
                 throw new TmspException(sb.ToString(), 0, "TmspReportePersParam.ValidaInt");
             }
         }
-        private void ValidaString(string ATextBox)
+        private void ValidaString(string AValor)
         {
-            ValidaVacio(ATextBox);
+            ValidaVacio(AValor);
 
             // Empty text is only accepted when ValidaVacio allowed it, meaning "show all" is in
             // effect.
-            if (string.IsNullOrEmpty(ATextBox))
+            if (string.IsNullOrEmpty(AValor))
             {
                 return;
             }
@@ -785,7 +785,7 @@ namespace EvbeRix.ViewModels
 
             foreach (string item in CaracteresNoValidos)
             {
-                if (ATextBox.Contains(item))
+                if (AValor.Contains(item))
                 {
                     throw new TmspException(cMensErrorCaractInvalidos, 0, "TmspReportePersParam.ValidaString");
                 }
@@ -794,7 +794,7 @@ namespace EvbeRix.ViewModels
 
             // The length check runs after the character check, so text that is too long and also
             // has a forbidden character reports the character error.
-            if (ATextBox.Length > cTamanoMaxCadena)
+            if (AValor.Length > cTamanoMaxCadena)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("El parámetro " + Parametro.NombreParamImp + " no es una cadena válida. ");
@@ -806,20 +806,20 @@ namespace EvbeRix.ViewModels
         /// Takes the value by ref. With "show all" checked, an invalid value is replaced by the
         /// server date-time instead of raising an error.
         /// </summary>
-        private void ValidaDateTime(ref string ATextBox)
+        private void ValidaDateTime(ref string AValor)
         {
             try
             {
-                ValidaVacio(ATextBox);
+                ValidaVacio(AValor);
                 // Only a TmspException is caught. Any other exception from the parser passes
                 // straight through to the caller.
-                TmspStrings.StrToDateTimeddMMyyyyHHmmss(ATextBox);
+                TmspStrings.StrToDateTimeddMMyyyyHHmmss(AValor);
             }
             catch (TmspException)
             {
                 if(ChckbxTodosParamChecked)
                 {
-                    ATextBox = TmspInfoServerBd.GetFechaHoraServer().ToString("dd/MM/yyyy HH:mm:ss");
+                    AValor = TmspInfoServerBd.GetFechaHoraServer().ToString("dd/MM/yyyy HH:mm:ss");
                 }
                 else
                 {
@@ -1041,7 +1041,7 @@ namespace EvbeRix.ViewModels
         /// </summary>
         public string GetIdFocus()
         {
-            string lChanio = "ListaParams_" + HiddenNumeroParam + "__" ;
+            string lPrefijoId = "ListaParams_" + HiddenNumeroParam + "__" ;
             if (Parametro.TipoOperador == TmspReporteNGParam.TmspReporteNGOperatorType.tmpopIn ||
                 Parametro.TipoOperador == TmspReporteNGParam.TmspReporteNGOperatorType.tmpopNotIn)
             {
@@ -1062,19 +1062,19 @@ namespace EvbeRix.ViewModels
                 switch (Parametro.TipoParam)
                 {
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaFecha:
-                        return lChanio + "Clndr1ParamFechaString";
+                        return lPrefijoId + "Clndr1ParamFechaString";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaFechaHora:
-                        return lChanio + "Txtbx1ParamText";
+                        return lPrefijoId + "Txtbx1ParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaNumero:
-                        return lChanio + "Txtbx1ParamText";
+                        return lPrefijoId + "Txtbx1ParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaNumeroEntero:
-                        return lChanio + "Txtbx1ParamText";
+                        return lPrefijoId + "Txtbx1ParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaSiNo:
                         throw new ApplicationException("El reporte está configurado incorrectamente.");
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTexto:
-                        return lChanio + "Txtbx1ParamText";
+                        return lPrefijoId + "Txtbx1ParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTiempo:
-                        return lChanio + "Txtbx1ParamText";
+                        return lPrefijoId + "Txtbx1ParamText";
                     default:
                         break;
                 }
@@ -1084,19 +1084,19 @@ namespace EvbeRix.ViewModels
                 switch (Parametro.TipoParam)
                 {
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaFecha:
-                        return lChanio + "ClndrParamFechaString";
+                        return lPrefijoId + "ClndrParamFechaString";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaFechaHora:
-                        return lChanio + "TxtbxParamText";
+                        return lPrefijoId + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaNumero:
-                        return lChanio + "TxtbxParamText";
+                        return lPrefijoId + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaNumeroEntero:
-                        return lChanio + "TxtbxParamText";
+                        return lPrefijoId + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaSiNo:
-                        return lChanio + "ChckbxParamChecked";
+                        return lPrefijoId + "ChckbxParamChecked";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTexto:
-                        return lChanio + "TxtbxParamText";
+                        return lPrefijoId + "TxtbxParamText";
                     case TmspReporteNGParam.TmspReporteNGParamType.tmppaTiempo:
-                        return lChanio + "TxtbxParamText";
+                        return lPrefijoId + "TxtbxParamText";
                 }
             }
             // Reached when DosValores() is true and TipoParam matches no case. The switch breaks
