@@ -69,8 +69,8 @@ namespace EvbeRix.Controllers{
                     Modelo.FechaFinal = lConsulta.FechaFinal.ToString("dd/MM/yyyy");
                     break;
             }
-            // If TipoDesglose matches no case, lDesglose stays empty and the lookup below fails, so the
-            // previous selection is kept.
+            // If TipoDesglose matches no case, lDesglose stays empty and the lookup below fails, so
+            // the previous selection is kept.
             var lDesglose = String.Empty;
             switch (lConsulta.TipoDesglose){
                 case TmspConsComprasPeriodo.TmspDesgloseReporte.drLinea:

@@ -296,8 +296,8 @@ namespace EvbeRix.Controllers
             {
                 int lTotalPaginas;
                 int lPaginaActual;
-                // The pager returns the page actually used (lPaginaActual) and the total page count. The
-                // requested page can be out of range, so the model is overwritten with the page
+                // The pager returns the page actually used (lPaginaActual) and the total page count.
+                // The requested page can be out of range, so the model is overwritten with the page
                 // that was shown.
                 DataTable dtaux = new TmspPaginadorDataTable().ObtenerPaginaDataTable(Modelo.PaginaActualPrecios,
                                                                                                     dt, AElementosPorPagina,
